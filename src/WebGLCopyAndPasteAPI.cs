@@ -1,0 +1,11 @@
+using AOT;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class WebGLCopyAndPasteAPI
+{
+}
