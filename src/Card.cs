@@ -666,7 +666,7 @@ public class Card
                 string[] a = abilities[i].Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
                 ABILITY aID = gcs.cardStrings.AbilityFromString(a[0]);
 
-                if(aID != ABILITY.NONE)
+                if(aID != ABILITY.INVALID)
                 {
                     string aInfo = gcs.cardStrings.GetAbilityInfo(aID);
                     ABILITYLIST c = new ABILITYLIST(aID, a[0], aInfo);

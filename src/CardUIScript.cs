@@ -76,7 +76,7 @@ public class CardUIScript : MonoBehaviour, IPointerClickHandler
     /// marker and token counts read them here. A setCardID of 0 marks a card back, so the front,
     /// rarity and stars stay hidden.
     /// </summary>
-    public void LoadCardInfo(GameControllerScript gcs, CardInfo info, int l, List<string> u, List<string> s, List<string> b)
+    public void LoadCardInfo(GameControllerScript gcs, CardInfo info, int l = 0, List<string> u = null, List<string> s = null, List<string> b = null)
     {
         gc = gcs;
         cardInfo = info;
@@ -215,7 +215,7 @@ public class CardUIScript : MonoBehaviour, IPointerClickHandler
     /// Shows the live in-match cost, harvest and power instead of the printed values. The printed
     /// card is always loaded first, so any field not overwritten here keeps its base value.
     /// </summary>
-    public void LoadCardInfo(GameControllerScript gcs, CardScript card, int l, List<string> u, List<string> s, List<string> b, bool loadModified)
+    public void LoadCardInfo(GameControllerScript gcs, CardScript card, int l, List<string> u = null, List<string> s = null, List<string> b = null, bool loadModified = true)
     {
         LoadCardInfo(gcs, card.info, l, u, s, b);
         if (loadModified)

@@ -199,7 +199,7 @@ public class CheckpointScript : MonoBehaviour
     /// <param name="load">If load = false, it saves</param>
     /// <param name="refresh"></param>
     /// <param name="serverNotificationHash"></param>
-    public void BlockchainCheckPoint(bool load, bool refresh = false, string serverNotificationHash = "")
+    public void BlockchainCheckPoint(bool load = false, bool refresh = false, string serverNotificationHash = "")
     {
         if (load == true)
         {

@@ -476,7 +476,8 @@ public enum MODULE
 	ACTION,
 	BUILD,
 	SHOW,
-	GAME
+	GAME,
+	EDIT
 }
 
 public enum ACTION
@@ -569,7 +570,6 @@ public enum MSGID
 	DESTROYCARD,
 	HARVESTCARD,
 	ACTIVATE,
-	ERROR,
 	CARDCREATE,
 	CARDTAP,
 	CARDFLIP,
@@ -591,6 +591,8 @@ public enum MSGID
 	ARROWDELETE,
 	STACKMESSAGE,
 	STACKSTEP,
+	ENDDUMMY,
+	ERROR,
 	SETTMPDAMAGE,
 	RESETTMPDAMAGE,
 	IMMEDIATE,
@@ -633,7 +635,289 @@ public enum PHASEID
 	TURNPOST,
 	TURNUNTAP,
 	TURNEND,
+	LAST,
+
+	// Aliases for the eight timeline segments (TimelineScript) and the in-game range (GameScript);
+	// they add no new values, since phase numbers come from the server.
+	START = HANDDRAW,
+	ACTIONS = ATTACKSTART,
+	RIPOSTEPREPARE = ATTACKACTION,
+	END = HANDDISCARD,
+	STARTGAME = TURNSTART,
+	PLAYEND = TURNEND
+}
+
+/// <summary>
+/// Values are TextMeshPro sprite indices (see Card.ReplaceSymbols) and wire values. GOLD..DREAM are
+/// also the six reserve slots. The aliases keep the range tests of GameScript working:
+/// "> HARVESTSIZE && < WILDCARD" selects exactly the dual colours, "<= HARVESTSIZE" the base
+/// colours, and ResetPlayerReserve builds the slots 0..GENERIC.
+/// </summary>
+public enum RESSOURCE
+{
+	INVALID = -1,
+
+	GOLD = 0,
+	ABYSS,
+	MACHINES,
+	BLOOD,
+	ENERGY,
+	DREAM,
+	MACABY,
+	BLOABY,
+	ENEABY,
+	DREABY,
+	BLOMAC,
+	ENEMAC,
+	DREMAC,
+	ENEBLO,
+	DREBLO,
+	DREENE,
+	ANY,
+	TAP,
+	HP,
+	POWER,
+	WORSHIP,
+
+	HARVESTSIZE = DREAM,
+	WILDCARD = ANY,
+	GENERIC = DREAM
+}
+
+/// <summary>
+/// The kind of an NFT; a wire value in tx lines and in the binary checkpoint.
+/// </summary>
+public enum RTYPE
+{
+	R_INVALID,
+	R_CARD,
+	R_PACK,
+	R_XP,
+	R_TOKEN,
+	R_OFFER,
+	R_DEMAND,
+	R_CHOICE
+}
+
+/// <summary>
+/// The second field of each transaction line; a wire value.
+/// </summary>
+public enum TXID
+{
+	TX_INVALID,
+	TX_CHANGESET,
+	TX_GAME,
+	TX_MINER,
+	TX_PACKOPEN,
+	TX_UPGRADE,
+	TX_SEND,
+	TX_OFFER,
+	TX_DEMAND,
+	TX_CANCEL,
+	TX_GOLD,
+	TX_DEPOSIT,
+	TX_WITHDRAW,
+	TX_BUYPACK,
+	TX_BURN,
+	TX_CHOICE
+}
+
+/// <summary>
+/// First token of each notification line; a wire value. 0 is left unused.
+/// </summary>
+public enum PUSHTYPE
+{
+	PUSH_CHECKPOINT = 1,
+	PUSH_BLOCK,
+	PUSH_NEWS,
+	PUSH_SERVERSTATUS,
+	PUSH_TX,
+	PUSH_GAME,
+	PUSH_MARKET,
+	PUSH_FAILED,
+	PUSH_RESYNC
+}
+
+/// <summary>
+/// Card zones; a wire value. The player's piles lie between OPPLAYER and BATTLEFIELD and each
+/// opponent pile is its player pile + 5 (GameScript.GetParentFromZone, ChangeCardZone). EXILE is
+/// below OPPLAYER so it is never shifted.
+/// </summary>
+public enum PLAYZONE
+{
+	INVALID,
+	EXILE,
+	OPPLAYER,
+	HAND,
+	DRAW,
+	DISCARD,
+	JUNK,
+	BATTLEFIELD,
+	HANDOP,
+	DRAWOP,
+	DISCARDOP,
+	JUNKOP,
+	PLAYER1UNIT,
+	PLAYER1BASE,
+	PLAYER2BASE,
+	PLAYER2UNIT
+}
+
+/// <summary>
+/// Visibility of a card sent with a zone change; a wire value.
+/// </summary>
+public enum WHO
+{
+	NONE,
+	KNOWN,
+	HIDDEN,
+	REVEALED
+}
+
+/// <summary>
+/// Card categories and types. The names must equal the words of the set files.
+/// </summary>
+public enum TYPE
+{
+	None,
+	Reaper,
+	Ally,
+	Construct,
+	Equipment,
+	Modifier,
+	Action,
+	Item,
+	Orb,
+	Pawn,
+	Battlefield,
+	Artifact,
+	Armor,
+	Bodypart,
+	Book,
+	Explosives,
+	Footwear,
+	Gloves,
+	Headgear,
+	Pendant,
+	Ring,
+	Rune,
+	Shield,
+	Tool,
+	Weapon
+}
+
+/// <summary>
+/// Rarity sprites are indexed by rarity - 1. LAST means no filter.
+/// </summary>
+public enum RARITY
+{
+	INVALID,
+	COMMON,
+	UNCOMMON,
+	RARE,
+	SPECIAL,
 	LAST
+}
+
+/// <summary>
+/// Index into TutorialScript.popups and the PlayerPrefs key "tutorial" + value. EQUIP and EQUIPNONE
+/// are also read as "tutorial12" and "tutorial13". MAX is the count.
+/// </summary>
+public enum TUTORIAL
+{
+	REGISTER,
+	REMIND,
+	PLAY,
+	ATTACK,
+	HARVEST,
+	WORSHIP,
+	POWER,
+	RESERVE,
+	PILE,
+	BREAK,
+	CHAT,
+	CONCEDE,
+	EQUIP,
+	EQUIPNONE,
+	EQUIPTWICE,
+	TRANSFORM,
+	MISSEDCHOICE,
+	NEGATIVE,
+	COLLECT,
+	ACTIONOPEN,
+	ACTIONUPGRADE,
+	ACTIONSEND,
+	ACTIONSELL,
+	ACTIONBUY,
+	ACTIONFIREPIT,
+	REWARDCARD,
+	REWARDPACK,
+	REWARDXP,
+	REWARDCHOICE,
+	MAX
+}
+
+/// <summary>
+/// Index into AudioControlScript.allSfxs; 0 and ENDSFX are not played.
+/// </summary>
+public enum SFX
+{
+	NONE,
+	CARDFLICK,
+	CARDWHOOSH,
+	CHAT,
+	CHATREV,
+	DESTROYED,
+	EXPLOSION,
+	FLARE,
+	GAMESTART,
+	HARVESTLARGE,
+	HARVESTMED,
+	HARVESTSMALL,
+	HITLARGE,
+	HITMED,
+	HITSMALL,
+	PAY,
+	REAPERTRANSFORM,
+	REWARD,
+	TAP,
+	TIMEOUT,
+	WORSHIP,
+	ENDSFX
+}
+
+/// <summary>
+/// Index into AudioControlScript.allSongs; NONE fades the music out.
+/// </summary>
+public enum SONG
+{
+	NONE,
+	INTRO,
+	WAITING,
+	AMBIENTGAME,
+	ENDGAME
+}
+
+/// <summary>
+/// Older names for the pile ranges, compared with PLAYZONE values (CardUIScript).
+/// </summary>
+public static class ZONE
+{
+	public const PLAYZONE PLAYER_HAND = PLAYZONE.HAND;
+	public const PLAYZONE PLAYER_DISCARD = PLAYZONE.JUNK;
+	public const PLAYZONE OPP_HAND = PLAYZONE.HANDOP;
+	public const PLAYZONE OPP_DISCARD = PLAYZONE.JUNKOP;
+}
+
+/// <summary>
+/// Values of the int ABILITYDATA.abilityFeedback (the "valid" field of SELECTACTION); the client
+/// itself sends 1 for actions it knows are playable (CardScript.PlayCard).
+/// </summary>
+public static class ABILITYFEEDBACK
+{
+	public const int FAIL = 0;
+	public const int SUCCESS = 1;
+	public const int CONFIRM = 2;
 }
  
 [System.Serializable]

@@ -1959,7 +1959,7 @@ public class GameScript : MonoBehaviour
         {
             if (stack.stackChildren.Count > uint.Parse(currentMsg.args))
             {
-                var tmp = stack.stackChildren[(int)uint.Parse(currentMsg.args)];
+                var tmp = stack.stackChildren[uint.Parse(currentMsg.args)];
                 SpawnFX(tmp.transform);
             }
 
@@ -5458,7 +5458,7 @@ public class GameScript : MonoBehaviour
         myFX.transform.SetParent(null);
     }
 
-    public ArrowScript ArrowFX(Vector3 pos, Vector3 endPos, bool locked, Color color, CardScript start, CardScript end)
+    public ArrowScript ArrowFX(Vector3 pos, Vector3 endPos, bool locked, Color color, CardScript start, CardScript end = null)
     {
         GameObject myArrow = Instantiate(arrowPrefab, gc.gameView.transform);
         ArrowScript zb = myArrow.GetComponent<ArrowScript>();

@@ -60,7 +60,7 @@ public class MultiCardUIScript : MonoBehaviour
     /// Returns false when the source card cannot be created; any earlier stack has already been
     /// destroyed by then.
     /// </summary>
-    public bool LoadCard(GameControllerScript gcs, MODULE mod, CardInfo ci, int level, List<string> u, List<string> s, List<string> b, bool showQty)
+    public bool LoadCard(GameControllerScript gcs, MODULE mod, CardInfo ci, int level, List<string> u = null, List<string> s = null, List<string> b = null, bool showQty = true)
     {
         //Flush Cards
         if (cards != null)

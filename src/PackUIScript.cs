@@ -37,7 +37,7 @@ public class PackUIScript : MonoBehaviour, IPointerClickHandler
     public Canvas canvasObject;
     public GraphicRaycaster raycaster;
 
-    public void LoadPackInfo(GameControllerScript gcs, uint id, int l, List<string> u, List<string> s, List<string> b)
+    public void LoadPackInfo(GameControllerScript gcs, uint id, int l, List<string> u = null, List<string> s = null, List<string> b = null)
     {
         gc = gcs;
         packSetId = id;

@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty; only named by a "using static" directive.
+/// </summary>
+public static class Cryptography
+{
+}

@@ -1,0 +1,22 @@
+// Stand-in for Unity (UnityEngine.SceneManagement): one scene in the build; loading another does nothing.
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    public struct Scene
+    {
+        public bool isLoaded { get; internal set; }
+    }
+
+    public static class SceneManager
+    {
+        public static int sceneCountInBuildSettings { get { return 1; } }
+        public static Scene GetSceneByBuildIndex(int buildIndex) { return new Scene { isLoaded = buildIndex == 0 }; }
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { }
+    }
+}
+
+// Imported by the scripts and never used: a namespace exists only when it holds a type.
+namespace UnityEngine.UIElements { internal static class EngineNamespaceMarker { } }
+namespace UnityEngine.SocialPlatforms { internal static class EngineNamespaceMarker { } }
+namespace UnityEngine.Animations { internal static class EngineNamespaceMarker { } }
