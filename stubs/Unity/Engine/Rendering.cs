@@ -1,5 +1,7 @@
 // Stand-in for Unity (rendering, camera, screen, audio, animation): plain holders that draw and play nothing.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -90,8 +92,19 @@ namespace UnityEngine
         public void Stop() { playing = false; }
     }
 
-    public class Animator : Behaviour
+    public class Animator : MonoBehaviour
     {
+        /// <summary>The events of the clip that plays each time the object is enabled: (seconds, method) pairs, sent with SendMessage.</summary>
+        public List<KeyValuePair<float, string>> clipEvents = new List<KeyValuePair<float, string>>();
+
+        void OnEnable() { foreach (var e in clipEvents) StartCoroutine(Fire(e.Key, e.Value)); }
+
+        IEnumerator Fire(float seconds, string method)
+        {
+            yield return new WaitForSeconds(seconds);
+            SendMessage(method);
+        }
+
         public void Play(string stateName, int layer, float normalizedTime) { }
         public void SetBool(string name, bool value) { }
     }

@@ -1,5 +1,6 @@
 // Stand-in for a loaded scene: serialized fields still null get what the scene would have held (a new engine object, the one script of a type, "", an empty list, a new [Serializable] object).
 using System;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -42,7 +43,8 @@ namespace UnityEngine
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
                 else if (ft.Assembly == engine && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)))
                 {
-                    if (depth > 1 || ft.IsAbstract) continue;
+                    if (ft.IsAbstract) ft = engine.GetTypes().FirstOrDefault(t => ft.IsAssignableFrom(t) && !t.IsAbstract);
+                    if (depth > 1 || ft == null) continue;
                     var child = new GameObject(f.Name);
                     child.tr.SetParent(owner.transform, false);
                     if (ft == typeof(GameObject)) value = child;

@@ -1,0 +1,116 @@
+// Stand-in for the game's servers (not the real service): the notification websocket /notifs/ (protocol.md §2.4).
+using System;
+using System.Collections.Generic;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+
+/// <summary>
+/// Accepts "PLAYERID &lt;playerID&gt; &lt;verify&gt; &lt;pubKey&gt; &lt;lastBlock&gt; &lt;platform&gt;", answers with the server
+/// status and a final block (so the client ends its sync), then keeps the socket per account for Push.
+/// </summary>
+public class Notifs
+{
+    readonly Accounts accounts;
+    readonly Dictionary<uint, NotifSocket> sockets = new Dictionary<uint, NotifSocket>();
+
+    public Notifs(Accounts accounts)
+    {
+        this.accounts = accounts;
+    }
+
+    public async Task Handle(HttpContext ctx)
+    {
+        if (!ctx.WebSockets.IsWebSocketRequest)
+        {
+            ctx.Response.StatusCode = 400;
+            return;
+        }
+        using WebSocket ws = await ctx.WebSockets.AcceptWebSocketAsync();
+        string hello = await Receive(ws);
+        string[] p = (hello ?? "").Split(' ');
+        Account a = null;
+        if (p.Length >= 5 && p[0] == "PLAYERID" && uint.TryParse(p[1], out uint id)) { a = accounts.ById(id); }
+        if (a == null || a.Verify != p[2])
+        {
+            Console.WriteLine("Notif: refused " + hello);
+            try { await ws.CloseOutputAsync(WebSocketCloseStatus.PolicyViolation, "bad PLAYERID", CancellationToken.None); }
+            catch (Exception) { }
+            return;
+        }
+        uint.TryParse(p[4], out uint lastBlock);
+
+        var client = new NotifSocket(ws);
+        lock (sockets) { sockets[a.Id] = client; }
+        await client.Send((int)PUSHTYPE.PUSH_SERVERSTATUS + " 0 up");
+        // nothing new on the chain yet: one empty final block at the height the client already has
+        await client.Send((int)PUSHTYPE.PUSH_BLOCK + " 1 1\n" + Chain.BlockText(Chain.EmptyBlock(lastBlock), new List<string>()));
+
+        // later frames (SUBSCRIBE <itemId> <level>) are read and ignored until the client closes
+        while (await Receive(ws) != null) { }
+        lock (sockets)
+        {
+            if (sockets.TryGetValue(a.Id, out NotifSocket c) && c == client) { sockets.Remove(a.Id); }
+        }
+    }
+
+    /// <summary>Sends one frame to the account's notification socket; false when it has none open.</summary>
+    public bool Push(uint accountId, string frame)
+    {
+        NotifSocket c;
+        lock (sockets) { sockets.TryGetValue(accountId, out c); }
+        if (c == null) { return false; }
+        c.Send(frame).GetAwaiter().GetResult();
+        return true;
+    }
+
+    /// <summary>One whole text or binary message as UTF-8, or null when the socket closes or fails.</summary>
+    static async Task<string> Receive(WebSocket ws)
+    {
+        var buffer = new byte[4096];
+        var data = new List<byte>();
+        try
+        {
+            while (true)
+            {
+                WebSocketReceiveResult r = await ws.ReceiveAsync(buffer, CancellationToken.None);
+                if (r.MessageType == WebSocketMessageType.Close)
+                {
+                    await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                    return null;
+                }
+                data.AddRange(new ArraySegment<byte>(buffer, 0, r.Count));
+                if (r.EndOfMessage) { return Encoding.UTF8.GetString(data.ToArray()); }
+            }
+        }
+        catch (Exception) { return null; }
+    }
+}
+
+/// <summary>A socket with one send at a time.</summary>
+public class NotifSocket
+{
+    readonly WebSocket ws;
+    readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
+
+    public NotifSocket(WebSocket ws)
+    {
+        this.ws = ws;
+    }
+
+    public async Task Send(string frame)
+    {
+        await sending.WaitAsync();
+        try
+        {
+            if (ws.State == WebSocketState.Open)
+            {
+                await ws.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+        }
+        catch (Exception) { }
+        finally { sending.Release(); }
+    }
+}

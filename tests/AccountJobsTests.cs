@@ -1,0 +1,79 @@
+using Xunit;
+
+[Collection("server")]
+public class AccountJobsTests
+{
+    readonly ServerFixture fixture;
+    public AccountJobsTests(ServerFixture fixture) { this.fixture = fixture; }
+
+    static string Line(string screen, string path) =>
+        screen.Split('\n').FirstOrDefault(l => l.StartsWith(path + ": "))?.Substring(path.Length + 2);
+
+    [Fact]
+    public void StartLoadsTheDataAndShowsTheAccountForm()
+    {
+        string screen = new Client().Run("show");
+        Assert.Equal("v.1", Line(screen, "Canvas/Splash/splashVersionText"));
+        Assert.DoesNotContain("Canvas/Lobby", screen);
+        Assert.Null(Line(screen, "Canvas/Splash/splashText"));    // the loading texts ran through to the form
+    }
+
+    [Fact]
+    public void GuestIsRegisteredWithAKeyAndLogsBackIn()
+    {
+        var client = new Client();
+        string lobby = client.PlayAsGuest();
+        string name = Line(lobby, "Canvas/Lobby/accountNameText");
+        string key = Line(lobby, "Canvas/Lobby/accountPublicKeyText");
+        Assert.StartsWith("Guest", name);
+        Assert.Equal(key, RCrypto.Encode(RCrypto.Decode(key)));
+        Assert.Equal(key, fixture.Server.Accounts.ByGuestName(name).EncPubKey);
+
+        string again = client.Run("click GameControllerScript.Logout", "wait 4", "click AccountScript.PlayAsGuest", "wait 8", "show");
+        Assert.Equal(name, Line(again, "Canvas/Lobby/accountNameText"));
+        Assert.Equal(key, Line(again, "Canvas/Lobby/accountPublicKeyText"));
+    }
+
+    [Fact]
+    public void EmailLoginAsksForTheCodeAndChecksIt()
+    {
+        var client = new Client();
+        string bad = client.Run("click AccountScript.ShowEmailForm", "type AccountScript.emailField not-an-address", "click AccountScript.ClickLogin", "wait 1", "show");
+        Assert.Equal("Invalid Email...", Line(bad, "Canvas/Splash/splashText"));
+
+        string email = "player" + Guid.NewGuid().ToString("N")[..6] + "@mail.example";
+        string screen = client.Run("click AccountScript.ShowEmailForm", "type AccountScript.emailField " + email, "click AccountScript.ClickLogin", "wait 3", "show",
+            "type AccountScript.verifyField 1", "click AccountScript.ClickVerify", "wait 3", "show");
+        Assert.Contains("An email was sent to <color=#0091FF>" + email, Line(screen, "Canvas/Account/verifyForm/verifyDescription"));
+        Assert.Contains("Canvas/Splash/splashText: Validation failed...", screen);
+        Assert.DoesNotContain("Canvas/Lobby", screen);
+    }
+
+    [Fact]
+    public void EmailCodeSignsInAndTheSessionResumesAtTheNextStart()
+    {
+        var client = new Client();
+        string email = "player" + Guid.NewGuid().ToString("N")[..6] + "@mail.example";
+        string lobby = client.Run(new[] { "click AccountScript.ShowEmailForm", "type AccountScript.emailField " + email, "click AccountScript.ClickLogin" },
+            () => fixture.Server.Accounts.ByEmail(email)?.LoginCode is string code && code != ""
+                ? new[] { "type AccountScript.verifyField " + code, "click AccountScript.ClickVerify", "wait 8", "show" } : null);
+        string name = email.Split('@')[0];
+        Assert.Equal(name, Line(lobby, "Canvas/Lobby/accountNameText"));
+        Assert.Equal(email, client.Pref("email"));
+
+        string resumed = client.Run("wait 4", "show");    // no typing: the stored session signs in
+        Assert.Equal(name, Line(resumed, "Canvas/Lobby/accountNameText"));
+    }
+
+    [Fact]
+    public void LogoutReturnsToTheAccountFormAndQuitSavesTheCheckpoint()
+    {
+        var client = new Client();
+        string key = Line(client.PlayAsGuest(), "Canvas/Lobby/accountPublicKeyText");
+        Assert.True(File.Exists(Path.Combine(client.DataDir, "checkpoint" + key + ".dat")));
+
+        string screen = client.Run("click GameControllerScript.Logout", "wait 4", "show");
+        Assert.DoesNotContain("Canvas/Lobby", screen);
+        Assert.Equal("", client.Pref("sessionId"));
+    }
+}
