@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 /// One process serves both ports: the web calls of protocol.md §2.1-2.3 and /notifs/ (§2.4).
 /// Accounts and sessions are kept in memory; replies are plain text in the format the client parses.
 /// </summary>
-public class StandInServer
+public partial class StandInServer
 {
     public readonly string DataDir;
     public readonly Accounts Accounts = new Accounts();
@@ -66,10 +66,26 @@ public class StandInServer
             ["REFRESHLOBBY2"] = RefreshLobby,
             ["SAVELASTTX"] = SaveLastTx,
         };
+        AddLobbyCommands();
+        AddChainCommands();
+        AddDeckCommands();
+        AddGameCommands();
     }
+
+    // Each part of the stand-in (lobby, chain, decks, game) adds its commands and endpoints in a file of its own.
+    partial void AddLobbyCommands();
+    partial void AddChainCommands();
+    partial void AddDeckCommands();
+    partial void AddGameCommands();
+    partial void MapLobby(WebApplication app);
+    partial void MapChain(WebApplication app);
+    partial void MapGame(WebApplication app);
 
     void Map(WebApplication app)
     {
+        MapLobby(app);
+        MapChain(app);
+        MapGame(app);
         app.MapGet("/app/reapersVersion.txt", () => Text(File.ReadAllText(Path.Combine(DataDir, "version.txt")).Trim()));
         app.MapGet("/app/sets/{file}", (string file) =>
         {
