@@ -8,8 +8,18 @@ using Xunit;
 /// <summary>The stand-in server, in this process, for every test that runs the program.</summary>
 public sealed class ServerFixture : IDisposable
 {
-    public const string Address = "127.0.0.1:18080";
-    public readonly WebApplication App = StandInServer.Start(StandInServer.DefaultDataDir, 18080, 4999);
+    public static readonly int Port = FreePort();
+    public static string Address => "127.0.0.1:" + Port;
+    public readonly WebApplication App = StandInServer.Start(StandInServer.DefaultDataDir, Port);
+
+    static int FreePort()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
     public StandInServer Server => App.Services.GetRequiredService<StandInServer>();
     public void Dispose() { App.StopAsync().Wait(); }
 }

@@ -10,7 +10,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 /// <summary>
-/// One process serves both ports: the web calls of protocol.md §2.1-2.3 and /notifs/ (§2.4).
+/// One process, one port, serves the web calls of protocol.md §2.1-2.3 and /notifs/ (§2.4).
 /// Accounts and sessions are kept in memory; replies are plain text in the format the client parses.
 /// </summary>
 public partial class StandInServer
@@ -26,18 +26,21 @@ public partial class StandInServer
     public static string DefaultDataDir => Path.Combine(AppContext.BaseDirectory, "data");
 
     /// <summary>
-    /// Runs until killed. Ports: web 8080, notifications 4999. The data folder is the first argument, else DefaultDataDir.
+    /// Runs until killed, on the port of the setting CARDGAME_STANDIN (host:port, default 8080) for the web calls,
+    /// the notification socket and the game servers alike. The data folder is the first argument, else DefaultDataDir.
     /// </summary>
     public static void Main(string[] args)
     {
         string dataDir = args.Length > 0 ? args[0] : DefaultDataDir;
-        WebApplication app = Start(dataDir, 8080, 4999);
-        Console.WriteLine("Stand-in server: web http://127.0.0.1:8080/app/, notifications ws://127.0.0.1:4999/notifs/, data " + dataDir);
+        string setting = Environment.GetEnvironmentVariable("CARDGAME_STANDIN") ?? "127.0.0.1:8080";
+        int port = int.Parse(setting.Substring(setting.LastIndexOf(':') + 1));
+        WebApplication app = Start(dataDir, port);
+        Console.WriteLine("Stand-in server: http://127.0.0.1:" + port + "/app/, ws://127.0.0.1:" + port + "/notifs/, data " + dataDir);
         app.WaitForShutdown();
     }
 
-    /// <summary>Starts the server on 127.0.0.1 (web and notification ports) and returns the running app.</summary>
-    public static WebApplication Start(string dataDir, int webPort, int notifPort)
+    /// <summary>Starts the server on 127.0.0.1 at that port and returns the running app.</summary>
+    public static WebApplication Start(string dataDir, int port)
     {
         var builder = WebApplication.CreateBuilder();
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
@@ -45,8 +48,7 @@ public partial class StandInServer
         builder.Services.AddSingleton(server);
 
         WebApplication app = builder.Build();
-        app.Urls.Add("http://127.0.0.1:" + webPort);
-        app.Urls.Add("http://127.0.0.1:" + notifPort);
+        app.Urls.Add("http://127.0.0.1:" + port);
         app.UseWebSockets();
         server.Map(app);
         app.StartAsync().GetAwaiter().GetResult();

@@ -8,8 +8,8 @@ namespace UnityEngine.Networking
         public const string Setting = "CARDGAME_STANDIN";
 
         /// <summary>
-        /// With CARDGAME_STANDIN=host:port set, a URL whose host ends in ".example" gets plain http/ws, that host,
-        /// and its own port when it names one, else the setting's port. Other URLs, or no setting, are kept.
+        /// With CARDGAME_STANDIN=host:port set, a URL whose host ends in ".example" (web, notifications, game servers,
+        /// whatever port it names) gets plain http/ws and that host and port. Other URLs, or no setting, are kept.
         /// </summary>
         public static string Rewrite(string url)
         {
@@ -28,15 +28,6 @@ namespace UnityEngine.Networking
             {
                 host = setting.Substring(0, colon);
                 port = int.Parse(setting.Substring(colon + 1));
-            }
-
-            // Does the URL name a port? Look at the authority as written (Uri hides default ports).
-            int start = url.IndexOf("://", StringComparison.Ordinal) + 3;
-            int end = url.IndexOfAny(new[] { '/', '?', '#' }, start);
-            string authority = end < 0 ? url.Substring(start) : url.Substring(start, end - start);
-            if (authority.Contains(":"))
-            {
-                port = uri.Port;
             }
 
             string scheme = uri.Scheme == "https" ? "http" : uri.Scheme == "wss" ? "ws" : uri.Scheme;
