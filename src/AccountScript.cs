@@ -566,12 +566,12 @@ public class AccountScript : MonoBehaviour
           string[] splitResult = gc.keyScreen.GenerateKeyPairNow().Split(' ');
           string privateKeyBase32 = splitResult[0];
           string publicKeyBase32 = splitResult[1];
+          gc.playerID = UInt32.Parse( parsed[1] );
           PlayerPrefs.SetString( "PublicKey" + gc.playerID.ToString(), publicKeyBase32 );
           PlayerPrefs.SetString( "PrivateKey" + publicKeyBase32, privateKeyBase32 );
           PlayerPrefs.Save();
 
           gc.playerEmail = "";
-          gc.playerID = UInt32.Parse( parsed[1] );
           gc.playerName = parsed[2];
           gc.checkpoint.playerPrivateKey = privateKeyBase32;
           gc.checkpoint.playerPublicKey = RCrypto.Decode( publicKeyBase32 );

@@ -288,6 +288,7 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
     public void UpdateCardText()
     {
         if (game == null) return;
+        Debug.Log("DEBUGUCT act " + gameObject.activeSelf + "/" + gameObject.activeInHierarchy + " nameobj " + cardName.gameObject.activeSelf + " parent " + (transform.parent == null ? "null" : transform.parent.name + "/" + transform.parent.gameObject.activeInHierarchy) + " " + state.deckCardID + " owner " + state.currentOwner + " me " + game.gc.playerID + " rev " + state.revealed + " known " + state.known + " name " + info.name);
 
         //Do not display hidden cards not played by player
         if (state.currentOwner != game.gc.playerID && !state.revealed && !state.known)

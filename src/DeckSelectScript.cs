@@ -411,7 +411,7 @@ public class DeckSelectScript : MonoBehaviour
 		List<uint> ids = new List<uint>(importDeclist[0].ids);
 		for (int i=0;i<ids.Count;i+=1)
 		{
-			if (gc.LoadCardID(ids[i]) == null)
+			if (gc.LoadCardID(ids[i]).setCardID == 0)
 			{
 				Debug.Log("Not a valid cardID " + ids[i].ToString());
 				importButton.interactable = false;

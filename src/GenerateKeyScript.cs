@@ -353,7 +353,6 @@ public class GenerateKeyScript : MonoBehaviour
             Debug.Log("Local key saved UNENCRYPTED!!!");
             gc.libraryIsSecure = false;
             gc.libraryKeyExists = true;
-            gc.unlockScreen.GetComponent<UnlockScreenScript>().TryUnlock("");
         }
 
         // The public key is stored per player ID, and the private key is stored under a name built
@@ -364,6 +363,7 @@ public class GenerateKeyScript : MonoBehaviour
 
         gc.checkpoint.playerPrivateKey = privateInputField.text;
         gc.checkpoint.playerPublicKey = RCrypto.Decode(publicInputField.text);
+        if (passwordInputField.text == "") gc.unlockScreen.GetComponent<UnlockScreenScript>().TryUnlock("");
 
         gc.lobbyScreen.GetComponent<LobbyScript>().accountPublicKeyText.text = publicInputField.text;
 

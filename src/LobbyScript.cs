@@ -1088,7 +1088,7 @@ public class LobbyScript : MonoBehaviour
         var log = "";
         // This builds the Windows location of Unity's player log: LocalLow, next to AppData, then
         // company and product name.
-        var logPath = CombinePaths(Environment.GetEnvironmentVariable("AppData"), "..", "LocalLow", Application.companyName, Application.productName, "Player.log");
+        var logPath = CombinePaths(Environment.GetEnvironmentVariable("AppData") ?? "", "..", "LocalLow", Application.companyName, Application.productName, "Player.log");
         if (System.IO.File.Exists(logPath))
         {
             // FileShare.ReadWrite lets the file be opened while the running player still holds the

@@ -52,7 +52,11 @@ public static class Program
             gc.unlockScreen = Screen<UnlockScreenScript>("Unlock").gameObject;
             Screen<UnlockScript>("Lock");
             gc.playScreen = Screen<PlayGameScript>("Play").gameObject;
-            Sized(Screen<FormatOptionScript>("FormatOptions"), "formatOptionGroups", (int)GAMEFORMAT.WATCH);
+            Sized(Screen<FormatOptionScript>("FormatOptions", gc.playScreen.transform), "formatOptionGroups", (int)GAMEFORMAT.WATCH);
+            DeckScript selectedDeck = Screen<DeckScript>("selectedDeck", gc.playScreen.transform);    // the chosen deck shows as a deck row
+            selectedDeck.gameObject.AddComponent<UnityEngine.UI.Image>();
+            gc.playScreen.GetComponent<PlayGameScript>().selectedDeckScript = selectedDeck;
+            gc.playScreen.GetComponent<PlayGameScript>().selectedDeck = selectedDeck.gameObject;
             gc.waitScreen = Screen<WaitRoomScript>("WaitRoom").gameObject;
             gc.deckSelectScreen = Screen<DeckSelectScript>("DeckSelect").gameObject;
             gc.deckBuilderScreen = Screen<DeckBuilderScript>("DeckBuilder").gameObject;
@@ -65,11 +69,10 @@ public static class Program
             gc.depositScreen = Screen<DepositGoldScript>("Deposit").gameObject;
             gc.withdrawScreen = Screen<WithdrawGoldScript>("Withdraw").gameObject;
             gc.sendScreen = Screen<SendGoldScript>("SendGold").gameObject;
-            Screen<NewCardsScript>("NewCards", lobby);
             RewardChoiceScript rewardChoice = Screen<RewardChoiceScript>("RewardChoice", lobby);
             Screen<BankScript>("Bank", lobby);
             Screen<BlockchainInfoScript>("BlockchainInfo", lobby);
-            Screen<EventScript>("Event", lobby);
+            EventScript lobbyEvent = Screen<EventScript>("Event", lobby);
             Screen<InsecureScript>("Insecure", lobby);
             Screen<UpgradeAccountScript>("UpgradeAccount", lobby);
             Screen<UpdateAccountScript>("UpdateAccount", lobby);
@@ -82,6 +85,7 @@ public static class Program
             lobby.rewardCardScript = Screen<CardUIScript>("RewardCard", lobby);
             lobby.rewardPackScript = Screen<PackUIScript>("RewardPack", lobby);
             lobby.debugPackScript = Screen<PackUIScript>("DebugPack", lobby);
+            lobby.debugPackScript.ownTokenGroup = TokenGroup(lobby.debugPackScript);
 
             // The game view: one GameScript, two players with a reserve each
             GameScript game = Screen<GameScript>("Game");
@@ -108,20 +112,29 @@ public static class Program
             }
 
             // Prefabs that the scripts instantiate, each carrying the scripts fetched from its copies
-            Prefab(checkpoint, "rewardNotifPrefab", typeof(NotifScript));
+            Sized(Prefab(checkpoint, "rewardNotifPrefab", typeof(NotifScript)).GetComponent<NotifScript>(), "sprites", 4);    // card, pack and token icons
             Prefab(lobby, "newsItemPrefab", typeof(NewsItemScript));
             Prefab(gc.playScreen.GetComponent<PlayGameScript>(), "playerTagPrefab", typeof(PlayerTagScript), typeof(UnityEngine.UI.Button));
-            Prefab(gc.deckSelectScreen.GetComponent<DeckSelectScript>(), "deckPrefab", typeof(DeckScript));
+            DeckSelectScript deckSelect = gc.deckSelectScreen.GetComponent<DeckSelectScript>();
+            DeckScript deckRow = Prefab(deckSelect, "deckPrefab", typeof(DeckScript), typeof(UnityEngine.UI.Image)).GetComponent<DeckScript>();
             DeckBuilderScript builder = gc.deckBuilderScreen.GetComponent<DeckBuilderScript>();
-            Prefab(builder, "listCardPrefab", typeof(MultiCardUIScript), typeof(FixScrollRect));
-            Prefab(builder, "deckCardPrefab", typeof(DeckCardItemScript), typeof(FixScrollRect));
-            Prefab(collection, "listCardPrefab", typeof(MultiCardUIScript), typeof(FixScrollRect));
-            Prefab(collection, "listPackPrefab", typeof(PackUIScript), typeof(FixScrollRect));
-            Prefab(collection, "buySellPrefab");
+            CardStackParts(Prefab(builder, "listCardPrefab", typeof(MultiCardUIScript), typeof(FixScrollRect)).GetComponent<MultiCardUIScript>());
+            DeckCardItemScript deckItem = Prefab(builder, "deckCardPrefab", typeof(DeckCardItemScript), typeof(FixScrollRect)).GetComponent<DeckCardItemScript>();
+            builder.hoverPopup = new GameObject("hoverPopup");
+            builder.hoverPopup.transform.SetParent(builder.transform);
+            builder.hoverCard = Screen<MultiCardUIScript>("hoverCard", builder.hoverPopup.transform);
+            CardStackParts(builder.hoverCard);
+            game.largeCard.helpView = help;    // with a second card stack in the scene, the help card goes to its own
+            help.mcui = game.largeCard;
+            CardStackParts(Prefab(collection, "listCardPrefab", typeof(MultiCardUIScript), typeof(FixScrollRect)).GetComponent<MultiCardUIScript>());
+            PackUIScript packTile = Prefab(collection, "listPackPrefab", typeof(PackUIScript), typeof(FixScrollRect)).GetComponent<PackUIScript>();
+            packTile.ownTokenGroup = TokenGroup(packTile);
+            new GameObject("buying").transform.SetParent(Prefab(collection, "buySellPrefab").transform);    // child 0 marks a listed item, child 1 a bid
             Prefab(action, "marketTagPrefab", typeof(MarketTagScript));
             Prefab(action, "fireballFXPrefab").transform.GetChild(0).gameObject.AddComponent<FireballScript>();
-            Prefab(rewardChoice, "cardPrefab", typeof(MultiCardUIScript), typeof(FixScrollRect));
-            Prefab(rewardChoice, "packPrefab", typeof(PackUIScript), typeof(FixScrollRect));
+            CardStackParts(Prefab(rewardChoice, "cardPrefab", typeof(MultiCardUIScript), typeof(FixScrollRect)).GetComponent<MultiCardUIScript>());
+            PackUIScript choicePack = Prefab(rewardChoice, "packPrefab", typeof(PackUIScript), typeof(FixScrollRect)).GetComponent<PackUIScript>();
+            choicePack.ownTokenGroup = TokenGroup(choicePack);
             Prefab(rewardChoice, "xpPrefab").transform.GetChild(0).gameObject.AddComponent<UnityEngine.UI.Text>();
             Prefab(rewardChoice, "fireballFXPrefab").transform.GetChild(0).gameObject.AddComponent<FireballScript>();
             Prefab(game.largeCard, "cardUIPrefab", typeof(CardUIScript), typeof(FixScrollRect));
@@ -145,6 +158,16 @@ public static class Program
             Prefab(game.opponentScript.reserve, "tmpCostPrefab", typeof(TextMeshProUGUI), typeof(EventTrigger));
             Prefab(help, "keywordPrefab", typeof(TextMeshProUGUI));
 
+            // Collection, action popup and token screens: the item shown in the action popup and the buy screen, one option
+            // panel per ACTION (none for BUYPACK), the reward tiles of the lobby and the ten card slots of the new-cards popup
+            action.card = Screen<MultiCardUIScript>("card", action).gameObject;
+            CardStackParts(action.card.GetComponent<MultiCardUIScript>());
+            foreach (PackUIScript tile in new[] { Screen<PackUIScript>("pack", action), lobby.rewardPackScript, gc.packScreen.GetComponent<BuyPackScript>().packScript = Screen<PackUIScript>("pack", gc.packScreen.transform) })
+                tile.ownTokenGroup = TokenGroup(tile);
+            action.pack = action.GetComponentsInChildren<PackUIScript>(true)[0].gameObject;
+            for (int i = (int)ACTION.OPENPACK; i < (int)ACTION.LAST; i++) action.allAction[i].AddComponent<ActionOptionTextScript>().action = (ACTION)i;
+            Sized(gc.newCardsPopUp = Screen<NewCardsScript>("NewCards", lobby), "rewardOpenCardsScript", 10);
+
             // Objects that carry more than the fields' own types, and where they sit
             EngineLoop.FillScene();
             foreach (string part in new[] { "splashText", "splashVersionText", "splashLoading", "splashLoadingIcon" })
@@ -156,10 +179,131 @@ public static class Program
             Part(gc, "noPrivKeyNotif", typeof(TextMeshProUGUI));
             Part(keys, "enthropyButton", typeof(UnityEngine.UI.Image));
             Part(lobby, "rewardXp", null, typeof(UnityEngine.UI.Text));
+            // Lobby: the player's event score sits in the event notice; the volume sliders call their handlers
+            gc.eventNotif.transform.SetParent(lobby.transform);
+            lobbyEvent.transform.SetParent(gc.eventNotif.transform);
+            lobbyEvent.playerScore = true;
+            lobby.musicVolumeSlider.onValueChanged.AddListener(_ => lobby.SetMusicVolume());
+            lobby.sfxVolumeSlider.onValueChanged.AddListener(_ => lobby.SetSfxVolume());
             Part(action, "infoText", null, typeof(UnityEngine.UI.Text));
             Part(collection, "cardListParent", typeof(UnityEngine.UI.GridLayoutGroup));
             Part(builder, "cardListParent", typeof(UnityEngine.UI.GridLayoutGroup));
             Part(builder, "deckListView", typeof(UnityEngine.UI.ScrollRect));
+            // Deck select and deck builder: the play screen's deck buttons open the deck list; the row markers; what the buttons and fields call
+            PlayGameScript play = gc.playScreen.GetComponent<PlayGameScript>();
+            foreach (GameObject b in new[] { play.selectDeck, play.selectedDeck })
+                b.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { gc.playScreen.SetActive(false); gc.deckSelectScreen.SetActive(true); deckSelect.Init(); });
+            GameObject newDeck = new GameObject("newDeckButton");    // the first row of the deck list, which a refresh keeps
+            newDeck.transform.SetParent(deckSelect.playerDeckView.transform);
+            newDeck.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(deckSelect.CreateNewDeck);
+            deckRow.invalid.AddComponent<UnityEngine.UI.Text>().text = "Invalid";
+            deckRow.shared.AddComponent<UnityEngine.UI.Text>().text = "Shared";
+            deckRow.modifyButton.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(deckRow.OnDeckDoubleClick);
+            deckSelect.importInput.transform.SetParent(deckSelect.importScreen.transform);
+            deckSelect.importButton.transform.SetParent(deckSelect.importScreen.transform);
+            deckSelect.confirmButton.onClick.AddListener(deckSelect.SelectDeck);
+            deckSelect.importButton.onClick.AddListener(deckSelect.ImportDeckConfirm);
+            deckSelect.importInput.onValueChanged.AddListener(_ => deckSelect.ImportDeckChange());
+            deckItem.cardCounterButton.gameObject.AddComponent<FixScrollRect>();
+            deckItem.cardNameButton.gameObject.AddComponent<FixScrollRect>();
+            builder.libraryFilter.AddOptions(new List<string> { "Possible", "Owned", "All Cards" });
+            builder.levelFilter.AddOptions(new List<string> { "No Upgrade", "Upgrade 1", "Upgrade 2", "Upgrade 3", "Any Upgrade" });
+            builder.cardFilter.AddOptions(new List<string> { "Any Category", "Orbs / Reapers", "Allies", "Constructs", "Equipments", "Modifiers", "Actions", "Items" });
+            builder.colorFilter.AddOptions(new List<string> { "Any Color", "Gold Only", "Contains Blue", "Contains Yellow", "Contains Black", "Contains Red", "Contains Purple", "Contains X" });
+            builder.rarityFilter.AddOptions(new List<string> { "Any Rarity", "Common", "Uncommon", "Rare", "Special" });
+            builder.setsFilter.AddOptions(new List<string> { "All sets" });
+            foreach (UnityEngine.UI.Dropdown filter in new[] { builder.libraryFilter, builder.levelFilter, builder.cardFilter, builder.colorFilter, builder.rarityFilter, builder.setsFilter })
+                filter.onValueChanged.AddListener(_ => builder.FilterDropDownChanged());
+            builder.untestedOnly.onValueChanged.AddListener(_ => builder.FilterDropDownChanged());
+            builder.searchFilter.onValueChanged.AddListener(_ => builder.SearchFilterChanged());
+            builder.scaleSlider.onValueChanged.AddListener(_ => builder.SaveListSize());
+            // Play screen and wait room: the lobby's Play button opens the play screen over the lobby; what the buttons call
+            lobby.playButton.onClick.AddListener(() => { gc.playScreen.SetActive(true); play.Init(); });
+            play.startGame.onClick.AddListener(play.StartGame);
+            play.formatOptions.formatDropdown.AddOptions(new List<string> { "Select a format...", "Standard", "Friendly", "Bot", "Replay", "Watch" });
+            play.formatOptions.formatDropdown.onValueChanged.AddListener(_ => play.formatOptions.OnFormatChange());
+            play.formatOptions.replayDropdown.onValueChanged.AddListener(_ => play.formatOptions.ChangeReplay());
+            play.mirrorDeckToggle.onValueChanged.AddListener(_ => play.SaveBotMirror());
+            WaitRoomScript waitRoom = gc.waitScreen.GetComponent<WaitRoomScript>();
+            waitRoom.cancelGame.onClick.AddListener(waitRoom.OnCancelEvent);
+            // Collection: the buy-pack tile kept as the grid's first child, the filters by their labels, the action popup
+            collection.actionPopup = action.gameObject;
+            game.pilePopUp.SetActive(false);    // the game's popups start hidden: a card click checks them first
+            game.choicePopUp.SetActive(false);
+            collection.buyPackButton.transform.SetParent(collection.cardListParent.transform);
+            collection.buyPackButton.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(collection.BuyPackButton);
+            collection.marketFilter.AddOptions(new List<string> { "My Packs & Cards", "My Packs", "My Cards", "My Store", "My Bids" });
+            collection.levelFilter.AddOptions(new List<string> { "Any Upgrade", "No Upgrade", "Upgrade 1", "Upgrade 2", "Upgrade 3" });
+            collection.cardFilter.AddOptions(new List<string> { "Any Category", "Orbs / Reapers", "Allies", "Constructs", "Equipments", "Modifiers", "Actions", "Items" });
+            collection.colorFilter.AddOptions(new List<string> { "Any Color", "Gold Only", "Contains Blue", "Contains Yellow", "Contains Black", "Contains Red", "Contains Purple", "Contains X" });
+            collection.rarityFilter.AddOptions(new List<string> { "Any Rarity", "Common", "Uncommon", "Rare", "Special" });
+            collection.setsFilter.AddOptions(new List<string> { "All sets" });    // Init lists the sets after its first rebuild
+            foreach (UnityEngine.UI.Dropdown d in new[] { collection.marketFilter, collection.levelFilter, collection.cardFilter, collection.colorFilter, collection.rarityFilter, collection.setsFilter })
+                d.onValueChanged.AddListener(_ => collection.FilterDropDownChanged());
+            collection.searchFilter.onValueChanged.AddListener(_ => collection.SearchFilterChanged());
+            collection.allToggle.onValueChanged.AddListener(_ => collection.ToggleAll());
+            collection.scaleSlider.onValueChanged.AddListener(_ => collection.SaveListSize());
+            collection.prevButton.onClick.AddListener(() => collection.OffsetResults(-1));
+            collection.nextButton.onClick.AddListener(() => collection.OffsetResults(1));
+            // Action popup: each action button opens its option panel (BUYPACK the buy screen); a panel's buttons count and
+            // confirm (CANCEL's confirm is ActionScript.ConfirmCancel); the bid input shows the total with fees
+            action.buttons[(int)ACTION.BUYPACK].onClick.AddListener(collection.BuyPackButton);
+            string[] labels = { "Buy", "Open", "Upgrade", "Send", "Burn", "Sell", "Bid" };
+            for (int i = 0; i < labels.Length; i++) action.buttons[i].gameObject.AddComponent<UnityEngine.UI.Text>().text = labels[i];
+            action.cancelButtonText.transform.SetParent(action.buttons[(int)ACTION.CANCEL].transform);
+            for (int i = (int)ACTION.OPENPACK; i < (int)ACTION.LAST; i++)
+            {
+                GameObject panel = action.allAction[i];
+                ActionOptionTextScript option = panel.GetComponent<ActionOptionTextScript>();
+                action.buttons[i].onClick.AddListener(() => { foreach (GameObject p in action.allAction) p.SetActive(p == panel); option.Init(); });
+                option.confirmButton.onClick.AddListener(option.action == ACTION.CANCEL ? action.ConfirmCancel : option.Confirm);
+                option.lessButton.onClick.AddListener(() => option.AddPack(-1));
+                option.moreButton.onClick.AddListener(() => option.AddPack(1));
+                panel.SetActive(false);
+            }
+            action.buyFeeText.transform.SetParent(action.allAction[(int)ACTION.DEMAND].transform);
+            action.allAction[(int)ACTION.DEMAND].GetComponent<ActionOptionTextScript>().input.onValueChanged.AddListener(_ => action.ChangeBuyInput());
+            // Lobby rewards: the popup holds the claimed reward; the bank's buttons open the token screens
+            foreach (GameObject r in new[] { lobby.rewardXp, lobby.rewardPack = lobby.rewardPackScript.gameObject, lobby.rewardCard = lobby.rewardCardScript.gameObject, lobby.rewardChoice = rewardChoice.gameObject })
+                r.transform.SetParent(lobby.rewardPopUp.transform);
+            rewardChoice.confirmButton.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(rewardChoice.OnConfirm);
+            lobby.rewardPopUp.SetActive(false);
+            gc.cardsScreen.SetActive(false);
+            foreach (GameObject popup in new[] { lobby.rewardPopUp, gc.depositScreen, gc.withdrawScreen, gc.sendScreen, gc.packScreen })
+                popup.AddComponent<SimpleCloseScript>().blockingObjects = new List<GameObject>();    // Escape closes it
+            foreach ((string label, GameObject screen) in new[] { ("Deposit", gc.depositScreen), ("Withdraw", gc.withdrawScreen), ("Send", gc.sendScreen) })
+            {
+                GameObject b = new GameObject(label + "Button");
+                b.transform.SetParent(lobby.GetComponentInChildren<BankScript>().transform);
+                b.AddComponent<UnityEngine.UI.Text>().text = label;
+                b.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() => screen.SetActive(true));
+            }
+            BuyPackScript buyPack = gc.packScreen.GetComponent<BuyPackScript>();
+            buyPack.buyButton.onClick.AddListener(buyPack.BuyPack);
+            buyPack.lessButton.onClick.AddListener(() => buyPack.AddPack(-1));
+            buyPack.moreButton.onClick.AddListener(() => buyPack.AddPack(1));
+            SendGoldScript send = gc.sendScreen.GetComponent<SendGoldScript>();
+            send.continueButton.onClick.AddListener(send.OnClick);
+            send.amountInput.onValueChanged.AddListener(_ => send.OnValueChange());
+            send.targetInput.onValueChanged.AddListener(_ => send.OnValueChange());
+            DepositGoldScript deposit = gc.depositScreen.GetComponent<DepositGoldScript>();
+            deposit.buyButton.onClick.AddListener(deposit.OnClick);
+            WithdrawGoldScript withdraw = gc.withdrawScreen.GetComponent<WithdrawGoldScript>();
+            withdraw.wireButton.onClick.AddListener(withdraw.OnClick);
+            withdraw.amountInput.placeholder = new GameObject("placeholder").AddComponent<UnityEngine.UI.Text>();
+            withdraw.amountInput.placeholder.transform.SetParent(withdraw.amountInput.transform);
+            // The game view: each player's piles sit under its PlayerAppScript, with a zone collider (tag, layer Zones) and one child that is not a card
+            foreach (PlayerAppScript side in new[] { game.playerScript, game.opponentScript })
+            {
+                string op = side == game.opponentScript ? "Op" : "";
+                foreach (var (pile, tag) in new[] { (side.drawPos, "Draw"), (side.discardPos, "Discard"), (side.junkPos, "Junk"), (side.handPos, "Hand"), (side.exilePos, "") })
+                {
+                    if (tag != "") { pile.gameObject.AddComponent<BoxCollider>(); pile.gameObject.tag = tag + op; pile.gameObject.layer = LayerMask.NameToLayer("Zones"); }
+                    if (pile != side.handPos) new GameObject("pileBase").transform.SetParent(pile);
+                }
+            }
+            game.largeCard.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+            game.orbExplosionPrefab.AddComponent<Animator>().clipEvents.AddRange(new[] { new KeyValuePair<float, string>(0.3f, "HideCard"), new KeyValuePair<float, string>(0.4f, "PlaySound"), new KeyValuePair<float, string>(1f, "DestroyFX") });
             Part(game, "canvasScaler", typeof(Canvas));
             Part(game, "uiCamera", typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData));
             Part(card, "haloFX", typeof(SpriteRenderer));
@@ -209,6 +353,28 @@ public static class Program
         GameObject g = value as GameObject ?? ((Component)value).gameObject;
         if (t != null && g.GetComponent(t) == null) g.AddComponent(t);
         if (childType != null) { GameObject child = new GameObject(field + "Text"); child.transform.SetParent(g.transform); child.AddComponent(childType); }
+        return g;
+    }
+
+    /// <summary>What a card stack (MultiCardUIScript) holds: a scroll view, the card prefab it stacks (with its deck tokens and click timer) and a help card.</summary>
+    static void CardStackParts(MultiCardUIScript stack)
+    {
+        stack.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+        CardUIScript card = Prefab(stack, "cardUIPrefab", typeof(CardUIScript), typeof(FixScrollRect), typeof(DoubleClickerScript)).GetComponent<CardUIScript>();
+        card.ownTokenGroup = TokenGroup(card);
+        stack.helpView = Screen<HelpScript>("helpView", stack);
+        stack.helpView.mcui = stack;
+        Prefab(stack.helpView, "keywordPrefab", typeof(TextMeshProUGUI));
+    }
+
+    /// <summary>The row of copy tokens a pack or card tile carries (its ownTokenGroup).</summary>
+    static GameObject TokenGroup(Component tile)
+    {
+        GameObject g = new GameObject("ownTokenGroup");
+        g.transform.SetParent(tile.transform);
+        CardTokenUseScript tokens = g.AddComponent<CardTokenUseScript>();
+        Sized(tokens, "sprites", 4);
+        Prefab(tokens, "tokenPrefab", typeof(UnityEngine.UI.Image));
         return g;
     }
 

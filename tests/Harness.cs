@@ -12,7 +12,7 @@ public sealed class ServerFixture : IDisposable
     public static string Address => "127.0.0.1:" + Port;
     public readonly WebApplication App = StandInServer.Start(StandInServer.DefaultDataDir, Port);
 
-    static int FreePort()
+    public static int FreePort()
     {
         var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         l.Start();
@@ -31,6 +31,8 @@ public class ServerCollection : ICollectionFixture<ServerFixture> { }
 public sealed class Client
 {
     public readonly string DataDir = Directory.CreateTempSubdirectory("cardgame").FullName;
+    /// <summary>The stand-in server it talks to (host:port).</summary>
+    public string Address = ServerFixture.Address;
 
     /// <summary>Runs the program once with these console lines (then quit) and returns what it printed.</summary>
     public string Run(params string[] lines) { return Run(lines, () => new string[0]); }
@@ -42,7 +44,7 @@ public sealed class Client
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
         };
-        start.Environment["CARDGAME_STANDIN"] = ServerFixture.Address;
+        start.Environment["CARDGAME_STANDIN"] = Address;
         start.Environment["CARDGAME_DATA"] = DataDir;
         using Process p = Process.Start(start);
         Task<string> output = p.StandardOutput.ReadToEndAsync();

@@ -24,6 +24,7 @@ public class Accounts
 {
     readonly List<Account> all = new List<Account>();
     readonly Dictionary<string, uint> sessions = new Dictionary<string, uint>();
+    uint lastId;
 
     public Account NewGuest()
     {
@@ -100,6 +101,21 @@ public class Accounts
         lock (this) { return all.Find(x => x.Guest && x.Name == name); }
     }
 
+    public Account ByName(string name)
+    {
+        lock (this) { return all.Find(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)); }
+    }
+
+    /// <summary>Forgets the account and ends its sessions.</summary>
+    public void Delete(Account a)
+    {
+        lock (this)
+        {
+            all.Remove(a);
+            foreach (var s in new List<KeyValuePair<string, uint>>(sessions)) { if (s.Value == a.Id) { sessions.Remove(s.Key); } }
+        }
+    }
+
     public Account ByPubKey(string pubKey)
     {
         if (string.IsNullOrEmpty(pubKey)) { return null; }
@@ -120,7 +136,7 @@ public class Accounts
     Account Add()
     {
         var a = new Account();
-        a.Id = (uint)all.Count + 1;
+        a.Id = ++lastId;
         a.Verify = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant();
         all.Add(a);
         return a;

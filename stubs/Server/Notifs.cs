@@ -9,12 +9,20 @@ using Microsoft.AspNetCore.Http;
 
 /// <summary>
 /// Accepts "PLAYERID &lt;playerID&gt; &lt;verify&gt; &lt;pubKey&gt; &lt;lastBlock&gt; &lt;platform&gt;", answers with the server
-/// status and a final block (so the client ends its sync), then keeps the socket per account for Push.
+/// status and the CatchUp frames (ending with a final block, so the client ends its sync), then keeps the socket per
+/// account for Push and notes its "SUBSCRIBE &lt;itemId&gt; &lt;level&gt;" for PushMarket.
 /// </summary>
 public class Notifs
 {
     readonly Accounts accounts;
     readonly Dictionary<uint, NotifSocket> sockets = new Dictionary<uint, NotifSocket>();
+
+    /// <summary>
+    /// The frames after the status for a client at this lastBlock (the chain sets it); they are sent under a lock on
+    /// this object, which the chain also holds while it pushes, so no line is missed or sent twice.
+    /// </summary>
+    public Func<uint, List<string>> CatchUp = lastBlock =>
+        new List<string> { (int)PUSHTYPE.PUSH_BLOCK + " 1 1\n" + Chain.BlockText(Chain.EmptyBlock(lastBlock), new List<string>()) };
 
     public Notifs(Accounts accounts)
     {
@@ -43,13 +51,19 @@ public class Notifs
         uint.TryParse(p[4], out uint lastBlock);
 
         var client = new NotifSocket(ws);
-        lock (sockets) { sockets[a.Id] = client; }
-        await client.Send((int)PUSHTYPE.PUSH_SERVERSTATUS + " 0 up");
-        // nothing new on the chain yet: one empty final block at the height the client already has
-        await client.Send((int)PUSHTYPE.PUSH_BLOCK + " 1 1\n" + Chain.BlockText(Chain.EmptyBlock(lastBlock), new List<string>()));
+        lock (this)
+        {
+            lock (sockets) { sockets[a.Id] = client; }
+            client.Send((int)PUSHTYPE.PUSH_SERVERSTATUS + " 0 up").GetAwaiter().GetResult();
+            foreach (string frame in CatchUp(lastBlock)) { client.Send(frame).GetAwaiter().GetResult(); }
+        }
 
-        // later frames (SUBSCRIBE <itemId> <level>) are read and ignored until the client closes
-        while (await Receive(ws) != null) { }
+        // later frames: SUBSCRIBE <itemId> <level> (the client never unsubscribes; the last one is the item it shows)
+        string msg;
+        while ((msg = await Receive(ws)) != null)
+        {
+            if (msg.StartsWith("SUBSCRIBE ")) { client.Item = msg.Substring(10).Trim(); }
+        }
         lock (sockets)
         {
             if (sockets.TryGetValue(a.Id, out NotifSocket c) && c == client) { sockets.Remove(a.Id); }
@@ -64,6 +78,17 @@ public class Notifs
         if (c == null) { return false; }
         c.Send(frame).GetAwaiter().GetResult();
         return true;
+    }
+
+    /// <summary>Sends one frame to every socket whose last SUBSCRIBE was this "&lt;itemId&gt; &lt;level&gt;".</summary>
+    public void PushMarket(string item, string frame)
+    {
+        List<NotifSocket> all;
+        lock (sockets) { all = new List<NotifSocket>(sockets.Values); }
+        foreach (NotifSocket c in all)
+        {
+            if (c.Item == item) { c.Send(frame).GetAwaiter().GetResult(); }
+        }
     }
 
     /// <summary>One whole text or binary message as UTF-8, or null when the socket closes or fails.</summary>
@@ -94,6 +119,8 @@ public class NotifSocket
 {
     readonly WebSocket ws;
     readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
+    /// <summary>"&lt;itemId&gt; &lt;level&gt;" of the last SUBSCRIBE, null before any.</summary>
+    public string Item;
 
     public NotifSocket(WebSocket ws)
     {

@@ -62,9 +62,7 @@ public partial class StandInServer
         Commands = new Dictionary<string, Func<IFormCollection, Account, string>>
         {
             ["SETTINGS"] = (f, a) => File.ReadAllText(Path.Combine(DataDir, "settings.txt")),
-            ["GETSHAREDCARDS"] = (f, a) => "[]",
             ["NEWS"] = (f, a) => File.ReadAllText(Path.Combine(DataDir, "news.json")),
-            ["EVENTSCORE"] = (f, a) => "NONE",
             ["REFRESHLOBBY2"] = RefreshLobby,
             ["SAVELASTTX"] = SaveLastTx,
         };

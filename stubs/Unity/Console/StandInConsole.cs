@@ -43,7 +43,7 @@ namespace UnityEngine
                 switch (words[0])
                 {
                     case "": return "";
-                    case "show": return Show();
+                    case "show": return words.Length > 1 ? Value(words[1]) + "\n" : Show();
                     case "type": Type(words[1], words.Length > 2 ? words[2] : ""); return "";
                     case "click": return Click(words[1], words.Length > 2 ? words[2] : "");
                     default: return "commands: show | type <Script>.<field> <text> | click <Script>.<Method> [args] | wait <seconds> | quit\n";
@@ -52,13 +52,13 @@ namespace UnityEngine
             catch (Exception e) { return "error: " + (e is TargetInvocationException t ? t.InnerException : e) + "\n"; }
         }
 
-        /// <summary>Each active object's path with the text of its Text / TMP / InputField components.</summary>
-        public static string Show()
+        /// <summary>Each active object's path with the text of its Text / TMP / InputField components (when a root is given: every object under it, hidden ones too).</summary>
+        public static string Show(Transform root = null)
         {
             var sb = new StringBuilder();
             foreach (GameObject g in EngineLoop.AllObjects)
             {
-                if (!g.activeInHierarchy) continue;
+                if (root == null ? !g.activeInHierarchy : !Under(g.transform, root)) continue;
                 foreach (Component c in g.GetComponents<Component>())
                 {
                     string text = c is InputField f ? f.text : c is TMP_InputField tf ? tf.text : c is Text t ? t.text : c is TMP_Text tt ? tt.text : null;
@@ -67,6 +67,22 @@ namespace UnityEngine
             }
             return sb.ToString();
         }
+
+        /// <summary>"show &lt;Script&gt;.&lt;field&gt;[.&lt;member&gt;...]": the value there, e.g. a text's colour or a button's interactable.</summary>
+        static object Value(string target)
+        {
+            int dot = target.IndexOf('.', Math.Max(0, target.IndexOf(']')));    // the dot after the script (and its [text])
+            string[] names = target.Substring(dot + 1).Split('.');
+            object v = Member(target.Substring(0, dot + 1) + names[0], out _);
+            foreach (string n in names.Skip(1))
+            {
+                Type t = v.GetType();
+                v = (object)t.GetField(n)?.GetValue(v) ?? t.GetProperty(n)?.GetValue(v) ?? throw new MissingMemberException(target);
+            }
+            return v;
+        }
+
+        static bool Under(Transform t, Transform root) { return t == root || (t.parent != null && Under(t.parent, root)); }
 
         static string Path(Transform t) { return t.parent == null ? t.gameObject.name : Path(t.parent) + "/" + t.gameObject.name; }
 
@@ -77,6 +93,9 @@ namespace UnityEngine
             if (value is GameObject go) value = (object)go.GetComponent<InputField>() ?? go.GetComponent<TMP_InputField>();
             if (value is InputField f) f.text = text;
             else if (value is TMP_InputField tf) tf.text = text;
+            else if (value is Slider sl) sl.value = float.Parse(text, CultureInfo.InvariantCulture);    // a slider dragged to that value
+            else if (value is Dropdown d) d.value = int.Parse(text);    // the option of that index picked
+            else if (value is Toggle tg) tg.isOn = text == "1";    // a toggle checked (1) or not
             else throw new ArgumentException(target + " is not an input field");
         }
 
@@ -87,8 +106,23 @@ namespace UnityEngine
             Component script = Find(target.Substring(0, dot));
             string[] given = args.Length == 0 ? new string[0] : args.Split(' ');
             MethodInfo m = script.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                .FirstOrDefault(x => x.Name == target.Substring(dot + 1) && x.GetParameters().Length == given.Length)
-                ?? throw new MissingMethodException(target);
+                .FirstOrDefault(x => x.Name == target.Substring(dot + 1) && x.GetParameters().Length == given.Length);
+            if (m == null && given.Length == 0 && script.GetType().GetField(target.Substring(dot + 1))?.GetValue(script) is Object held)
+            {
+                // a button the script holds: what the scene wired to its onClick
+                Button b = held as Button ?? (held as GameObject)?.GetComponent<Button>() ?? throw new MissingMethodException(target);
+                if (!b.interactable) return target + " is not interactable\n";
+                b.onClick.Invoke();
+                return "";
+            }
+            if (m == null && script is Button pressed && target.EndsWith(".onClick"))
+            {
+                // a scene button found by its label ("Button[Deposit].onClick"): what the scene wired to it
+                if (!pressed.interactable) return target + " is not interactable\n";
+                pressed.onClick.Invoke();
+                return "";
+            }
+            if (m == null) throw new MissingMethodException(target);
             object[] values = m.GetParameters().Select((p, i) => Convert(given[i], p.ParameterType)).ToArray();
             object r = m.Invoke(script, values);
             return r == null || m.ReturnType == typeof(void) ? "" : r + "\n";
@@ -111,10 +145,14 @@ namespace UnityEngine
             return f.GetValue(script);
         }
 
-        /// <summary>The scene's component of that script type, an active one first.</summary>
+        /// <summary>The scene's component of that script type, an active one first; "Type[text]": one whose object shows a text starting with that.</summary>
         static Component Find(string typeName)
         {
-            var all = EngineLoop.AllObjects.SelectMany(g => g.GetComponents<Component>()).Where(c => c.GetType().Name == typeName).ToList();
+            int open = typeName.IndexOf('[');
+            string shown = open < 0 ? null : typeName.Substring(open + 1).TrimEnd(']');
+            if (open >= 0) typeName = typeName.Substring(0, open);
+            var all = EngineLoop.AllObjects.SelectMany(g => g.GetComponents<Component>()).Where(c => c.GetType().Name == typeName)
+                .Where(c => shown == null || Show(c.transform).Contains(": " + shown)).ToList();
             return all.FirstOrDefault(c => c.gameObject.activeInHierarchy) ?? all.FirstOrDefault() ?? throw new ArgumentException("no " + typeName + " in the scene");
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Addressables package: no assets are found; handles complete on the next frame.
+// Stand-in for Unity's Addressables package: the only assets are blank sprite sheets (the art is missing); handles complete on the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -66,14 +66,26 @@ namespace UnityEngine.AddressableAssets
 {
     public static class Addressables
     {
+        public const int SheetSize = 1000;
+
         public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
         {
-            return new AsyncOperationHandle<IList<IResourceLocation>>(AsyncOperationStatus.Succeeded, new List<IResourceLocation>());
+            return new AsyncOperationHandle<IList<IResourceLocation>>(AsyncOperationStatus.Succeeded, new List<IResourceLocation> { new Location(key.ToString()) });
         }
 
+        /// <summary>A Sprite[] key gives a sheet of blank sprites named "&lt;key&gt;_0" to "&lt;key&gt;_999" (what the card sets index); nothing else is found.</summary>
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
-            return new AsyncOperationHandle<TObject>(AsyncOperationStatus.Failed, default(TObject));
+            if (typeof(TObject) != typeof(Sprite[])) return new AsyncOperationHandle<TObject>(AsyncOperationStatus.Failed, default(TObject));
+            var sheet = new Sprite[SheetSize];
+            for (int i = 0; i < SheetSize; i++) sheet[i] = new Sprite { name = key + "_" + i };
+            return new AsyncOperationHandle<TObject>(AsyncOperationStatus.Succeeded, (TObject)(object)sheet);
+        }
+
+        sealed class Location : IResourceLocation
+        {
+            public Location(string key) { PrimaryKey = key; }
+            public string PrimaryKey { get; }
         }
     }
 }

@@ -79,7 +79,9 @@ namespace UnityEngine
 
     public static class GUIUtility
     {
-        public static string systemCopyBuffer { get; set; } = "";
+        static string copied = "";
+        /// <summary>The clipboard; what is copied is printed, as the player would see it when pasting.</summary>
+        public static string systemCopyBuffer { get { return copied; } set { copied = value ?? ""; Console.Out.WriteLine("Clipboard: " + copied.Replace("\n", "\\n")); Console.Out.Flush(); } }
     }
 }
 

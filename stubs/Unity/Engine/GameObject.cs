@@ -93,7 +93,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var l = new List<T>();
-            Walk(this, typeof(T), l, includeInactive, true);
+            First(this, typeof(T), l, includeInactive, true);
             return l.Count > 0 ? l[0] : default(T);
         }
 
@@ -126,6 +126,17 @@ namespace UnityEngine
                 into.Add((T)(object)c);
                 if (!all) return true;
             }
+            return false;
+        }
+
+        // As the code relies on (ActionScript.Init and LobbyScript.RewardClaim ask a hidden object for its child's text): the
+        // object asked is searched whatever its active state, then its children that are active themselves.
+        static bool First<T>(GameObject g, Type type, List<T> into, bool includeInactive, bool asked)
+        {
+            if (!includeInactive && !asked && !g.activeSelf) return false;
+            if (Collect(g, type, into, false)) return true;
+            foreach (Transform child in g.tr.children.ToArray())
+                if (First(child.gameObject, type, into, includeInactive, false)) return true;
             return false;
         }
 

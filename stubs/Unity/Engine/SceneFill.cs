@@ -59,6 +59,7 @@ namespace UnityEngine
                 }
                 else if (typeof(MonoBehaviour).IsAssignableFrom(ft)) value = Only(ft, owner.gameObject);
                 else value = Saved(ft, 0);
+                if (ReferenceEquals(value, owner)) value = null;    // never the owner itself (a card's parentCard)
                 if (value != null) f.SetValue(owner, value);
             }
         }

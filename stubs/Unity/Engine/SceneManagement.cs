@@ -16,7 +16,3 @@ namespace UnityEngine.SceneManagement
     }
 }
 
-// Imported by the scripts and never used: a namespace exists only when it holds a type.
-namespace UnityEngine.UIElements { internal static class EngineNamespaceMarker { } }
-namespace UnityEngine.SocialPlatforms { internal static class EngineNamespaceMarker { } }
-namespace UnityEngine.Animations { internal static class EngineNamespaceMarker { } }

@@ -77,7 +77,27 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        public bool isOn;
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        private bool m_IsOn;
+
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        /// <summary>
+        /// A change fires onValueChanged.
+        /// </summary>
+        public bool isOn
+        {
+            get { return m_IsOn; }
+            set
+            {
+                if (value == m_IsOn) return;
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
     }
 
     public class Slider : Selectable
@@ -215,8 +235,14 @@ namespace UnityEngine.UI
             }
         }
 
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
         private List<OptionData> m_Options = new List<OptionData>();
         private int m_Value;
+
+        public DropdownEvent onValueChanged = new DropdownEvent();
 
         public List<OptionData> options
         {
@@ -225,12 +251,18 @@ namespace UnityEngine.UI
         }
 
         /// <summary>
-        /// Clamped to the options' indexes when there are options.
+        /// Clamped to the options' indexes when there are options; a change fires onValueChanged.
         /// </summary>
         public int value
         {
             get { return m_Value; }
-            set { m_Value = m_Options.Count > 0 ? Mathf.Clamp(value, 0, m_Options.Count - 1) : value; }
+            set
+            {
+                int v = m_Options.Count > 0 ? Mathf.Clamp(value, 0, m_Options.Count - 1) : value;
+                if (v == m_Value) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
         }
 
         public void AddOptions(List<string> options)

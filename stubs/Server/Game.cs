@@ -1,0 +1,246 @@
+// Stand-in for the game's servers (not the real service): friends, match making (PUSH_GAME) and a game server that plays scripted matches (protocol.md §2.1, §2.4, §3).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
+
+/// <summary>A match the stand-in set up: who plays whom, the script it plays, and every message the client sent in it.</summary>
+public class Match
+{
+    public uint Id;
+    public Account Player;
+    public uint OppId;
+    public string OppName;
+    public GAMEFORMAT Format;
+    public string Script;
+    public bool Cancelled, Pushed, Started, Ended;
+    /// <summary>"NAME args" of each message the client sent on the game socket, in order.</summary>
+    public readonly List<string> Received = new List<string>();
+}
+
+/// <summary>
+/// Friends are kept per account. A START*GAME answers a game id and, MatchDelay seconds later (unless CANCELGAME came first),
+/// pushes the match line on the player's notification socket. The opponent is the friend (friendly), "Sparky" (bot) or
+/// "Rival" (standard), all played by the script: /game/ plays data/games/match.log (bot, standard) or concede.log (friendly),
+/// and reconnect.log to a player who comes back to a match that has not ended.
+/// A script is a server log: a "#SERVERGAME;x;p1Id;p1Name;p2Id;p2Name" header, then "&lt;µs&gt;;Out|In;P1|P2;x;&lt;json&gt;" lines.
+/// The client is P1: its Out lines are sent at once, its In lines wait for a client message of that id; P2 lines are the
+/// opponent's side and are skipped. The header's ids and P2 name in args are replaced by the real ones.
+/// </summary>
+public partial class StandInServer
+{
+    public const uint BotId = 1000000;
+    public double MatchDelay = 3;
+    public readonly List<Match> Matches = new List<Match>();
+    readonly Dictionary<uint, List<uint>> friends = new Dictionary<uint, List<uint>>();
+    int gamePort;
+
+    partial void AddGameCommands()
+    {
+        Commands["REFRESHFRIENDS"] = RefreshFriends;
+        Commands["ADDFRIEND"] = AddFriend;
+        Commands["DELFRIEND"] = (f, a) =>
+        {
+            if (a != null && uint.TryParse(f["args"], out uint id)) { lock (friends) { Friends(a).Remove(id); } }
+            return "OK";
+        };
+        Commands["STARTFRIENDLYGAME"] = (f, a) => StartMatch(f, a, GAMEFORMAT.FRIENDLY);
+        Commands["STARTSTANDARDGAME"] = (f, a) => StartMatch(f, a, GAMEFORMAT.STANDARD);
+        Commands["STARTBOTGAME"] = (f, a) => StartMatch(f, a, GAMEFORMAT.BOT);
+        Commands["CANCELGAME"] = (f, a) =>
+        {
+            lock (Matches) { foreach (Match m in Matches.Where(m => m.Player == a && !m.Pushed)) { m.Cancelled = true; } }
+            return "OK";
+        };
+    }
+
+    partial void MapGame(WebApplication app)
+    {
+        gamePort = new Uri(app.Urls.First()).Port;
+        app.Map("/game/", (HttpContext ctx) => PlayMatch(ctx));
+    }
+
+    List<uint> Friends(Account a)
+    {
+        if (!friends.TryGetValue(a.Id, out List<uint> list)) { friends[a.Id] = list = new List<uint>(); }
+        return list;
+    }
+
+    /// <summary>REFRESHFRIENDS: a JSON array of {account_id, account_name, account_online}; online = its notification socket is open.</summary>
+    string RefreshFriends(IFormCollection form, Account a)
+    {
+        if (a == null) { return "FAILED"; }
+        List<uint> ids;
+        lock (friends) { ids = Friends(a).ToList(); }
+        var list = new JArray();
+        foreach (Account f in ids.Select(Accounts.ById).Where(f => f != null))
+        {
+            // an empty frame is skipped by the client; Push tells whether the socket is open
+            list.Add(new JObject { ["account_id"] = f.Id, ["account_name"] = f.Name, ["account_online"] = Notifs.Push(f.Id, "") ? 1 : 0 });
+        }
+        return list.ToString(Newtonsoft.Json.Formatting.None);
+    }
+
+    /// <summary>ADDFRIEND {args=name}: the friend's id, or FAILED for an unknown name (or oneself).</summary>
+    string AddFriend(IFormCollection form, Account a)
+    {
+        string name = form["args"];
+        Account f = null;
+        for (uint id = 1; Accounts.ById(id) is Account x; id++)
+        {
+            if (x.Name == name) { f = x; }
+        }
+        if (a == null || f == null || f == a) { return "FAILED"; }
+        lock (friends)
+        {
+            if (!Friends(a).Contains(f.Id)) { Friends(a).Add(f.Id); }
+        }
+        return f.Id.ToString();
+    }
+
+    /// <summary>START*GAME {pkey, deck[, opp][, mirror]}: a new game id, or FAILED without a deck (or when opp is not a friend).</summary>
+    string StartMatch(IFormCollection form, Account a, GAMEFORMAT format)
+    {
+        if (a == null || !uint.TryParse(form["deck"], out uint deck) || deck == 0) { return "FAILED no deck"; }
+        var m = new Match { Player = a, Format = format, Script = format == GAMEFORMAT.FRIENDLY ? "concede.log" : "match.log" };
+        if (format == GAMEFORMAT.FRIENDLY)
+        {
+            uint.TryParse(form["opp"], out uint opp);
+            Account friend;
+            lock (friends) { friend = Friends(a).Contains(opp) ? Accounts.ById(opp) : null; }
+            if (friend == null) { return "FAILED not a friend"; }
+            m.OppId = friend.Id;
+            m.OppName = friend.Name;
+        }
+        else
+        {
+            m.OppId = format == GAMEFORMAT.BOT ? BotId : BotId + 1;
+            m.OppName = format == GAMEFORMAT.BOT ? "Sparky" : "Rival";
+        }
+        lock (Matches)
+        {
+            m.Id = 42 + (uint)Matches.Count;
+            Matches.Add(m);
+        }
+        Task.Run(async () =>
+        {
+            await Task.Delay(TimeSpan.FromSeconds(MatchDelay));
+            lock (Matches)
+            {
+                if (m.Cancelled) { return; }
+                m.Pushed = true;
+            }
+            PushMatch(m);
+        });
+        return m.Id.ToString();
+    }
+
+    /// <summary>PUSH_GAME ip:port:gameId:p1Id:p1Avatar:p1Name:p2Id:p2Avatar:p2Name on the player's notification socket.</summary>
+    void PushMatch(Match m)
+    {
+        string line = "play1.gameservers.example:" + gamePort + ":" + m.Id + ":" + m.Player.Id + ":0:" + m.Player.Name + ":" + m.OppId + ":0:" + m.OppName;
+        bool sent = Notifs.Push(m.Player.Id, (int)PUSHTYPE.PUSH_GAME + " " + line);
+        Console.WriteLine("Game " + m.Id + " " + (sent ? "pushed: " : "not pushed (no notification socket): ") + line);
+    }
+
+    /// <summary>The game socket: "PLAYERID &lt;id&gt; &lt;verify&gt;", then the player's match script (see the class summary).</summary>
+    async Task PlayMatch(HttpContext ctx)
+    {
+        if (!ctx.WebSockets.IsWebSocketRequest)
+        {
+            ctx.Response.StatusCode = 400;
+            return;
+        }
+        using WebSocket ws = await ctx.WebSockets.AcceptWebSocketAsync();
+        string[] hello = (await ReceiveText(ws) ?? "").Split(' ');
+        Account a = hello.Length == 3 && hello[0] == "PLAYERID" && uint.TryParse(hello[1], out uint id) ? Accounts.ById(id) : null;
+        Match m;
+        lock (Matches) { m = Matches.LastOrDefault(x => x.Player == a && a.Verify == hello[2] && x.Pushed && !x.Ended); }
+        if (m == null)
+        {
+            await ws.CloseOutputAsync(WebSocketCloseStatus.PolicyViolation, "no game", CancellationToken.None);
+            return;
+        }
+        string script = m.Started ? "reconnect.log" : m.Script;
+        m.Started = true;
+        string[] lines = File.ReadAllLines(Path.Combine(DataDir, "games", script));
+        string[] header = lines[0].Split(';');
+        // the script's player ids and opponent name become the real ones (whole words only)
+        var names = new Dictionary<string, string> { [header[2]] = m.Player.Id.ToString(), [header[4]] = m.OppId.ToString(), [header[5]] = m.OppName };
+        var words = new Regex(@"\b(" + string.Join("|", names.Keys.Select(Regex.Escape)) + @")\b");
+        string result = null;
+        foreach (string line in lines.Skip(1))
+        {
+            string[] f = line.Split(';', 5);
+            if (f.Length < 5 || f[2] != "P1") { continue; }
+            JObject msg = JObject.Parse(f[4]);
+            string msgId = (string)msg["msgId"];
+            if (f[1] == "Out")
+            {
+                msg["args"] = words.Replace((string)msg["args"] ?? "", w => names[w.Value]);
+                if (msgId.StartsWith("RESULT")) { result = msgId; }
+                await SendText(ws, msg.ToString(Newtonsoft.Json.Formatting.None) + "<NRSPLIT>");
+                continue;
+            }
+            // In: wait for the client's message of that id; others (chat, hover, ...) are only recorded
+            while (true)
+            {
+                string frame = await ReceiveText(ws);
+                if (frame == null) { return; }    // gone: the match goes on without it until it comes back
+                if (Record(m, frame).Any(x => x.Split(' ')[0] == msgId)) { break; }
+            }
+        }
+        m.Ended = true;
+        Console.WriteLine("Game " + m.Id + " ended: " + result);
+        while (await ReceiveText(ws) is string rest) { Record(m, rest); }
+    }
+
+    /// <summary>Adds each client message of a frame (JSON MSG objects with an int msgId, each followed by &lt;NRSPLIT&gt;) as "NAME args".</summary>
+    static List<string> Record(Match m, string frame)
+    {
+        var got = new List<string>();
+        foreach (string part in frame.Split("<NRSPLIT>", StringSplitOptions.RemoveEmptyEntries))
+        {
+            JObject r = JObject.Parse(part);
+            got.Add((((MSGID)(int)r["msgId"]).ToString() + " " + (string)r["args"]).TrimEnd());
+        }
+        lock (m.Received) { m.Received.AddRange(got); }
+        return got;
+    }
+
+    static async Task SendText(WebSocket ws, string text)
+    {
+        await ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+    }
+
+    /// <summary>One whole message as UTF-8, or null when the socket closes or fails.</summary>
+    static async Task<string> ReceiveText(WebSocket ws)
+    {
+        var buffer = new byte[4096];
+        var data = new List<byte>();
+        try
+        {
+            while (true)
+            {
+                WebSocketReceiveResult r = await ws.ReceiveAsync(buffer, CancellationToken.None);
+                if (r.MessageType == WebSocketMessageType.Close)
+                {
+                    await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                    return null;
+                }
+                data.AddRange(new ArraySegment<byte>(buffer, 0, r.Count));
+                if (r.EndOfMessage) { return Encoding.UTF8.GetString(data.ToArray()); }
+            }
+        }
+        catch (Exception) { return null; }
+    }
+}
