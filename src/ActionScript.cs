@@ -672,11 +672,14 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			ToggleButton(false, action);
 		}
 
-		// An empty combined list fails on the index here. The prev and next buttons are shown only
-		// when there is more than one entry.
+		// With no copies and no bids left (the last one was just used) there is nothing to select.
 		List<string> allList = new List<string>();
 		allList.AddRange(UUIDs);
 		allList.AddRange(buyingUUIDs);
+		if (allList.Count == 0) {
+			currentUUID = "";
+			return;
+		}
 
 		currentSlot += direction;
 
@@ -1143,9 +1146,8 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 			List<string> demandUUIDs = new List<string>();
 			for (int i = 0; i < demands.Count; i++) {
-				// Bids have no item id, so a string key is built from amount, id and level. The
-				// same key is used for card bids too, and the amount parsing in Update relies on
-				// this shape.
+				// Bids have no item id, so a string key is built from amount, id and level. Card
+				// bids use "DEMANDCARD:" in the same shape, which the amount parsing in Update relies on.
 				string pendingU = "DEMANDPACK:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
 				demandUUIDs.Add(pendingU);
 				allUUIDs.Add(pendingU);
@@ -1156,13 +1158,13 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			Init(setId, id, type, lvl, allUUIDs, offerUUIDs, demandUUIDs);
 		} else if (type == RTYPE.R_CARD) {
 			List<RCard> cards = new List<RCard>();
-			cards = gc.checkpoint.FindAllCards(setId, lvl);
+			cards = gc.checkpoint.FindAllCards(id, lvl);
 
 			List<ROffer> offers = new List<ROffer>();
-			offers = gc.checkpoint.FindAllOfferCards(setId, lvl);
+			offers = gc.checkpoint.FindAllOfferCards(id, lvl);
 
 			List<RDemand> demands = new List<RDemand>();
-			demands = gc.checkpoint.FindAllDemandCards(setId, lvl);
+			demands = gc.checkpoint.FindAllDemandCards(id, lvl);
 
 			List<string> allUUIDs = new List<string>();
 			for (int i = 0; i < cards.Count; i++) {
@@ -1177,7 +1179,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 			List<string> demandUUIDs = new List<string>();
 			for (int i = 0; i < demands.Count; i++) {
-				string pendingU = "DEMANDPACK:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
+				string pendingU = "DEMANDCARD:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
 				demandUUIDs.Add(pendingU);
 				allUUIDs.Add(pendingU);
 			}

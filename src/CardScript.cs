@@ -288,7 +288,6 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
     public void UpdateCardText()
     {
         if (game == null) return;
-        Debug.Log("DEBUGUCT act " + gameObject.activeSelf + "/" + gameObject.activeInHierarchy + " nameobj " + cardName.gameObject.activeSelf + " parent " + (transform.parent == null ? "null" : transform.parent.name + "/" + transform.parent.gameObject.activeInHierarchy) + " " + state.deckCardID + " owner " + state.currentOwner + " me " + game.gc.playerID + " rev " + state.revealed + " known " + state.known + " name " + info.name);
 
         //Do not display hidden cards not played by player
         if (state.currentOwner != game.gc.playerID && !state.revealed && !state.known)
@@ -724,7 +723,7 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
         // an Orb.
         if (info.categoryID == TYPE.Orb && state.currentOwner == game.gc.playerID)
         {
-            if (game.TempPayCost(game.playerReserve, info.goal) == true)
+            if (game.TempPayCost(game.playerReserve, info.goal, false) == true)
             {
                 haloFXOn = true;
             }
@@ -744,7 +743,7 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
         }
         else if (info.categoryID == TYPE.Orb && state.currentOwner != game.gc.playerID)
         {
-            if (game.TempPayCost(game.opponentReserve, info.goal) == true)
+            if (game.TempPayCost(game.opponentReserve, info.goal, false) == true)
             {
                 haloFXOn = true;
             }

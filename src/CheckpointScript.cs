@@ -1335,6 +1335,7 @@ public class CheckpointScript : MonoBehaviour
                 if (gc.game.connected)
                 {
                     Debug.Log("PUSH GAME: Already in a game, so ignoring....");
+                    continue;
                 }
 
                 // Do a quick prejoin game setup if there is none
@@ -2731,7 +2732,7 @@ public class CheckpointScript : MonoBehaviour
                             }
                         }
 
-                        RemovePending(("CHOICE:" + txdata.txHash), false);
+                        RemovePending(("CHOICE:" + txdata.inputTransaction), false);
 
                         if (!DeleteChoice(txdata.inputTransaction))
                         {

@@ -911,13 +911,14 @@ public static class ZONE
 
 /// <summary>
 /// Values of the int ABILITYDATA.abilityFeedback (the "valid" field of SELECTACTION); the client
-/// itself sends 1 for actions it knows are playable (CardScript.PlayCard).
+/// itself sends 1 for actions it knows are playable (CardScript.PlayCard). Choice and colour items
+/// leave it at 0, which must not disable them (ChoiceScript.AddChoiceItem/AddColorItem).
 /// </summary>
 public static class ABILITYFEEDBACK
 {
-	public const int FAIL = 0;
 	public const int SUCCESS = 1;
 	public const int CONFIRM = 2;
+	public const int FAIL = 3;
 }
  
 [System.Serializable]

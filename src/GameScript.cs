@@ -1957,9 +1957,8 @@ public class GameScript : MonoBehaviour
     {
         if (currentMsg.msgId == MSGID.STACKSTEP)
         {
-            if (stack.stackChildren.Count > uint.Parse(currentMsg.args))
+            if (stack.stackChildren.TryGetValue(uint.Parse(currentMsg.args), out var tmp))
             {
-                var tmp = stack.stackChildren[uint.Parse(currentMsg.args)];
                 SpawnFX(tmp.transform);
             }
 
@@ -2712,7 +2711,7 @@ public class GameScript : MonoBehaviour
         for (int i = 0; i < cost.Count; i++)
         {
             RESSOURCELIST tmpCost = cost[i];
-            if (tmpCost.type == RESSOURCE.POWER && tmpCost.wildcard == false)
+            if (tmpCost.type == RESSOURCE.GOLD && tmpCost.wildcard == false)
             {
                 if (tmpRessources[(int)tmpCost.type].multiplier >= tmpCost.multiplier)
                 {
@@ -2731,7 +2730,7 @@ public class GameScript : MonoBehaviour
                     cost[i] = tmpCost;
                 }
             }
-            else if (tmpCost.type > RESSOURCE.POWER && tmpCost.type <= RESSOURCE.HARVESTSIZE && tmpCost.wildcard == false)
+            else if (tmpCost.type > RESSOURCE.GOLD && tmpCost.type <= RESSOURCE.HARVESTSIZE && tmpCost.wildcard == false)
             {
                 if (tmpRessources[(int)tmpCost.type].multiplier >= tmpCost.multiplier)
                 {

@@ -96,6 +96,7 @@ public static class Program
             Sized(timeline, "phasePositions", 9);
             StackScript stack = Screen<StackScript>("Stack", game);
             ChoiceScript choice = Screen<ChoiceScript>("Choice", game);
+            game.choicePopUp = choice.gameObject;
             Sized(Screen<TutorialScript>("Tutorial", game), "popups", (int)TUTORIAL.MAX);
             ParticleAttractorScript particles = Screen<ParticleAttractorScript>("Particles", game);
             Sized(particles, "sprites", (int)RESSOURCE.POWER + 1);
@@ -136,10 +137,14 @@ public static class Program
             PackUIScript choicePack = Prefab(rewardChoice, "packPrefab", typeof(PackUIScript), typeof(FixScrollRect)).GetComponent<PackUIScript>();
             choicePack.ownTokenGroup = TokenGroup(choicePack);
             Prefab(rewardChoice, "xpPrefab").transform.GetChild(0).gameObject.AddComponent<UnityEngine.UI.Text>();
-            Prefab(rewardChoice, "fireballFXPrefab").transform.GetChild(0).gameObject.AddComponent<FireballScript>();
+            GameObject choiceFireball = Prefab(rewardChoice, "fireballFXPrefab").transform.GetChild(0).gameObject;
+            choiceFireball.AddComponent<FireballScript>();
+            choiceFireball.AddComponent<Animator>().clipEvents.Add(new KeyValuePair<float, string>(1f, "ended=true"));    // the burn clip ends after a second
             Prefab(game.largeCard, "cardUIPrefab", typeof(CardUIScript), typeof(FixScrollRect));
             Prefab(plate, "cardUIPrefab", typeof(CardUIScript));
-            CardScript card = Prefab(game, "cardPrefab", typeof(CardScript), typeof(DoubleClickerScript), typeof(CardSlotScript), typeof(Animator), typeof(BoxCollider), typeof(SortingGroup)).GetComponent<CardScript>();
+            CardScript card = Prefab(game, "cardPrefab", typeof(CardScript), typeof(DoubleClickerScript), typeof(Animator), typeof(BoxCollider), typeof(SortingGroup)).GetComponent<CardScript>();
+            card.slots = Screen<CardSlotScript>("slots", card);    // the equipment slots under the card (its Start hides them)
+            Prefab(card.slots, "cardSlotPrefab").transform.GetChild(0).gameObject.AddComponent<SpriteRenderer>();
             Sized(card, "stars", 5);
             Prefab(game, "listCardPrefab", typeof(CardUIScript), typeof(FixScrollRect));
             GameObject arrow = Prefab(game, "arrowPrefab", typeof(ArrowScript), typeof(LineRenderer));
@@ -166,7 +171,7 @@ public static class Program
                 tile.ownTokenGroup = TokenGroup(tile);
             action.pack = action.GetComponentsInChildren<PackUIScript>(true)[0].gameObject;
             for (int i = (int)ACTION.OPENPACK; i < (int)ACTION.LAST; i++) action.allAction[i].AddComponent<ActionOptionTextScript>().action = (ACTION)i;
-            Sized(gc.newCardsPopUp = Screen<NewCardsScript>("NewCards", lobby), "rewardOpenCardsScript", 10);
+            Sized(gc.newCardsPopUp = Screen<NewCardsScript>("NewCards"), "rewardOpenCardsScript", 10);    // over every screen
 
             // Objects that carry more than the fields' own types, and where they sit
             EngineLoop.FillScene();
@@ -217,9 +222,23 @@ public static class Program
             builder.untestedOnly.onValueChanged.AddListener(_ => builder.FilterDropDownChanged());
             builder.searchFilter.onValueChanged.AddListener(_ => builder.SearchFilterChanged());
             builder.scaleSlider.onValueChanged.AddListener(_ => builder.SaveListSize());
-            // Play screen and wait room: the lobby's Play button opens the play screen over the lobby; what the buttons call
-            lobby.playButton.onClick.AddListener(() => { gc.playScreen.SetActive(true); play.Init(); });
+            // Play screen and wait room: the lobby's Play button opens the play screen, its Back button the lobby; what the buttons call
+            lobby.playButton.onClick.AddListener(() => { gc.playScreen.SetActive(true); play.Init(); lobby.gameObject.SetActive(false); });
+            GameObject back = new GameObject("backButton");    // the play screen's way back to the lobby
+            back.transform.SetParent(gc.playScreen.transform);
+            back.AddComponent<UnityEngine.UI.Button>();
+            back.AddComponent<UnityEngine.UI.Text>().text = "Back";
+            CloseWindowScript closer = back.AddComponent<CloseWindowScript>();
+            closer.visibleObject = lobby.gameObject;
+            closer.blockingObjects = new List<GameObject>();
             play.startGame.onClick.AddListener(play.StartGame);
+            play.friendNameField.transform.SetParent(play.friendNamePopUp.transform);
+            play.friendNameButton.transform.SetParent(play.friendNamePopUp.transform);
+            play.friendNameButton.onClick.AddListener(play.AddFriendConfirm);
+            PlayerTagScript friendTag = play.playerTagPrefab.GetComponent<PlayerTagScript>();    // a friend's row: a button that picks it, with one that removes it
+            friendTag.playerButton = friendTag.GetComponent<UnityEngine.UI.Button>();
+            friendTag.playerButton.onClick.AddListener(friendTag.OnClick);
+            friendTag.removeButton.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(friendTag.OnRemove);
             play.formatOptions.formatDropdown.AddOptions(new List<string> { "Select a format...", "Standard", "Friendly", "Bot", "Replay", "Watch" });
             play.formatOptions.formatDropdown.onValueChanged.AddListener(_ => play.formatOptions.OnFormatChange());
             play.formatOptions.replayDropdown.onValueChanged.AddListener(_ => play.formatOptions.ChangeReplay());
@@ -268,6 +287,7 @@ public static class Program
                 r.transform.SetParent(lobby.rewardPopUp.transform);
             rewardChoice.confirmButton.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(rewardChoice.OnConfirm);
             lobby.rewardPopUp.SetActive(false);
+            gc.newCardsPopUp.gameObject.SetActive(false);
             gc.cardsScreen.SetActive(false);
             foreach (GameObject popup in new[] { lobby.rewardPopUp, gc.depositScreen, gc.withdrawScreen, gc.sendScreen, gc.packScreen })
                 popup.AddComponent<SimpleCloseScript>().blockingObjects = new List<GameObject>();    // Escape closes it
@@ -303,7 +323,28 @@ public static class Program
                 }
             }
             game.largeCard.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+            foreach (var (button, label, click) in new (UnityEngine.UI.Button, string, UnityEngine.Events.UnityAction)[] { (choice.cancelButton, "Cancel", choice.Cancel), (choice.submitButton, "Submit", choice.Submit), (choice.hideButton, "Hide", choice.ToggleBG) })
+            {
+                if (button != choice.hideButton) new GameObject(label + "Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform);
+                button.onClick.AddListener(click);
+            }
+            choice.hideButtonText.transform.SetParent(choice.hideButton.transform);
+            foreach (var (popup, label) in new[] { ("endGameVictory", "Victory!"), ("endGameDefeat", "Defeat..."), ("endGameDraw", "Draw") })
+                Part(game, popup, null, typeof(UnityEngine.UI.Text)).GetComponentInChildren<UnityEngine.UI.Text>(true).text = label;
+            foreach (Component part in new Component[] { game.musicVolumeSlider, game.sfxVolumeSlider, game.abandonToggle }) part.transform.SetParent(game.menuPopup.transform);
+            game.musicVolumeSlider.onValueChanged.AddListener(_ => game.SetMusicVolume());
+            game.sfxVolumeSlider.onValueChanged.AddListener(_ => game.SetSfxVolume());
+            game.chatInput.onEndEdit.AddListener(game.ChatSend);
+            game.chatToggle.onValueChanged.AddListener(_ => game.ChatToggle());
+            game.abandonToggle.onValueChanged.AddListener(_ => game.AbandonToggle());
+            game.autoPassButton.onValueChanged.AddListener(_ => game.AutoPassButton());
+            GameObject payButton = new GameObject("payButton");    // the pay popup's button holds its text
+            payButton.transform.SetParent(game.payPopUp.transform);
+            payButton.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(game.ConfirmPayCost);
+            game.payButtonText.transform.SetParent(payButton.transform);
             game.orbExplosionPrefab.AddComponent<Animator>().clipEvents.AddRange(new[] { new KeyValuePair<float, string>(0.3f, "HideCard"), new KeyValuePair<float, string>(0.4f, "PlaySound"), new KeyValuePair<float, string>(1f, "DestroyFX") });
+            gc.replayScript.gameObject.SetActive(false);    // the replay controls show only for a replay
+            gc.replayScript.timeSlider.onValueChanged.AddListener(_ => gc.replayScript.OnTimeChange());
             Part(game, "canvasScaler", typeof(Canvas));
             Part(game, "uiCamera", typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData));
             Part(card, "haloFX", typeof(SpriteRenderer));

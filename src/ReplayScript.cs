@@ -227,7 +227,7 @@ public class ReplayScript : MonoBehaviour {
 		gc.gameScreen.SetActive (false);
 		gc.backgroundGameUI.SetActive (false);
 		gc.gameView.SetActive (false);
-		game.canvasScaler.scaleFactor = 1;
+		game.canvasScaler.scaleFactor = game.sceneScale = 1;
 		gc.playScreen.SetActive (true);
 	}
 

@@ -126,7 +126,7 @@ public class ReserveScript : MonoBehaviour{
             game.payPopUp.SetActive (true);
             game.waitForPay = true;
 
-            if(game.TempPayCost(payingCost, game.costToPay) && diffCount == total){
+            if(game.TempPayCost(payingCost, game.costToPay, false) && diffCount == total){
                 game.payButtonText.GetComponentInParent<Button>().interactable = true;
             }else{
                 game.payButtonText.GetComponentInParent<Button>().interactable = false;

@@ -41,8 +41,7 @@ public class RewardChoiceScript : MonoBehaviour {
 			DestroyImmediate(container.transform.GetChild(i).gameObject); 
 		}
 		
-		// Only card entries go into choiceList, so selectedIndex counts cards, and a pick index
-		// matches the offer only when every offer is a card.
+		// Every entry goes into choiceList, so selectedIndex is the index of the picked NFT.
 		for(int i = 0; i < choice.nfts.Count; i++) {
 			RNFT nft = choice.nfts[i];
 
@@ -57,6 +56,7 @@ public class RewardChoiceScript : MonoBehaviour {
 				packUIScript.transform.localScale = Vector3.one;
 				packUIScript.scaleGoal = Vector3.one;
 				packUIScript.packScale.transform.localScale = packUIScript.scaleGoal;
+				choiceList.Add(prefab);
 			} else if(nft.type == RTYPE.R_CARD) {
 				CardInfo cardInfo = gc.LoadCardID(nft.ID);
 				GameObject prefab = Instantiate(cardPrefab, container.transform);
@@ -72,6 +72,7 @@ public class RewardChoiceScript : MonoBehaviour {
 				GameObject prefab = Instantiate(xpPrefab, container.transform);
 				prefab.transform.localScale = Vector3.one;
 				prefab.GetComponentInChildren<Text>().text = nft.ID.ToString()+" XP";
+				choiceList.Add(prefab);
 			}
 		}
 	}

@@ -59,8 +59,9 @@ public class SendGoldScript : MonoBehaviour
 
         if (targetInput.text != "")
         {
-		    // The key must decode to 64-66 characters and differ from our own key.
-		    string decoded = RCrypto.Decode (targetInput.text);
+		    // The key must decode to 64-66 characters and differ from our own key; text that is not base32 does not decode.
+		    string decoded = "";
+		    try { decoded = RCrypto.Decode (targetInput.text); } catch (FormatException) { }
 		    if (decoded.Length >= 64 && decoded.Length <= 66 && decoded != gc.checkpoint.playerPublicKey) {
 			    targetKey = decoded;
 		} else {

@@ -177,6 +177,6 @@ public class WithdrawGoldScript : MonoBehaviour
             return;
         }
 
-        RCrypto.GetSignature((amount + fees).ToString() + gc.checkpoint.playerPublicKey, gc.checkpoint.playerPrivateKey);
+        currentUuid = gc.checkpoint.WithdrawGold(amount, fees);
     }
 }

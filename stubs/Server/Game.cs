@@ -22,7 +22,9 @@ public class Match
     public string OppName;
     public GAMEFORMAT Format;
     public string Script;
-    public bool Cancelled, Pushed, Started, Ended;
+    public bool Cancelled, Pushed, Ended;
+    /// <summary>How many times the player's game socket joined the match (2 after a reconnect).</summary>
+    public int Joins;
     /// <summary>"NAME args" of each message the client sent on the game socket, in order.</summary>
     public readonly List<string> Received = new List<string>();
 }
@@ -30,8 +32,9 @@ public class Match
 /// <summary>
 /// Friends are kept per account. A START*GAME answers a game id and, MatchDelay seconds later (unless CANCELGAME came first),
 /// pushes the match line on the player's notification socket. The opponent is the friend (friendly), "Sparky" (bot) or
-/// "Rival" (standard), all played by the script: /game/ plays data/games/match.log (bot, standard) or concede.log (friendly),
-/// and reconnect.log to a player who comes back to a match that has not ended.
+/// "Rival" (standard), all played by the script: /game/ plays data/games/match.log (bot, standard) or concede.log (friendly).
+/// A player who leaves a match before its end is sent its PUSH_GAME again, and on its return reconnect.log (the board as a
+/// MEGACOMMAND, then the rest of a match).
 /// A script is a server log: a "#SERVERGAME;x;p1Id;p1Name;p2Id;p2Name" header, then "&lt;µs&gt;;Out|In;P1|P2;x;&lt;json&gt;" lines.
 /// The client is P1: its Out lines are sent at once, its In lines wait for a client message of that id; P2 lines are the
 /// opponent's side and are skipped. The header's ids and P2 name in args are replaced by the real ones.
@@ -144,10 +147,23 @@ public partial class StandInServer
         return m.Id.ToString();
     }
 
-    /// <summary>PUSH_GAME ip:port:gameId:p1Id:p1Avatar:p1Name:p2Id:p2Avatar:p2Name on the player's notification socket.</summary>
+    /// <summary>A player who left a match that has not ended gets its PUSH_GAME again once its notification socket is open.</summary>
+    void Rejoin(Match m)
+    {
+        Task.Run(async () =>
+        {
+            do { await Task.Delay(TimeSpan.FromSeconds(MatchDelay)); } while (!Notifs.Push(m.Player.Id, ""));
+            await Task.Delay(1000);    // after the catch-up frames of a new socket
+            PushMatch(m);
+        });
+    }
+
+    /// <summary>PUSH_GAME ip:port:gameId:pId:pAvatar:pName:oppId:oppAvatar:oppName on the player's notification socket.</summary>
     void PushMatch(Match m)
     {
-        string line = "play1.gameservers.example:" + gamePort + ":" + m.Id + ":" + m.Player.Id + ":0:" + m.Player.Name + ":" + m.OppId + ":0:" + m.OppName;
+        // the stand-in opponents play the sample reaper; a friend's deck is not known here
+        string line = "play1.gameservers.example:" + gamePort + ":" + m.Id + ":" + m.Player.Id + ":0:" + m.Player.Name + ":" + m.OppId + ":"
+            + (m.Format == GAMEFORMAT.FRIENDLY ? 0 : 1001) + ":" + m.OppName;
         bool sent = Notifs.Push(m.Player.Id, (int)PUSHTYPE.PUSH_GAME + " " + line);
         Console.WriteLine("Game " + m.Id + " " + (sent ? "pushed: " : "not pushed (no notification socket): ") + line);
     }
@@ -170,8 +186,7 @@ public partial class StandInServer
             await ws.CloseOutputAsync(WebSocketCloseStatus.PolicyViolation, "no game", CancellationToken.None);
             return;
         }
-        string script = m.Started ? "reconnect.log" : m.Script;
-        m.Started = true;
+        string script = m.Joins++ > 0 ? "reconnect.log" : m.Script;
         string[] lines = File.ReadAllLines(Path.Combine(DataDir, "games", script));
         string[] header = lines[0].Split(';');
         // the script's player ids and opponent name become the real ones (whole words only)
@@ -188,19 +203,20 @@ public partial class StandInServer
             {
                 msg["args"] = words.Replace((string)msg["args"] ?? "", w => names[w.Value]);
                 if (msgId.StartsWith("RESULT")) { result = msgId; }
-                await SendText(ws, msg.ToString(Newtonsoft.Json.Formatting.None) + "<NRSPLIT>");
+                if (!await SendText(ws, msg.ToString(Newtonsoft.Json.Formatting.None) + "<NRSPLIT>")) { Rejoin(m); return; }
                 continue;
             }
             // In: wait for the client's message of that id; others (chat, hover, ...) are only recorded
             while (true)
             {
                 string frame = await ReceiveText(ws);
-                if (frame == null) { return; }    // gone: the match goes on without it until it comes back
+                if (frame == null) { Rejoin(m); return; }
                 if (Record(m, frame).Any(x => x.Split(' ')[0] == msgId)) { break; }
             }
         }
         m.Ended = true;
-        Console.WriteLine("Game " + m.Id + " ended: " + result);
+        lock (m.Received) { Console.WriteLine("Game " + m.Id + " ended: " + result + "; the client sent: " + string.Join(" | ", m.Received)); }
+        if (result == "RESULTWIN" || result == "RESULTLOST") { RecordTx(GameTx(m, result == "RESULTWIN" ? 0 : 1, string.Join("\n", lines))); }
         while (await ReceiveText(ws) is string rest) { Record(m, rest); }
     }
 
@@ -217,9 +233,31 @@ public partial class StandInServer
         return got;
     }
 
-    static async Task SendText(WebSocket ws, string text)
+    /// <summary>
+    /// The TX_GAME line (protocol.md §2.5) of a match: addresses game server, player 1, player 2; the winner (0 = player 1)
+    /// gets a card, or after a standard (ranked) game a choice of a card, a pack or XP, each with the XP paid for the others.
+    /// </summary>
+    string GameTx(Match m, int winner, string script)
     {
-        await ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+        Account opp = m.Format == GAMEFORMAT.FRIENDLY ? Accounts.ById(m.OppId) : null;
+        string addresses = "3,GAMESERVER," + m.Player.PubKey + "," + (opp != null ? opp.PubKey : m.OppName.ToUpperInvariant());
+        var nfts = new List<RNFT> { NewNft(RTYPE.R_CARD, 1003, 0) };
+        string burnXps = "0";
+        if (m.Format == GAMEFORMAT.STANDARD)
+        {
+            nfts = new List<RNFT> { NewNft(RTYPE.R_CARD, 1004, 0), NewNft(RTYPE.R_PACK, 1, 0), NewNft(RTYPE.R_XP, 50, 0) };
+            burnXps = "3,10,50,50";
+        }
+        return Chain.TxLine(TXID.TX_GAME, addresses + "," + m.Id + "," + RCrypto.GenerateHash(script) + "," + winner + "," + nfts.Count + ","
+            + string.Join(",", nfts.Select(n => n.Print())) + ",standin," + burnXps + "," + (m.Format == GAMEFORMAT.STANDARD ? 1 : 0));
+    }
+
+    /// <summary>False when the socket has gone.</summary>
+    static async Task<bool> SendText(WebSocket ws, string text)
+    {
+        try { await ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None); }
+        catch (Exception) { return false; }
+        return true;
     }
 
     /// <summary>One whole message as UTF-8, or null when the socket closes or fails.</summary>

@@ -91,7 +91,7 @@ namespace UnityEngine
         {
             object value = Member(target, out _);
             if (value is GameObject go) value = (object)go.GetComponent<InputField>() ?? go.GetComponent<TMP_InputField>();
-            if (value is InputField f) f.text = text;
+            if (value is InputField f) { f.text = text; f.onEndEdit.Invoke(text); }    // typed, then Enter
             else if (value is TMP_InputField tf) tf.text = text;
             else if (value is Slider sl) sl.value = float.Parse(text, CultureInfo.InvariantCulture);    // a slider dragged to that value
             else if (value is Dropdown d) d.value = int.Parse(text);    // the option of that index picked
@@ -121,6 +121,13 @@ namespace UnityEngine
                 if (!pressed.interactable) return target + " is not interactable\n";
                 pressed.onClick.Invoke();
                 return "";
+            }
+            if (m == null && given.Length == 0)
+            {
+                // a pointer handler (OnPointerClick): the pointer's click on that object
+                m = script.GetType().GetMethods().FirstOrDefault(x => x.Name == target.Substring(dot + 1) && x.GetParameters().Length == 1
+                    && typeof(UnityEngine.EventSystems.BaseEventData).IsAssignableFrom(x.GetParameters()[0].ParameterType));
+                if (m != null) { m.Invoke(script, new object[] { null }); return ""; }
             }
             if (m == null) throw new MissingMethodException(target);
             object[] values = m.GetParameters().Select((p, i) => Convert(given[i], p.ParameterType)).ToArray();

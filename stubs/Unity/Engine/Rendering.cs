@@ -94,7 +94,10 @@ namespace UnityEngine
 
     public class Animator : MonoBehaviour
     {
-        /// <summary>The events of the clip that plays each time the object is enabled: (seconds, method) pairs, sent with SendMessage.</summary>
+        /// <summary>
+        /// The events of the clip that plays each time the object is enabled: (seconds, method) pairs, sent with SendMessage,
+        /// or (seconds, "field=value"): a script field the clip animates, set on the object's scripts that have it.
+        /// </summary>
         public List<KeyValuePair<float, string>> clipEvents = new List<KeyValuePair<float, string>>();
 
         void OnEnable() { foreach (var e in clipEvents) StartCoroutine(Fire(e.Key, e.Value)); }
@@ -102,7 +105,13 @@ namespace UnityEngine
         IEnumerator Fire(float seconds, string method)
         {
             yield return new WaitForSeconds(seconds);
-            SendMessage(method);
+            string[] set = method.Split('=');
+            if (set.Length == 1) { SendMessage(method); yield break; }
+            foreach (MonoBehaviour m in GetComponents<MonoBehaviour>())
+            {
+                System.Reflection.FieldInfo f = m.GetType().GetField(set[0]);
+                if (f != null) f.SetValue(m, System.Convert.ChangeType(set[1], f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+            }
         }
 
         public void Play(string stateName, int layer, float normalizedTime) { }

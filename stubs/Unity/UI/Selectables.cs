@@ -175,6 +175,8 @@ namespace UnityEngine.UI
         public ContentType contentType = ContentType.Standard;
         public bool readOnly;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
+        /// <summary>Fired with the text when the player ends editing (Enter).</summary>
+        public OnChangeEvent onEndEdit = new OnChangeEvent();
 
         /// <summary>
         /// Setting a different text fires onValueChanged with it.
