@@ -57,8 +57,7 @@ public class FormatOptionScript : MonoBehaviour
 	{
 		string replayPath = Application.persistentDataPath + "/history";
 
-		DirectoryInfo d = new DirectoryInfo(replayPath);
-		// GetFiles throws if the history folder does not exist.
+		DirectoryInfo d = Directory.CreateDirectory(replayPath);
 		FileInfo[] Files = d.GetFiles("*.*");
 		List<string> strOptions = new List<string>();
 		fileList.Clear();

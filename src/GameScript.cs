@@ -408,7 +408,7 @@ public class GameScript : MonoBehaviour
         string arrow = "Input";
         if (!input) arrow = "Output";
 
-        string t = gameTimeText.text;
+        string t = gc.FormatTime(Time.time - startTime);
         string exStr = "";
 
         if (msg.expected != null)

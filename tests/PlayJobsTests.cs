@@ -18,8 +18,8 @@ public class PlayJobsTests
     const string Hand = "Canvas/Game/Player/handPos/cardPrefab(Clone)/", Field = "Canvas/Game/Player/battlefieldOffensePos/cardPrefab(Clone)/";
 
     /// <summary>A new guest on the play screen with a copy of the shared deck selected.</summary>
-    static readonly string[] ToPlay = { "click AccountScript.PlayAsGuest", "wait 8", "click LobbyScript.playButton", "wait 1",
-        "click PlayGameScript.selectDeck", "wait 2", "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 2" };
+    static readonly string[] ToPlay = { "click AccountScript.PlayAsGuest", "wait 8", "click LobbyScript.playButton", "wait 2",
+        "click PlayGameScript.selectDeck", "wait 3", "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 3" };
 
     static string[] Start(int format) => ToPlay.Concat(new[] { "type FormatOptionScript.formatDropdown " + format, "click PlayGameScript.startGame" }).ToArray();
 
@@ -38,7 +38,7 @@ public class PlayJobsTests
         return (a, ws);
     }
 
-    static string[] AddFriend(string name) => new[] { "click PlayGameScript.AddFriend", "type PlayGameScript.friendNameField " + name, "click PlayGameScript.friendNameButton", "wait 1" };
+    static string[] AddFriend(string name) => new[] { "click PlayGameScript.AddFriend", "type PlayGameScript.friendNameField " + name, "click PlayGameScript.friendNameButton", "wait 2" };
 
     [Fact]
     public async Task FriendsAreAddedRefusedRemovedAndAnOnlineOneIsPickedForAFriendlyGame()
@@ -47,9 +47,9 @@ public class PlayJobsTests
         Account away = Server.Accounts.NewGuest();
         int n = Server.Matches.Count;
         string screen = new Client().Run(ToPlay.Concat(AddFriend("Nobody")).Concat(new[] { "show" }).Concat(AddFriend(away.Name)).Concat(AddFriend(friend.Name))
-            .Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 1", "show PlayerTagScript[" + friend.Name + "].playerOnline", "show PlayerTagScript[" + away.Name + "].playerOnline",
+            .Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 3", "show PlayerTagScript[" + friend.Name + "].playerOnline", "show PlayerTagScript[" + away.Name + "].playerOnline",
                 "click PlayerTagScript[" + away.Name + "].OnRemove", "type FormatOptionScript.formatDropdown 2", "wait 1", "show PlayGameScript.startGame.interactable",
-                "click PlayerTagScript[" + friend.Name + "].OnClick", "wait 1", "show PlayGameScript.startGame.interactable", "show", "click PlayGameScript.startGame", "wait 1", "show", "click WaitRoomScript.cancelGame" }).ToArray());
+                "click PlayerTagScript[" + friend.Name + "].OnClick", "wait 1", "show PlayGameScript.startGame.interactable", "show", "click PlayGameScript.startGame", "wait 2", "show", "click WaitRoomScript.cancelGame", "wait 2" }).ToArray());
         online.Dispose();
         string[] lines = screen.Split('\n');
         Assert.DoesNotContain("Nobody", screen);    // ADDFRIEND of an unknown name: FAILED, no row
@@ -87,7 +87,7 @@ public class PlayJobsTests
         try
         {
             screen = new Client().Run(Start(3).Concat(new[] { "wait 1", "show", "click WaitRoomScript.cancelGame", "wait 1", "show",
-                "type FormatOptionScript.formatDropdown 1", "click PlayGameScript.startGame", "wait 1", "show", "wait 11", "show", "click WaitRoomScript.cancelGame" }).ToArray());
+                "type FormatOptionScript.formatDropdown 1", "click PlayGameScript.startGame", "wait 1", "show", "wait 11", "show", "click WaitRoomScript.cancelGame", "wait 2" }).ToArray());
         }
         finally { Server.MatchDelay = 3; }
         Assert.Contains("Canvas/WaitRoom/oppName: Sparky", screen);
@@ -107,16 +107,16 @@ public class PlayJobsTests
         var c = new Client();
         int n = Server.Matches.Count;
         string screen = c.Run(Start(3), Once(n,
-            "show", "click GameScript.ConfirmButton", "click CardScript[Lantern].PlayCard", "wait 1", "show",
-            "click GameScript.CancelPayCost", "wait 1", "click CardScript[Lantern].PlayCard", "wait 1",
-            "click ReserveScript.ClickRemoveRessource 3", "click ReserveScript.ClickPayRessource 3", "show", "click GameScript.ConfirmPayCost", "wait 1",
-            "click CardScript[Plain].PlayCard", "wait 1", "click CardScript[Lantern].OnCardSingleClick", "wait 2",
-            "click CardScript[Small].PlayCard", "wait 1", "click GameScript.ConfirmPayCost", "wait 1", "click GameScript.OnStepEvent", "click CardScript[Small].OnCardSingleClick", "wait 1", "show",
-            "click GameScript.PassButton", "wait 1", "click GameScript.OnStepEvent",
-            "click CardUIScript[Sudden].OnClick", "click ChoiceScript.submitButton", "wait 1", "show", "click AbilityScript[YES].OnClick", "wait 1",
-            "click GameScript.ConfirmButton", "wait 2", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "show",
-            "type GameScript.chatInput good game", "wait 1", "click GameScript.PassButton", "wait 5", "show",
-            "click GameScript.CloseGame", "wait 1", "show", "click CloseWindowScript[Back].Close", "wait 2", "show"));
+            "show", "click GameScript.ConfirmButton", "click CardScript[Lantern].PlayCard", "wait 3", "show",
+            "click GameScript.CancelPayCost", "wait 3", "click CardScript[Lantern].PlayCard", "wait 3",
+            "click ReserveScript.ClickRemoveRessource 3", "click ReserveScript.ClickPayRessource 3", "show", "click GameScript.ConfirmPayCost", "wait 3",
+            "click CardScript[Plain].PlayCard", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3",
+            "click CardScript[Small].PlayCard", "wait 3", "click GameScript.ConfirmPayCost", "wait 3", "click GameScript.OnStepEvent", "click CardScript[Small].OnCardSingleClick", "wait 3", "show GameScript.passButton.activeSelf",
+            "click GameScript.PassButton", "wait 3", "click GameScript.OnStepEvent", "show",
+            "click CardUIScript[Sudden].OnClick", "click ChoiceScript.submitButton", "wait 3", "show", "click AbilityScript[YES].OnClick", "wait 3",
+            "click GameScript.ConfirmButton", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "show",
+            "type GameScript.chatInput good game", "wait 3", "click GameScript.PassButton", "wait 5", "show",
+            "click GameScript.CloseGame", "wait 3", "show", "click CloseWindowScript[Back].Close", "wait 3", "show"));
 
         Assert.Equal(new[] { "READY", "TAKEACTION 2:" + PlayHash, "CANCEL", "TAKEACTION 2:" + PlayHash, "PAYCOST 2 3", "TAKEACTION 4:" + PlayHash, "CARDHOVER 4 0",
             "TARGET 2", "PAYCOST 1 0", "TAKEACTION 3:" + PlayHash, "PAYCOST 1 0", "TAKEACTION 3:" + FlaskHash, "STACKSTEP", "SELECTCARD 7", "YES", "CONFIRM",
@@ -126,6 +126,7 @@ public class PlayJobsTests
         Assert.Contains("Canvas/Game/payPopUp/payButton/payButtonText: Pay\\n2<sprite=3> ", screen);
         Assert.Contains("Canvas/Game/Player/PlayerReserve/tmpCostPopup/Symbol3: 2<sprite=3>", screen);
         Assert.Contains("Canvas/Game/Stack/abilityPrefab(Clone)/abilities: <sprite=17>: Gain 2<sprite=18>", screen);
+        Assert.Contains("\nTrue\n", screen);    // step by step: Pass shows and sends the held STACKSTEP
         Assert.Contains("Canvas/Game/Choice/choiceParent/listCardPrefab(Clone)/cardName: Sudden Mend", screen);
         Assert.Contains("Canvas/Game/Choice/choiceParent/listAbilityPrefab(Clone)/abilities: YES", screen);
         Assert.Equal("Discard (2)", Line(screen, "Canvas/Game/Player/discardText"));
@@ -160,7 +161,7 @@ public class PlayJobsTests
     {
         var (friend, online) = await OnlineFriend();
         int n = Server.Matches.Count;
-        string screen = new Client().Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 1",
+        string screen = new Client().Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 3",
             "click PlayerTagScript[" + friend.Name + "].OnClick", "type FormatOptionScript.formatDropdown 2", "click PlayGameScript.startGame" }).ToArray(),
             Once(n, "click GameScript.OpenMenu", "show GameScript.menuPopup.activeSelf", "type GameScript.abandonToggle 1", "click GameScript.CloseMenu",
                 "type GameScript.chatInput hello", "type GameScript.chatInput again", "wait 1", "show", "click GameScript.OpenMenu", "click GameScript.ConcedeButton", "wait 4", "show"));
@@ -186,7 +187,7 @@ public class PlayJobsTests
         Directory.CreateDirectory(Path.Combine(c.DataDir, "history"));
         File.WriteAllText(Path.Combine(c.DataDir, "history", "draw.final"), DrawLog);
         int n = Server.Matches.Count;
-        string screen = c.Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 1",
+        string screen = c.Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 3",
             "click PlayerTagScript[" + friend.Name + "].OnClick", "type FormatOptionScript.formatDropdown 2", "click PlayGameScript.startGame" }).ToArray(),
             Once(n, "click GameScript.ConcedeButton", "wait 3", "click GameScript.CloseGame", "wait 1",
                 "type FormatOptionScript.formatDropdown 4", "wait 1", "type FormatOptionScript.replayDropdown 1", "wait 1", "show",

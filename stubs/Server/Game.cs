@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -38,6 +37,7 @@ public class Match
 /// A script is a server log: a "#SERVERGAME;x;p1Id;p1Name;p2Id;p2Name" header, then "&lt;µs&gt;;Out|In;P1|P2;x;&lt;json&gt;" lines.
 /// The client is P1: its Out lines are sent at once, its In lines wait for a client message of that id; P2 lines are the
 /// opponent's side and are skipped. The header's ids and P2 name in args are replaced by the real ones.
+/// At a win or a loss the winner's TX_GAME reward goes to the chain (GameTx).
 /// </summary>
 public partial class StandInServer
 {
