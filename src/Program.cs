@@ -36,7 +36,7 @@ public static class Program
             Sized(gc, "cardAttackSprites", 2);
             RARITYSPRITES rarities = new RARITYSPRITES();
             Sized(rarities, "rarity", (int)RARITY.LAST - 1);
-            gc.cardRaritySprites = new System.Collections.Generic.List<RARITYSPRITES> { rarities };
+            gc.cardRaritySprites = new List<RARITYSPRITES> { rarities };
             CheckpointScript checkpoint = controller.AddComponent<CheckpointScript>();
             controller.AddComponent<PlayerInput>();
 
