@@ -177,7 +177,7 @@ public partial class StandInServer
             return;
         }
         using WebSocket ws = await ctx.WebSockets.AcceptWebSocketAsync();
-        string[] hello = (await ReceiveText(ws) ?? "").Split(' ');
+        string[] hello = (await Notifs.Receive(ws) ?? "").Split(' ');
         Account a = hello.Length == 3 && hello[0] == "PLAYERID" && uint.TryParse(hello[1], out uint id) ? Accounts.ById(id) : null;
         Match m;
         lock (Matches) { m = Matches.LastOrDefault(x => x.Player == a && a.Verify == hello[2] && x.Pushed && !x.Ended); }
@@ -209,7 +209,7 @@ public partial class StandInServer
             // In: wait for the client's message of that id; others (chat, hover, ...) are only recorded
             while (true)
             {
-                string frame = await ReceiveText(ws);
+                string frame = await Notifs.Receive(ws);
                 if (frame == null) { Rejoin(m); return; }
                 if (Record(m, frame).Any(x => x.Split(' ')[0] == msgId)) { break; }
             }
@@ -217,7 +217,7 @@ public partial class StandInServer
         m.Ended = true;
         lock (m.Received) { Console.WriteLine("Game " + m.Id + " ended: " + result + "; the client sent: " + string.Join(" | ", m.Received)); }
         if (result == "RESULTWIN" || result == "RESULTLOST") { RecordTx(GameTx(m, result == "RESULTWIN" ? 0 : 1, string.Join("\n", lines))); }
-        while (await ReceiveText(ws) is string rest) { Record(m, rest); }
+        while (await Notifs.Receive(ws) is string rest) { Record(m, rest); }
     }
 
     /// <summary>Adds each client message of a frame (JSON MSG objects with an int msgId, each followed by &lt;NRSPLIT&gt;) as "NAME args".</summary>
@@ -258,27 +258,5 @@ public partial class StandInServer
         try { await ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None); }
         catch (Exception) { return false; }
         return true;
-    }
-
-    /// <summary>One whole message as UTF-8, or null when the socket closes or fails.</summary>
-    static async Task<string> ReceiveText(WebSocket ws)
-    {
-        var buffer = new byte[4096];
-        var data = new List<byte>();
-        try
-        {
-            while (true)
-            {
-                WebSocketReceiveResult r = await ws.ReceiveAsync(buffer, CancellationToken.None);
-                if (r.MessageType == WebSocketMessageType.Close)
-                {
-                    await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
-                    return null;
-                }
-                data.AddRange(new ArraySegment<byte>(buffer, 0, r.Count));
-                if (r.EndOfMessage) { return Encoding.UTF8.GetString(data.ToArray()); }
-            }
-        }
-        catch (Exception) { return null; }
     }
 }

@@ -92,7 +92,7 @@ public class Notifs
     }
 
     /// <summary>One whole text or binary message as UTF-8, or null when the socket closes or fails.</summary>
-    static async Task<string> Receive(WebSocket ws)
+    internal static async Task<string> Receive(WebSocket ws)
     {
         var buffer = new byte[4096];
         var data = new List<byte>();
