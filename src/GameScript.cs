@@ -432,7 +432,7 @@ public class GameScript : MonoBehaviour
 
         string jsonObj = "{";
         jsonObj += "\"msgId\":\"" + msg.msgId + "\",";
-        jsonObj += "\"args\":\"" + argsStr + "\",";
+        jsonObj += "\"args\":\"" + argsStr.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",";
         jsonObj += "\"expected\":[" + exStr + "]";
         jsonObj += "}";
 

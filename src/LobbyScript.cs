@@ -1122,7 +1122,7 @@ public class LobbyScript : MonoBehaviour
         var replayName = "";
         if(includeGameToggle.isOn)
         {
-            var directory = new DirectoryInfo(Application.persistentDataPath + "/history");
+            var directory = Directory.CreateDirectory(Application.persistentDataPath + "/history");
             // Replays are taken newest first by creation time. The first name shaped as
             // "opp;gameID" before its first dot is used, and others are skipped.
             var fileList = directory.GetFiles("*.replay").OrderByDescending(p => p.CreationTime).ToArray();

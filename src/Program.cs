@@ -5,6 +5,7 @@ using UnityEngine.Rendering;
 using TMPro;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 /// <summary>
@@ -38,13 +39,13 @@ public static class Program
             Sized(rarities, "rarity", (int)RARITY.LAST - 1);
             gc.cardRaritySprites = new List<RARITYSPRITES> { rarities };
             CheckpointScript checkpoint = controller.AddComponent<CheckpointScript>();
-            controller.AddComponent<PlayerInput>();
+            gc.playerInput = controller.AddComponent<PlayerInput>();
 
             // Screens that the controller shows and hides, each carrying the script fetched from it
             SplashScript splash = Screen<SplashScript>("Splash");
             gc.splashScreen = splash.gameObject;
             splash.gameObject.AddComponent<Animator>().clipEvents.Add(new KeyValuePair<float, string>(1f, "SplashStartAnim"));
-            Screen<AccountScript>("Account");
+            Screen<AccountScript>("Account", splash);    // the account forms show with the splash
             LobbyScript lobby = Screen<LobbyScript>("Lobby");
             gc.lobbyScreen = lobby.gameObject;
             Sized(lobby, "worlds", 1);
@@ -74,8 +75,8 @@ public static class Program
             Screen<BlockchainInfoScript>("BlockchainInfo", lobby);
             EventScript lobbyEvent = Screen<EventScript>("Event", lobby);
             Screen<InsecureScript>("Insecure", lobby);
-            Screen<UpgradeAccountScript>("UpgradeAccount", lobby);
-            Screen<UpdateAccountScript>("UpdateAccount", lobby);
+            UpgradeAccountScript upgrade = Screen<UpgradeAccountScript>("UpgradeAccount", lobby);
+            UpdateAccountScript update = Screen<UpdateAccountScript>("UpdateAccount", lobby);
             audio.gameObject.AddComponent<AudioSource>();
             audio.gameObject.AddComponent<AudioSource>();
             Sized(audio, "allSongs", (int)SONG.ENDGAME + 1);
@@ -190,6 +191,11 @@ public static class Program
             lobbyEvent.playerScore = true;
             lobby.musicVolumeSlider.onValueChanged.AddListener(_ => lobby.SetMusicVolume());
             lobby.sfxVolumeSlider.onValueChanged.AddListener(_ => lobby.SetSfxVolume());
+            // Settings: the guest upgrade form and the e-mail form, each with its fields, in the group that RefreshSettings shows
+            upgrade.transform.SetParent(lobby.accountSettingsGuestGroup.transform);
+            update.transform.SetParent(lobby.accountSettingsEmailGroup.transform);
+            foreach (UnityEngine.UI.InputField f in new[] { lobby.guestUsernameInput, lobby.guestEmailInput }) f.transform.SetParent(upgrade.transform);
+            lobby.newEmailInput.transform.SetParent(update.transform);
             Part(action, "infoText", null, typeof(UnityEngine.UI.Text));
             Part(collection, "cardListParent", typeof(UnityEngine.UI.GridLayoutGroup));
             Part(builder, "cardListParent", typeof(UnityEngine.UI.GridLayoutGroup));
@@ -235,6 +241,7 @@ public static class Program
             play.friendNameField.transform.SetParent(play.friendNamePopUp.transform);
             play.friendNameButton.transform.SetParent(play.friendNamePopUp.transform);
             play.friendNameButton.onClick.AddListener(play.AddFriendConfirm);
+            play.friendNameField.onEndEdit.AddListener(_ => play.OnSubmit());    // Enter in the name field
             PlayerTagScript friendTag = play.playerTagPrefab.GetComponent<PlayerTagScript>();    // a friend's row: a button that picks it, with one that removes it
             friendTag.playerButton = friendTag.GetComponent<UnityEngine.UI.Button>();
             friendTag.playerButton.onClick.AddListener(friendTag.OnClick);
@@ -287,6 +294,8 @@ public static class Program
                 r.transform.SetParent(lobby.rewardPopUp.transform);
             rewardChoice.confirmButton.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(rewardChoice.OnConfirm);
             lobby.rewardPopUp.SetActive(false);
+            lobby.rewardCounterText.transform.SetParent(lobby.rewardCounter.transform);    // the badge's count
+            foreach (GameObject shown in new[] { gc.eventPrizePopUp, lobby.rulesPopup, lobby.reportSpinner, lobby.guestSpinner }) shown.SetActive(false);    // shown only when called for
             gc.newCardsPopUp.gameObject.SetActive(false);
             gc.cardsScreen.SetActive(false);
             foreach (GameObject popup in new[] { lobby.rewardPopUp, gc.depositScreen, gc.withdrawScreen, gc.sendScreen, gc.packScreen })
@@ -350,6 +359,16 @@ public static class Program
             Part(card, "haloFX", typeof(SpriteRenderer));
             Part(arrow.GetComponent<ArrowScript>(), "arrowHead", typeof(SpriteRenderer));
         });
+        // The keyboard: an object whose script handles Enter, Esc, Tab or the Step key gets the part that sends it those
+        // actions (added to the loaded scene, so that the targets it leaves empty stay empty)
+        foreach (GameObject g in EngineLoop.AllObjects)
+        {
+            GameObject[] targets = new[] { "OnSubmitEvent", "OnCancelEvent", "OnTabEvent", "OnStepEvent" }
+                .Select(m => g.GetComponents<MonoBehaviour>().Any(s => s.GetType().GetMethod(m) != null) ? g : null).ToArray();
+            if (targets.All(t => t == null)) continue;
+            InputEventScript input = g.AddComponent<InputEventScript>();
+            (input.onSubmit, input.onCancel, input.onTab, input.onStep) = (targets[0], targets[1], targets[2], targets[3]);
+        }
         return gc;
     }
 

@@ -186,7 +186,7 @@ public static class RCrypto
     }
 
     /// <summary>
-    /// Inverse of SimpleEncryptWithPassword; null when the tag does not match (wrong password or
+    /// Inverse of SimpleEncryptWithPassword; null for an empty password or when the tag does not match (wrong password or
     /// damaged text).
     /// </summary>
     public static string SimpleDecryptWithPassword(string encrypted, string password, int nonSecretPayloadLength = 0)
@@ -197,7 +197,7 @@ public static class RCrypto
         }
         if (string.IsNullOrEmpty(password))
         {
-            throw new ArgumentException("Password required", nameof(password));
+            return null;    // an empty password decrypts nothing
         }
 
         byte[] data;

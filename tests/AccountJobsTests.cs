@@ -29,7 +29,7 @@ public class AccountJobsTests
         Assert.Equal(key, RCrypto.Encode(RCrypto.Decode(key)));
         Assert.Equal(key, fixture.Server.Accounts.ByGuestName(name).EncPubKey);
 
-        string again = client.Run("click GameControllerScript.Logout", "wait 4", "click AccountScript.PlayAsGuest", "wait 8", "show");
+        string again = client.Run("click GameControllerScript.Logout", "wait 3", "key Submit", "wait 5", "show");    // Enter on the guest form
         Assert.Equal(name, Line(again, "Canvas/Lobby/accountNameText"));
         Assert.Equal(key, Line(again, "Canvas/Lobby/accountPublicKeyText"));
     }
@@ -42,9 +42,9 @@ public class AccountJobsTests
         Assert.Equal("Invalid Email...", Line(bad, "Canvas/Splash/splashText"));
 
         string email = "player" + Guid.NewGuid().ToString("N")[..6] + "@mail.example";
-        string screen = client.Run("click AccountScript.ShowEmailForm", "type AccountScript.emailField " + email, "click AccountScript.ClickLogin", "wait 3", "show",
-            "type AccountScript.verifyField 1", "click AccountScript.ClickVerify", "wait 3", "show");
-        Assert.Contains("An email was sent to <color=#0091FF>" + email, Line(screen, "Canvas/Account/verifyForm/verifyDescription"));
+        string screen = client.Run("click AccountScript.ShowEmailForm", "type AccountScript.emailField " + email, "click AccountScript.ClickLogin", "wait 2", "show",
+            "type AccountScript.verifyField 1", "click AccountScript.ClickVerify", "wait 2", "show");
+        Assert.Contains("An email was sent to <color=#0091FF>" + email, Line(screen, "Canvas/Splash/Account/verifyForm/verifyDescription"));
         Assert.Contains("Canvas/Splash/splashText: Validation failed...", screen);
         Assert.DoesNotContain("Canvas/Lobby", screen);
     }
@@ -54,14 +54,15 @@ public class AccountJobsTests
     {
         var client = new Client();
         string email = "player" + Guid.NewGuid().ToString("N")[..6] + "@mail.example";
-        string lobby = client.Run(new[] { "click AccountScript.ShowEmailForm", "type AccountScript.emailField " + email, "click AccountScript.ClickLogin" },
+        string lobby = client.Run(new[] { "click AccountScript.ShowEmailForm", "type AccountScript.emailField " + email, "key Submit" },
             () => fixture.Server.Accounts.ByEmail(email)?.LoginCode is string code && code != ""
-                ? new[] { "type AccountScript.verifyField " + code, "click AccountScript.ClickVerify", "wait 8", "show" } : null);
+                ? new[] { "type AccountScript.verifyField " + code, "key Submit", "wait 5", "show" } : null);    // Enter in each form
         string name = email.Split('@')[0];
         Assert.Equal(name, Line(lobby, "Canvas/Lobby/accountNameText"));
         Assert.Equal(email, client.Pref("email"));
+        Assert.DoesNotContain("Canvas/Splash/Account", lobby);    // the forms went with the splash
 
-        string resumed = client.Run("wait 4", "show");    // no typing: the stored session signs in
+        string resumed = client.Run("wait 3", "show");    // no typing: the stored session signs in
         Assert.Equal(name, Line(resumed, "Canvas/Lobby/accountNameText"));
     }
 
@@ -72,7 +73,7 @@ public class AccountJobsTests
         string key = Line(client.PlayAsGuest(), "Canvas/Lobby/accountPublicKeyText");
         Assert.True(File.Exists(Path.Combine(client.DataDir, "checkpoint" + key + ".dat")));
 
-        string screen = client.Run("click GameControllerScript.Logout", "wait 4", "show");
+        string screen = client.Run("click GameControllerScript.Logout", "wait 3", "show");
         Assert.DoesNotContain("Canvas/Lobby", screen);
         Assert.Equal("", client.Pref("sessionId"));
     }

@@ -14,7 +14,7 @@ public class ChainJobsTests
         screen.Split('\n').LastOrDefault(l => l.StartsWith(path + ": "))?.Substring(path.Length + 2);
 
     const string Bank = "Canvas/Lobby/Bank/", Action = "Canvas/Collection/Action/";
-    const string Lobby = "click CollectionScript.MessageBoxCancel", Lobby2 = "click CollectionScript.OnCancelEvent";    // back from the collection
+    const string Lobby = "click CollectionScript.MessageBoxCancel", Lobby2 = "key Cancel";    // back from the collection (Esc)
 
     /// <summary>A new guest, its encoded and its raw public key.</summary>
     static (Client, string, string) Guest()
@@ -39,23 +39,24 @@ public class ChainJobsTests
         Server.Deposit(key, 5000);
         Server.Mine(key, RTYPE.R_PACK, 1);
         Server.Mine(key, RTYPE.R_XP, 300);
-        string s = c.Run("wait 2", "show", "click LobbyScript.RewardClaim", "wait 1", "show",
-            "click SimpleCloseScript.OnCancelEvent", "click LobbyScript.OnCancelEvent", "wait 1", "show");
+        string s = c.Run("wait 1.5", "show", "click LobbyScript.RewardClaim", "wait 1", "show",
+            "key Cancel", "key Cancel", "wait 1", "mark", "show");    // Esc closes the popup, then the reward banner
         Assert.Equal("5", Line(s, Bank + "goldText"));
         Assert.Equal("1", Line(s, Bank + "packsText"));
         Assert.Equal("300", Line(s, Bank + "xpText"));
         Assert.Contains("msg: Won Block Reward: Pack!", s);
-        Assert.Equal("2", Line(s, "Canvas/Lobby/rewardCounterText"));
+        Assert.Equal("2", Line(s, "Canvas/Lobby/rewardCounter/rewardCounterText"));
+        Assert.DoesNotContain("rewardCounterText", s.Split("commands: show").Last());    // the badge hid with its count
         Assert.Equal("Sample Booster Pack", Line(s, "Canvas/Lobby/rewardPackText"));
         Assert.Empty(Checkpoint(c, enc).myNotifications);    // dismissed and saved
 
         // a live tx once the client has synced, then a client ahead of the chain is resynced
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        s = c.Run(new[] { "wait 8" }, () =>
+        s = c.Run(new[] { "wait 5" }, () =>
         {
-            if (clock.Elapsed.TotalSeconds < 12) return null;
+            if (clock.Elapsed.TotalSeconds < 8) return null;
             Server.Deposit(key, 2000);
-            return new[] { "wait 2", "show" };
+            return new[] { "wait 1.5", "show" };
         });
         Assert.Equal("7", Line(s, Bank + "goldText"));
         Assert.Contains("msg: Tokens received 2", s);
@@ -64,7 +65,7 @@ public class ChainJobsTests
         uint height = cp.lastBlock;
         cp.lastBlock = 999;
         using (var f = File.Create(Path.Combine(c.DataDir, "checkpoint" + enc + ".dat"))) new BinaryFormatter().Serialize(f, cp);
-        s = c.Run("wait 4", "show");
+        s = c.Run("wait 3", "show");
         Assert.Equal("7", Line(s, Bank + "goldText"));
         Assert.Equal("300", Line(s, Bank + "xpText"));
         Assert.True(Checkpoint(c, enc).lastBlock >= height);
@@ -79,7 +80,7 @@ public class ChainJobsTests
         var xp = new RNFT(RTYPE.R_XP, Uuid(), 200, 0, 0, 0, "", "");
         Server.RecordTx(Chain.TxLine(TXID.TX_GAME, "3,0," + key + ",0,42,0,0,3," + pack.Print() + "," + card.Print() + "," + xp.Print() + ",sig,3,50,10,20,1"));
         string s = c.Run("click LobbyScript.RewardClaim", "wait 1", "show", "click MultiCardUIScript[Lantern].FocusCard", "wait 1",
-            "click RewardChoiceScript.OnConfirm", "show", "wait 4", "show");
+            "click RewardChoiceScript.OnConfirm", "show", "wait 3", "show");
         Assert.Contains("RewardChoice/container/xpPrefab(Clone)/child: 200 XP", s);
         Assert.Contains("fireballFXPrefab(Clone)/child/xpText: 50XP", s);
         Assert.Equal("1", Line(s, Bank + "cardsText"));
@@ -99,11 +100,11 @@ public class ChainJobsTests
         Server.Deposit(key, 12000);
         Server.Mine(key, RTYPE.R_CARD, 1009);
         s = c.Run("click LobbyScript.OnClickCollection", "wait 1", "click CollectionScript.BuyPackButton", "click BuyPackScript.moreButton",
-            "wait 1", "show", "click BuyPackScript.buyButton", "wait 3", "click SimpleCloseScript.OnCancelEvent",
+            "wait 1", "show", "click BuyPackScript.buyButton", "wait 2", "click SimpleCloseScript.OnCancelEvent",
             "click PackUIScript.OnPointerClick", "click PackUIScript.OnPointerClick", "wait 1", "click Button[Open].onClick", "wait 1",
-            "click ActionOptionTextScript[Open].moreButton", "click ActionOptionTextScript[Open].confirmButton", "wait 3", "show",
+            "click ActionOptionTextScript[Open].moreButton", "click ActionOptionTextScript[Open].confirmButton", "wait 2", "show",
             "click NewCardsScript.OnCancelEvent", "click CollectionScript.MessageBoxCancel", "type CollectionScript.rarityFilter 3",
-            "type CollectionScript.searchFilter fog", "wait 1", "show CollectionScript.searchFilter.text", "show", "click CardUIScript[Thick].OnClick", "wait 2",
+            "type CollectionScript.searchFilter fog", "wait 1", "show CollectionScript.searchFilter.text", "show", "click CardUIScript[Thick].OnClick", "wait 1.5",
             "click ActionScript.ChangeLevel 1", "wait 1", "show", Lobby, Lobby2, "wait 1", "show");
         Assert.Equal("Buy 2 Season Packs", Line(s, "Canvas/BuyPack/buyButtonText"));
         Assert.Equal("Price: 10 Tokens", Line(s, "Canvas/BuyPack/packPriceText"));
@@ -126,11 +127,11 @@ public class ChainJobsTests
         Server.Mine(key, RTYPE.R_CARD, 1003, 3);
         Server.Mine(key, RTYPE.R_XP, 100);
         string s = c.Run("click LobbyScript.OnClickCollection", "wait 1", "click CardUIScript[Lantern].OnClick", "wait 1",
-            "click Button[Upgrade].onClick", "wait 1", "click ActionOptionTextScript[Upgrade].confirmButton", "wait 3",
+            "click Button[Upgrade].onClick", "wait 1", "click ActionOptionTextScript[Upgrade].confirmButton", "wait 2",
             "click Button[Upgrade].onClick", "wait 1", "show ActionOptionTextScript[Upgrade].confirmButton.interactable",
-            "click Button[Send].onClick", "type ActionOptionTextScript[Send].input BAD1KEY", "click ActionOptionTextScript[Send].confirmButton", "wait 2",
-            "click Button[Send].onClick", "type ActionOptionTextScript[Send].input " + otherKey, "click ActionOptionTextScript[Send].confirmButton", "wait 3",
-            "click Button[Burn].onClick", "wait 1", "click ActionOptionTextScript[Burn].confirmButton", "wait 3",
+            "click Button[Send].onClick", "type ActionOptionTextScript[Send].input BAD1KEY", "click ActionOptionTextScript[Send].confirmButton", "wait 1.5",
+            "click Button[Send].onClick", "type ActionOptionTextScript[Send].input " + otherKey, "click ActionOptionTextScript[Send].confirmButton", "wait 2",
+            "click Button[Burn].onClick", "wait 1", "click ActionOptionTextScript[Burn].confirmButton", "wait 2",
             "click CardUIScript[Lantern].OnClick", "wait 1", "show", Lobby, Lobby2, "wait 1", "show");    // the tile left: the upgraded copy
         Assert.Contains("\nFalse\n", s);    // no XP left to upgrade again
         Assert.Contains("msg: Upgrade was successful.", s);
@@ -150,20 +151,20 @@ public class ChainJobsTests
         var (buyer, _, buyerKey) = Guest();
         Server.Mine(sellerKey, RTYPE.R_CARD, 1005, 3);
         Server.Deposit(buyerKey, 20000);
-        string[] open = { "wait 3", "click LobbyScript.OnClickCollection", "type CollectionScript.allToggle 1", "wait 1", "click CardUIScript[Stone].OnClick", "wait 2" };
+        string[] open = { "wait 2", "click LobbyScript.OnClickCollection", "type CollectionScript.allToggle 1", "wait 1", "click CardUIScript[Stone].OnClick", "wait 1.5" };
         string s = seller.Run(open.Concat(new[] {
-            "click Button[Sell].onClick", "type ActionOptionTextScript[Place].input 2.5", "click ActionOptionTextScript[Place].confirmButton", "wait 3", "show",
-            "click ActionScript.ChangeUUID 1", "click Button[Sell].onClick", "type ActionOptionTextScript[Place].input 9", "click ActionOptionTextScript[Place].confirmButton", "wait 3",
-            "click MarketTagScript[9.000].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "click ActionOptionTextScript[Remove].confirmButton", "wait 3", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
+            "click Button[Sell].onClick", "type ActionOptionTextScript[Place].input 2.5", "click ActionOptionTextScript[Place].confirmButton", "wait 2", "show",
+            "click ActionScript.ChangeUUID 1", "click Button[Sell].onClick", "type ActionOptionTextScript[Place].input 9", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
+            "click MarketTagScript[9.000].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "click ActionOptionTextScript[Remove].confirmButton", "wait 2", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
         Assert.Contains("msg: Offer was placed on the market.", s);
         Assert.Contains("infoText/infoTextText: Your card is up for sale for: 2.500G", s);
         Assert.Contains("msg: Offer was cancelled.", s);
         Assert.DoesNotContain("amountText: 9.000", s.Substring(s.LastIndexOf(Bank + "goldText")));
 
-        s = buyer.Run(open.Concat(new[] { "show", "click MarketTagScript[For].OnClick", "wait 1", "click ActionOptionTextScript[Place].confirmButton", "wait 3",
-            "click Button[Bid].onClick", "type ActionOptionTextScript[Place].input 1", "click ActionOptionTextScript[Place].confirmButton", "wait 3",
-            "click Button[Bid].onClick", "type ActionOptionTextScript[Place].input 0.5", "click ActionOptionTextScript[Place].confirmButton", "wait 3",
-            "click MarketTagScript[.500].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "click ActionOptionTextScript[Remove].confirmButton", "wait 3", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
+        s = buyer.Run(open.Concat(new[] { "show", "click MarketTagScript[For].OnClick", "wait 1", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
+            "click Button[Bid].onClick", "type ActionOptionTextScript[Place].input 1", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
+            "click Button[Bid].onClick", "type ActionOptionTextScript[Place].input 0.5", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
+            "click MarketTagScript[.500].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "click ActionOptionTextScript[Remove].confirmButton", "wait 2", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
         Assert.Contains(Action + "marketOfferGroup/marketTagPrefab(Clone)/kindText: For Sale (1)", s);
         Assert.Contains("msg: Item was purchased.", s);
         Assert.Contains("msg: Demand was placed on the market.", s);
@@ -171,7 +172,7 @@ public class ChainJobsTests
         Assert.Equal("16", Line(s, Bank + "goldText"));    // 20 - 2.5 - fee 0.125 - bid 1 - fee 0.05 (the cancelled bid of 0.5 came back)
         Assert.Equal("2.500", Line(s, Action + "lastPriceText"));
 
-        s = seller.Run(open.Concat(new[] { "click MarketTagScript[Wanted].OnClick", "wait 1", "click ActionOptionTextScript[Place].confirmButton", "wait 3", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
+        s = seller.Run(open.Concat(new[] { "click MarketTagScript[Wanted].OnClick", "wait 1", "click ActionOptionTextScript[Place].confirmButton", "wait 2", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
         Assert.Contains("msg: Sold item successfully.", s);
         Assert.Contains("msg: Item was sold.", s);
         Assert.Equal("3", Line(s, Bank + "goldText"));
@@ -186,11 +187,11 @@ public class ChainJobsTests
         Server.Deposit(key, 20000);
         string s = c.Run("click Button[Send].onClick", "wait 1", "type SendGoldScript.targetInput BAD1KEY", "type SendGoldScript.amountInput 5", "wait 1", "show",
             "type SendGoldScript.targetInput " + otherKey, "type SendGoldScript.amountInput 100", "wait 1", "show",
-            "type SendGoldScript.amountInput 5", "wait 1", "click SendGoldScript.continueButton", "wait 3", "click SimpleCloseScript.OnCancelEvent",
+            "type SendGoldScript.amountInput 5", "wait 1", "click SendGoldScript.continueButton", "wait 2", "click SimpleCloseScript.OnCancelEvent",
             "click Button[Deposit].onClick", "type DepositGoldScript.amountInput 3", "wait 1", "show DepositGoldScript.warning.activeSelf",
             "type DepositGoldScript.amountInput 10", "click DepositGoldScript.buyButton", "click SimpleCloseScript.OnCancelEvent",
             "click Button[Withdraw].onClick", "type WithdrawGoldScript.amountInput 5", "wait 1", "show",
-            "type WithdrawGoldScript.amountInput 10", "wait 1", "click WithdrawGoldScript.wireButton", "wait 3", "show");
+            "type WithdrawGoldScript.amountInput 10", "wait 1", "click WithdrawGoldScript.wireButton", "wait 2", "show");
         Assert.Contains("errorText: Error: Invalid receiver public Key", s);
         Assert.Contains("errorText: Error: Not enough tokens", s);
         Assert.Contains("msg: Tokens sent -5.05", s);

@@ -15,13 +15,13 @@ public class DeckJobsTests
     /// <summary>A new guest signs in; on the server, prepare gets its account; then the lines run on the deck list (opened from the play screen).</summary>
     string AsGuest(Client client, Action<Account> prepare, params string[] lines)
     {
-        return client.Run(new[] { "click AccountScript.PlayAsGuest", "wait 8" }, () =>
+        return client.Run(new[] { "click AccountScript.PlayAsGuest", "wait 5" }, () =>
         {
             Account a = null;
             try { a = fixture.Server.Accounts.ByGuestName(client.Pref("loginGuest")); } catch (Exception) { }
             if (a == null || a.PubKey == "") return null;
             prepare(a);
-            return new[] { "click LobbyScript.playButton", "wait 1", "click PlayGameScript.selectDeck", "wait 2" }.Concat(lines).ToArray();
+            return new[] { "click LobbyScript.playButton", "wait 1", "click PlayGameScript.selectDeck", "wait 1.5" }.Concat(lines).ToArray();
         });
     }
 
@@ -65,12 +65,12 @@ public class DeckJobsTests
         var lines = new List<string> { "click DeckSelectScript.CreateNewDeck", "wait 1", "type DeckBuilderScript.scaleSlider 0.5", "type DeckBuilderScript.libraryFilter 1",
             "show DeckBuilderScript.cardListParent.transform.childCount", "type DeckBuilderScript.libraryFilter 0", "type DeckBuilderScript.deckName Hybrid" };
         lines.AddRange(Add(("Plain", 4), ("Lantern", 1), ("Pale", 1), ("Dusk", 1)));    // 1 owned + 2 more copies, a shared card, the orb replaces the reaper
-        lines.AddRange(new[] { "wait 1", "show", "show DeckBuilderScript.deckCount.color", "click DeckBuilderScript.SaveDeck", "wait 2", "show",
+        lines.AddRange(new[] { "wait 1", "show", "show DeckBuilderScript.deckCount.color", "click DeckBuilderScript.SaveDeck", "wait 1.5", "show",
             "click DeckScript[Hybrid].OnClick", "wait 1" });    // the saved deck is the selected one: a second click edits it
         lines.AddRange(Add(("Lantern", 2), ("Rust", 3), ("Stone", 3), ("Sudden", 3), ("Small", 3), ("Thick", 1)));
-        lines.AddRange(new[] { "wait 1", "show DeckBuilderScript.deckCount.text", "show DeckBuilderScript.deckCount.color", "click DeckBuilderScript.SaveDeck", "wait 2",
+        lines.AddRange(new[] { "wait 1", "show DeckBuilderScript.deckCount.text", "show DeckBuilderScript.deckCount.color", "click DeckBuilderScript.SaveDeck", "wait 1.5",
             "show", "click DeckScript[Hybrid].OnClick", "wait 1" });
-        lines.AddRange(Add(("Thick", 1)).Append("click DeckBuilderScript.SaveDeck").Append("wait 2").Append("show"));
+        lines.AddRange(Add(("Thick", 1)).Append("click DeckBuilderScript.SaveDeck").Append("wait 1.5").Append("show"));
         var client = new Client();
         string screen = AsGuest(client, a =>
         {
@@ -93,7 +93,7 @@ public class DeckJobsTests
         string legal = screen.Split("20\nRGBA(1.000, 1.000, 1.000, 1.000)\n")[1].Split("DECK IS ILLEGAL")[0];
         Assert.Contains(Mine + "Hybrid\n", legal);
         Assert.DoesNotContain("Invalid", legal);
-        Assert.EndsWith("Canvas/DeckSelect/validStateText: Illegal card UUIDs, triggered a resync of your library...\n", screen);
+        Assert.Equal("Illegal card UUIDs, triggered a resync of your library...", Line(screen, "Canvas/DeckSelect/validStateText"));
         DeckInfoClass stored = Assert.Single(Stored(me));
         Assert.Equal(("Hybrid", "0", "Deck is illegal for play. Cause : INVNFTS"), (stored.account_deck_name, stored.account_deck_valid, stored.account_deck_state));
         Assert.Contains(fogs[1].UUID, stored.account_deck_cardlist);
@@ -117,7 +117,7 @@ public class DeckJobsTests
         Account me = null;
         string screen = AsGuest(new Client(), a => Give(me = a, Deck("Alpha")), "click DeckSelectScript.CloneDeckButton",
             "click DeckScript[Alpha].OnClick", "click DeckSelectScript.CloneDeckButton", "wait 1", "show",
-            "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 2", "show");
+            "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 1.5", "show");
         Assert.Contains("No deck selected", screen);
         Assert.Contains(Mine + "AlphaClone\n", screen);
         Assert.Contains("Canvas/DeckSelect/playerDeckText: Your Decks (2):\n", screen);
@@ -134,7 +134,7 @@ public class DeckJobsTests
         Account me = null;
         string screen = AsGuest(new Client(), a => Give(me = a, Deck("Alpha")), "click DeckScript[Alpha].OnClick", "click DeckSelectScript.ImportDeckButton", "show",
             "type DeckSelectScript.importInput {\"name\":\"Copied\",\"ids\":[1002,1003,1099]}", "click DeckSelectScript.importButton",
-            "type DeckSelectScript.importInput {\"name\":\"Copied\",\"ids\":[1002,1003,1003]}", "click DeckSelectScript.importButton", "wait 2", "show");
+            "type DeckSelectScript.importInput {\"name\":\"Copied\",\"ids\":[1002,1003,1003]}", "click DeckSelectScript.importButton", "wait 1.5", "show");
         Assert.Contains("Canvas/DeckSelect/importScreen/importInput: {\"name\":\"Alpha\",\"ids\":[1002,1003,1003]}\n", screen);
         Assert.Single(Regex.Matches(screen, "DeckSelectScript.importButton is not interactable"));    // 1099 is no known card
         Assert.Contains(Mine + "Copied\n", screen);

@@ -49,7 +49,7 @@ public sealed class Client
         using Process p = Process.Start(start);
         Task<string> output = p.StandardOutput.ReadToEndAsync();
         p.StandardError.ReadToEndAsync();
-        foreach (string line in lines.Prepend("wait 6")) p.StandardInput.WriteLine(line);
+        foreach (string line in lines.Prepend("wait 4")) p.StandardInput.WriteLine(line);
         string[] more;
         for (int i = 0; (more = later()) == null && i < 300; i++) Thread.Sleep(200);
         foreach (string line in (more ?? new string[0]).Append("quit")) p.StandardInput.WriteLine(line);
@@ -59,7 +59,7 @@ public sealed class Client
     }
 
     /// <summary>Signs in as a new guest and returns what the lobby showed.</summary>
-    public string PlayAsGuest() { return Run("click AccountScript.PlayAsGuest", "wait 8", "show"); }
+    public string PlayAsGuest() { return Run("click AccountScript.PlayAsGuest", "wait 5", "show"); }
 
     public string Pref(string key)
     {

@@ -19,7 +19,7 @@ public class LobbyJobsTests
     /// <summary>A new guest signs in; once the server has its key, the later lines run.</summary>
     string AsGuest(Client client, Action<Account> prepare, params string[] lines)
     {
-        return client.Run(new[] { "click AccountScript.PlayAsGuest", "wait 8" }, () =>
+        return client.Run(new[] { "click AccountScript.PlayAsGuest", "wait 5" }, () =>
         {
             Account a = null;
             try { a = Server.Accounts.ByGuestName(client.Pref("loginGuest")); } catch (Exception) { }
@@ -36,20 +36,21 @@ public class LobbyJobsTests
         string user = Unique("Robin"), email = user + "@mail.example", email2 = Unique("new") + "@mail.example";
         Server.Accounts.NewLoginCode("taken" + email);
         string taken = Server.Accounts.ByEmail("taken" + email).Name;
-        string screen = client.Run(new[] { "click AccountScript.PlayAsGuest", "wait 8", "click LobbyScript.RefreshSettings", "show",
-            "type LobbyScript.guestUsernameInput guestFan", "type LobbyScript.guestEmailInput " + email, "click LobbyScript.RegisterButton", "show",
-            "type LobbyScript.guestUsernameInput " + taken, "click LobbyScript.RegisterButton", "wait 2", "show",
-            "type LobbyScript.guestUsernameInput " + user, "click LobbyScript.RegisterButton", "wait 5", Mark,
+        string screen = client.Run(new[] { "click AccountScript.PlayAsGuest", "wait 5", "click LobbyScript.RefreshSettings", "show",
+            "type LobbyScript.guestUsernameInput guestFan", "key Tab", "show EventSystem.m_Selected.name", "type LobbyScript.guestEmailInput " + email, "click LobbyScript.RegisterButton", "show",
+            "type LobbyScript.guestUsernameInput " + taken, "click LobbyScript.RegisterButton", "wait 1.5", "show",
+            "type LobbyScript.guestUsernameInput " + user, "click LobbyScript.RegisterButton", "wait 3", Mark,
             "show", "click AccountScript.ShowEmailForm", "type AccountScript.emailField " + email, "click AccountScript.ClickLogin" },
             () => Server.Accounts.ByEmail(email)?.LoginCode is string code && code != "" ? new[] { "type AccountScript.verifyField " + code,
-                "click AccountScript.ClickVerify", "wait 8", Mark, "click LobbyScript.RefreshSettings", "click LobbyScript.SettingsUpdateEmail", "wait 2", "show",
+                "click AccountScript.ClickVerify", "wait 5", Mark, "click LobbyScript.RefreshSettings", "click LobbyScript.SettingsUpdateEmail", "wait 1.5", "show",
                 "type LobbyScript.newEmailInput ", "click LobbyScript.SettingsUpdateEmail", "show",
-                "type LobbyScript.newEmailInput " + email2, "click LobbyScript.SettingsUpdateEmail", "wait 5", Mark, "show" } : null);
+                "type LobbyScript.newEmailInput " + email2, "click LobbyScript.SettingsUpdateEmail", "wait 3", Mark, "show" } : null);
         string[] steps = Steps(screen);
         string key = Line(steps[0], "Canvas/Lobby/accountPublicKeyText");
+        Assert.Contains("\nguestEmailInput\n", steps[0]);    // Tab moved to the next field
         Assert.Contains("Canvas/Lobby/guestInfo: Please enter a valid username!\n", steps[0]);
         Assert.Contains("Canvas/Lobby/guestInfo: FAILED! Username already taken\n", steps[0]);
-        Assert.Contains("Canvas/Account/loginForm/emailField: " + email + "\n", steps[1]);    // logged out, the e-mail kept
+        Assert.Contains("Canvas/Splash/Account/loginForm/emailField: " + email + "\n", steps[1]);    // logged out, the e-mail kept
         Assert.DoesNotContain("Canvas/Lobby", steps[1]);
         Account a = Server.Accounts.ByEmail(email2);
         Assert.Equal(user, a.Name);
@@ -63,7 +64,7 @@ public class LobbyJobsTests
         Assert.Contains("Canvas/Lobby/emailInfo: SUCCESS!\n", steps[2]);    // same address: only the newsletter choice
         Assert.True(Server.Newsletter[a.Id]);
         Assert.Contains("Canvas/Lobby/emailInfo: Enter a valid email!\n", steps[2]);
-        Assert.Contains("Canvas/Account/loginForm/emailField: " + email2 + "\n", steps[3]);
+        Assert.Contains("Canvas/Splash/Account/loginForm/emailField: " + email2 + "\n", steps[3]);
         Assert.DoesNotContain("Canvas/Lobby", steps[3]);
         Assert.Equal(email2, client.Pref("email"));
     }
@@ -71,8 +72,8 @@ public class LobbyJobsTests
     [Fact]
     public void DeletedAccountIsForgotten()
     {
-        string screen = new Client().Run("click AccountScript.PlayAsGuest", "wait 8", "show", "click LobbyScript.ShowDeleteAccount",
-            "click GameControllerScript.DeleteAccount", "wait 3", "click AccountScript.PlayAsGuest", "wait 3", "show");
+        string screen = new Client().Run("click AccountScript.PlayAsGuest", "wait 5", "show", "click LobbyScript.ShowDeleteAccount",
+            "click GameControllerScript.DeleteAccount", "wait 2", "click AccountScript.PlayAsGuest", "wait 2", "show");
         Assert.Null(Server.Accounts.ByGuestName(Line(screen, "Canvas/Lobby/accountNameText")));
         Assert.Equal("Login failed...", Line(screen, "Canvas/Splash/splashText"));
     }
@@ -93,13 +94,13 @@ public class LobbyJobsTests
         Account a = Server.Accounts.NewGuest();
         a.PubKey = RCrypto.Decode(pub);
         a.EncPubKey = pub;
-        string[] toKeyScreen = { "click AccountScript.PlayAsGuest", "wait 8", "show", "click UnlockScript.UnlockLibrary", "click UnlockScreenScript.IHaveAKey" };
+        string[] toKeyScreen = { "click AccountScript.PlayAsGuest", "wait 5", "show", "click UnlockScript.UnlockLibrary", "click UnlockScreenScript.IHaveAKey" };
 
         var first = OtherDevice(a);
         string[] steps = Steps(first.Run(toKeyScreen.Concat(new[] { "type GenerateKeyScript.privateInputField xyz", "click GenerateKeyScript.PrivateChanged", Mark,
             "type GenerateKeyScript.privateInputField 00", "click GenerateKeyScript.PrivateChanged", "show", Mark,
             "type GenerateKeyScript.privateInputField " + priv, "click GenerateKeyScript.PrivateChanged", "show", Mark,
-            "click GenerateKeyScript.RestartEnthropy", "wait 1", "click GenerateKeyScript.StopEnthropy", "click GenerateKeyScript.GoToLobby", "wait 3", "show" }).ToArray()));
+            "click GenerateKeyScript.RestartEnthropy", "wait 1", "click GenerateKeyScript.StopEnthropy", "click GenerateKeyScript.GoToLobby", "wait 2", "show" }).ToArray()));
         Assert.Contains("GameController/noPrivKeyNotif: WARNING: No private key found!\n", steps[0]);
         Assert.Contains("Canvas/GenerateKey/privKeyMessageText: NOT A VALID PRIVATE KEY!\n", steps[1]);
         Assert.DoesNotContain("publicInputField", steps[1]);
@@ -115,7 +116,7 @@ public class LobbyJobsTests
 
         var second = OtherDevice(a);
         string screen = second.Run(toKeyScreen.Concat(new[] { "click GenerateKeyScript.RestartEnthropy", "wait 1", "click GenerateKeyScript.StopEnthropy",
-            "type GenerateKeyScript.passwordInputField pw", "click GenerateKeyScript.CopyToClipboard", "click GenerateKeyScript.GoToLobby", "wait 3", "show" }).ToArray());
+            "type GenerateKeyScript.passwordInputField pw", "click GenerateKeyScript.CopyToClipboard", "click GenerateKeyScript.GoToLobby", "wait 2", "show" }).ToArray());
         string withPassword = Line(screen, "Canvas/Lobby/accountPublicKeyText");
         Assert.Equal(withPassword, a.EncPubKey);
         Assert.NotEqual(generated, withPassword);
@@ -129,18 +130,20 @@ public class LobbyJobsTests
     {
         var client = new Client();
         string tooLong = new string('x', 129);
-        string[] steps = Steps(client.Run("click AccountScript.PlayAsGuest", "wait 8", "click LobbyScript.RefreshSettings", "click LobbyScript.ShowPrivateKey",
+        string[] steps = Steps(client.Run("click AccountScript.PlayAsGuest", "wait 5", "click LobbyScript.RefreshSettings", "click LobbyScript.ShowPrivateKey",
             "click LobbyScript.SettingsCopyClipboard", "show", Mark,
             "type LobbyScript.newLibraryPassword a", "type LobbyScript.confirmLibraryPassword b", "click LobbyScript.ChangeLibraryPassword", "show", Mark,
             "type LobbyScript.newLibraryPassword ", "type LobbyScript.confirmLibraryPassword ", "click LobbyScript.ChangeLibraryPassword", "show", Mark,
             "type LobbyScript.newLibraryPassword " + tooLong, "type LobbyScript.confirmLibraryPassword " + tooLong, "click LobbyScript.ChangeLibraryPassword", "show", Mark,
             "type LobbyScript.newLibraryPassword pw1", "type LobbyScript.confirmLibraryPassword pw1", "click LobbyScript.ChangeLibraryPassword", "wait 1", "show", Mark,
             "click UnlockScript.LockLibrary", "click LobbyScript.RefreshSettings", "click LobbyScript.ShowPrivateKey",
-            "type UnlockScreenScript.passwordField nope", "click UnlockScreenScript.OnSubmitEvent", "click LobbyScript.ShowPrivateKey", "wait 1", "show", Mark,
-            "type UnlockScreenScript.passwordField pw1", "click UnlockScreenScript.OnSubmitEvent", "click LobbyScript.ShowPrivateKey", "wait 1", "show", Mark,
+            "type UnlockScreenScript.passwordField nope", "key Submit", "click LobbyScript.ShowPrivateKey", "wait 1", "show", Mark,
+            "type UnlockScreenScript.passwordField pw1", "key Submit", "click LobbyScript.ShowPrivateKey", "wait 1", "show", Mark,
             "type LobbyScript.oldLibraryPassword bad", "type LobbyScript.newLibraryPassword pw2", "type LobbyScript.confirmLibraryPassword pw2",
             "click LobbyScript.ChangeLibraryPassword", "show", Mark,
             "type LobbyScript.oldLibraryPassword pw1", "click LobbyScript.ChangeLibraryPassword", "show", Mark,
+            "type LobbyScript.oldLibraryPassword ", "type LobbyScript.newLibraryPassword pw3", "type LobbyScript.confirmLibraryPassword pw3",
+            "click LobbyScript.ChangeLibraryPassword", "show", Mark,
             "type LobbyScript.oldLibraryPassword pw2", "type LobbyScript.newLibraryPassword ", "type LobbyScript.confirmLibraryPassword ",
             "click LobbyScript.ChangeLibraryPassword", "wait 1", "show"));
         string key = Line(steps[0], "Canvas/Lobby/publicKeyField");
@@ -157,8 +160,9 @@ public class LobbyJobsTests
         Assert.Equal(priv, Line(steps[6], "Canvas/Lobby/privateKeyField"));
         Assert.Equal("FAILED!", Line(steps[7], "Canvas/Lobby/libraryPasswordInfo"));
         Assert.Equal("SUCCESS!", Line(steps[8], "Canvas/Lobby/libraryPasswordInfo"));
-        Assert.Equal("SUCCESS!", Line(steps[9], "Canvas/Lobby/libraryPasswordInfo"));
-        Assert.Contains("does not have a password", steps[9]);
+        Assert.Equal("FAILED!", Line(steps[9], "Canvas/Lobby/libraryPasswordInfo"));    // no old password given
+        Assert.Equal("SUCCESS!", Line(steps[10], "Canvas/Lobby/libraryPasswordInfo"));
+        Assert.Contains("does not have a password", steps[10]);
         Assert.Equal(priv, client.Pref("PrivateKey" + key));    // stored plain again
     }
 
@@ -172,13 +176,13 @@ public class LobbyJobsTests
         try
         {
             screen = AsGuest(client, a => { Server.Deposit(a.PubKey, 1234567); Server.Mine(a.PubKey, RTYPE.R_XP, 150); Server.Mine(a.PubKey, RTYPE.R_CARD, 1003); },
-                "wait 3", "show", "click LobbyScript.HideNewsNotif", "click LobbyScript.RewardClaim", "click TutorialScript.ClosePopup", "click GameControllerScript.ShowEvent",
-                "click LobbyScript.OnClickCollection", "wait 2", "click CardUIScript[1003].OnClick", "wait 1", "click CardUIScript[1003].OnClick", "wait 1",
+                "wait 4", "show", "click LobbyScript.HideNewsNotif", "click LobbyScript.RewardClaim", "click TutorialScript.ClosePopup", "click GameControllerScript.ShowEvent",
+                "click LobbyScript.OnClickCollection", "wait 1.5", "click CardUIScript[1003].OnClick", "wait 1", "click CardUIScript[1003].OnClick", "wait 1",
                 "click HelpScript[Can].Toggle", "wait 1", "show");
         }
         finally { File.Delete(eventFile); }
         Assert.Contains("Canvas/Lobby/newsScrollView/newsItemPrefab(Clone)/msg: Welcome to the stand-in server.\n", screen);
-        Assert.Equal("1,500", Line(screen, "Canvas/Lobby/eventNotif/Event/scoreText"));
+        Assert.Equal("1,500", Line(screen, "Canvas/Lobby/eventNotif/Event/scoreText"));    // eased in over some seconds
         Assert.Equal("1,234", Line(screen, "Canvas/Lobby/Bank/goldText"));
         Assert.Equal(".567", Line(screen, "Canvas/Lobby/Bank/goldFractionText"));
         Assert.Equal("150", Line(screen, "Canvas/Lobby/Bank/xpText"));
@@ -198,21 +202,22 @@ public class LobbyJobsTests
     public void BugReportVolumesAndOnboarding()
     {
         var client = new Client();
-        string screen = client.Run("click AccountScript.PlayAsGuest", "wait 8", "click LobbyScript.SendBugReport", "show",
-            "type LobbyScript.reportInput The deck list does not scroll", "click LobbyScript.SendBugReport", "wait 2", "show",
+        string screen = client.Run("click AccountScript.PlayAsGuest", "wait 5", "click LobbyScript.SendBugReport", "show",
+            "type LobbyScript.reportInput The deck list does not scroll", "type LobbyScript.includeGameToggle 1", "click LobbyScript.SendBugReport", "wait 1.5", "show",
             "click LobbyScript.RefreshSettings", "type LobbyScript.musicVolumeSlider 0.25", "type LobbyScript.sfxVolumeSlider 0.75",
-            "click LobbyScript.CloseWelcomeScreen", "click LobbyScript.OnDiscord", "click LobbyScript.OpenRulesPopup", "click LobbyScript.OpenRules",
+            "click LobbyScript.CloseWelcomeScreen", "click LobbyScript.OnDiscord",
+            "show LobbyScript.rulesPopup.activeSelf", "click LobbyScript.OpenRulesPopup", "show LobbyScript.rulesPopup.activeSelf", "click LobbyScript.OpenRules",
             "click LobbyScript.OpenWebPage https://cardgame.example/help", "click CollectionScript.CloseTutorialScreen");
         Assert.Contains("Canvas/Lobby/reportInfo: Invalid report\n", screen);
         Assert.DoesNotContain("eventNotif", screen);    // no event running
-        Assert.Equal("Thank you!", Line(screen, "Canvas/Lobby/reportInfo"));
+        Assert.Equal("Thank you!", Line(screen, "Canvas/Lobby/reportInfo"));    // with "include game" and no game played yet
         Dictionary<string, string> report = Server.BugReports.Last();
         Assert.Equal("The deck list does not scroll", report["bug"]);
         Assert.Equal(Line(screen, "Canvas/Lobby/accountPublicKeyText"), report["key"]);
-        Assert.Contains("OpenURL: https://discord.gg/invite-code\nOpenURL: https://cardgame.example/rules.php\nOpenURL: https://cardgame.example/help\n", screen);
+        Assert.Contains("OpenURL: https://discord.gg/invite-code\nFalse\nTrue\nOpenURL: https://cardgame.example/rules.php\nOpenURL: https://cardgame.example/help\n", screen);
         Assert.Equal(("0.25", "0.75", "1", "1", "1"), (client.Pref("MusicVolume"), client.Pref("SFXVolume"), client.Pref("welcome"), client.Pref("discord"), client.Pref("collection")));
 
-        client.Run("wait 8", "click LobbyScript.SetMusicVolume", "click LobbyScript.ResetTutorial");    // the slider was set from the stored volume at start
+        client.Run("wait 5", "click LobbyScript.SetMusicVolume", "click LobbyScript.ResetTutorial");    // the slider was set from the stored volume at start
         Assert.Equal(("0.25", null, null, null), (client.Pref("MusicVolume"), client.Pref("welcome"), client.Pref("discord"), client.Pref("collection")));
     }
 

@@ -18,15 +18,15 @@ public class PlayJobsTests
     const string Hand = "Canvas/Game/Player/handPos/cardPrefab(Clone)/", Field = "Canvas/Game/Player/battlefieldOffensePos/cardPrefab(Clone)/";
 
     /// <summary>A new guest on the play screen with a copy of the shared deck selected.</summary>
-    static readonly string[] ToPlay = { "click AccountScript.PlayAsGuest", "wait 8", "click LobbyScript.playButton", "wait 2",
-        "click PlayGameScript.selectDeck", "wait 3", "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 3" };
+    static readonly string[] ToPlay = { "click AccountScript.PlayAsGuest", "wait 5", "click LobbyScript.playButton", "wait 1.5",
+        "click PlayGameScript.selectDeck", "wait 2", "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 2" };
 
     static string[] Start(int format) => ToPlay.Concat(new[] { "type FormatOptionScript.formatDropdown " + format, "click PlayGameScript.startGame" }).ToArray();
 
     /// <summary>The lines to type once the player has joined match number n (counting all the server made) that many times, else null.</summary>
     Func<string[]> Once(int n, params string[] lines) => Joined(n, 1, lines);
     Func<string[]> Joined(int n, int joins, string[] lines) => () =>
-        Server.Matches.Count > n && Server.Matches[n].Joins >= joins ? new[] { "wait 8" }.Concat(lines).ToArray() : null;
+        Server.Matches.Count > n && Server.Matches[n].Joins >= joins ? new[] { "wait 5" }.Concat(lines).ToArray() : null;
 
     /// <summary>A new account whose notification socket is open (online) while the returned socket lives.</summary>
     async Task<(Account, ClientWebSocket)> OnlineFriend()
@@ -38,7 +38,7 @@ public class PlayJobsTests
         return (a, ws);
     }
 
-    static string[] AddFriend(string name) => new[] { "click PlayGameScript.AddFriend", "type PlayGameScript.friendNameField " + name, "click PlayGameScript.friendNameButton", "wait 2" };
+    static string[] AddFriend(string name) => new[] { "click PlayGameScript.AddFriend", "type PlayGameScript.friendNameField " + name, "wait 1.5" };    // typed, then Enter
 
     [Fact]
     public async Task FriendsAreAddedRefusedRemovedAndAnOnlineOneIsPickedForAFriendlyGame()
@@ -47,9 +47,9 @@ public class PlayJobsTests
         Account away = Server.Accounts.NewGuest();
         int n = Server.Matches.Count;
         string screen = new Client().Run(ToPlay.Concat(AddFriend("Nobody")).Concat(new[] { "show" }).Concat(AddFriend(away.Name)).Concat(AddFriend(friend.Name))
-            .Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 3", "show PlayerTagScript[" + friend.Name + "].playerOnline", "show PlayerTagScript[" + away.Name + "].playerOnline",
+            .Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 2", "show PlayerTagScript[" + friend.Name + "].playerOnline", "show PlayerTagScript[" + away.Name + "].playerOnline",
                 "click PlayerTagScript[" + away.Name + "].OnRemove", "type FormatOptionScript.formatDropdown 2", "wait 1", "show PlayGameScript.startGame.interactable",
-                "click PlayerTagScript[" + friend.Name + "].OnClick", "wait 1", "show PlayGameScript.startGame.interactable", "show", "click PlayGameScript.startGame", "wait 2", "show", "click WaitRoomScript.cancelGame", "wait 2" }).ToArray());
+                "click PlayerTagScript[" + friend.Name + "].OnClick", "wait 1", "show PlayGameScript.startGame.interactable", "show", "click PlayGameScript.startGame", "wait 1.5", "show", "click WaitRoomScript.cancelGame", "wait 1.5" }).ToArray());
         online.Dispose();
         string[] lines = screen.Split('\n');
         Assert.DoesNotContain("Nobody", screen);    // ADDFRIEND of an unknown name: FAILED, no row
@@ -66,8 +66,8 @@ public class PlayJobsTests
     {
         const string Start = "show PlayGameScript.startGame.interactable";
         var c = new Client();
-        string screen = c.Run("click AccountScript.PlayAsGuest", "wait 8", "click LobbyScript.playButton", "wait 1", "type FormatOptionScript.formatDropdown 3", "wait 1", Start,
-            "click PlayGameScript.selectDeck", "wait 2", "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 1", Start,
+        string screen = c.Run("click AccountScript.PlayAsGuest", "wait 5", "click LobbyScript.playButton", "wait 1", "type FormatOptionScript.formatDropdown 3", "wait 1", Start,
+            "click PlayGameScript.selectDeck", "wait 1.5", "click DeckScript[Season].OnClick", "click DeckSelectScript.confirmButton", "wait 1", Start,
             "type FormatOptionScript.formatDropdown 2", "wait 1", Start, "type FormatOptionScript.formatDropdown 4", "wait 1", Start,
             "type FormatOptionScript.formatDropdown 5", "wait 1", Start, "click PlayGameScript.startGame", "type PlayGameScript.mirrorDeckToggle 1", "click PlayGameScript.OnHoverColor 2", "show");
         Assert.Equal(new[] { "False", "True", "False", "False", "False" }, screen.Split('\n').Where(l => l == "True" || l == "False"));    // bot without and with a deck, friendly without a friend, replay without a file, watch
@@ -87,7 +87,7 @@ public class PlayJobsTests
         try
         {
             screen = new Client().Run(Start(3).Concat(new[] { "wait 1", "show", "click WaitRoomScript.cancelGame", "wait 1", "show",
-                "type FormatOptionScript.formatDropdown 1", "click PlayGameScript.startGame", "wait 1", "show", "wait 11", "show", "click WaitRoomScript.cancelGame", "wait 2" }).ToArray());
+                "type FormatOptionScript.formatDropdown 1", "click PlayGameScript.startGame", "wait 1", "show", "wait 11", "show", "click WaitRoomScript.cancelGame", "wait 1.5" }).ToArray());
         }
         finally { Server.MatchDelay = 3; }
         Assert.Contains("Canvas/WaitRoom/oppName: Sparky", screen);
@@ -107,16 +107,16 @@ public class PlayJobsTests
         var c = new Client();
         int n = Server.Matches.Count;
         string screen = c.Run(Start(3), Once(n,
-            "show", "click GameScript.ConfirmButton", "click CardScript[Lantern].PlayCard", "wait 3", "show",
-            "click GameScript.CancelPayCost", "wait 3", "click CardScript[Lantern].PlayCard", "wait 3",
-            "click ReserveScript.ClickRemoveRessource 3", "click ReserveScript.ClickPayRessource 3", "show", "click GameScript.ConfirmPayCost", "wait 3",
-            "click CardScript[Plain].PlayCard", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3",
-            "click CardScript[Small].PlayCard", "wait 3", "click GameScript.ConfirmPayCost", "wait 3", "click GameScript.OnStepEvent", "click CardScript[Small].OnCardSingleClick", "wait 3", "show GameScript.passButton.activeSelf",
-            "click GameScript.PassButton", "wait 3", "click GameScript.OnStepEvent", "show",
-            "click CardUIScript[Sudden].OnClick", "click ChoiceScript.submitButton", "wait 3", "show", "click AbilityScript[YES].OnClick", "wait 3",
-            "click GameScript.ConfirmButton", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "show",
-            "type GameScript.chatInput good game", "wait 3", "click GameScript.PassButton", "wait 5", "show",
-            "click GameScript.CloseGame", "wait 3", "show", "click CloseWindowScript[Back].Close", "wait 3", "show"));
+            "show", "click GameScript.ConfirmButton", "click CardScript[Lantern].PlayCard", "wait 2", "show",
+            "click GameScript.CancelPayCost", "wait 2", "click CardScript[Lantern].PlayCard", "wait 2",
+            "click ReserveScript.ClickRemoveRessource 3", "click ReserveScript.ClickPayRessource 3", "show", "click GameScript.ConfirmPayCost", "wait 2",
+            "click CardScript[Plain].PlayCard", "wait 2", "click CardScript[Lantern].OnCardSingleClick", "wait 2",
+            "click CardScript[Small].PlayCard", "wait 2", "click GameScript.ConfirmPayCost", "wait 2", "key Step", "click CardScript[Small].OnCardSingleClick", "wait 2", "show GameScript.passButton.activeSelf",
+            "click GameScript.PassButton", "wait 2", "key Step", "show",
+            "click CardUIScript[Sudden].OnClick", "click ChoiceScript.submitButton", "wait 2", "show", "click AbilityScript[YES].OnClick", "wait 2",
+            "click GameScript.ConfirmButton", "wait 2", "click CardScript[Lantern].OnCardSingleClick", "wait 2", "click CardScript[Lantern].OnCardSingleClick", "wait 2", "show",
+            "type GameScript.chatInput good game", "wait 2", "click GameScript.PassButton", "wait 3", "show",
+            "click GameScript.CloseGame", "wait 2", "show", "click CloseWindowScript[Back].Close", "wait 2", "show"));
 
         Assert.Equal(new[] { "READY", "TAKEACTION 2:" + PlayHash, "CANCEL", "TAKEACTION 2:" + PlayHash, "PAYCOST 2 3", "TAKEACTION 4:" + PlayHash, "CARDHOVER 4 0",
             "TARGET 2", "PAYCOST 1 0", "TAKEACTION 3:" + PlayHash, "PAYCOST 1 0", "TAKEACTION 3:" + FlaskHash, "STACKSTEP", "SELECTCARD 7", "YES", "CONFIRM",
@@ -145,8 +145,8 @@ public class PlayJobsTests
         var c = new Client();
         int n = Server.Matches.Count;
         c.Run(Start(1), Once(n, "click CardScript[Lantern].PlayCard", "wait 1"));    // a standard game, left by quitting
-        string screen = c.Run(new[] { "wait 2" }, Joined(n, 2, new[] { "show", "click GameScript.PassButton", "wait 4", "show",
-            "click GameScript.CloseGame", "wait 1", "click CloseWindowScript[Back].Close", "wait 2", "show LobbyScript.gameRewardGroup.activeSelf", "show CheckpointScript.checkpoint.myChoices.Count" }));
+        string screen = c.Run(new[] { "wait 1.5" }, Joined(n, 2, new[] { "show", "click GameScript.PassButton", "wait 3", "show",
+            "click GameScript.CloseGame", "wait 1", "click CloseWindowScript[Back].Close", "wait 1.5", "show LobbyScript.gameRewardGroup.activeSelf", "show CheckpointScript.checkpoint.myChoices.Count" }));
         Assert.Equal(new[] { "READY", "TAKEACTION 2:" + PlayHash, "PASS" }, Server.Matches[n].Received);
         Assert.Contains(Field + "cardName: Lantern Keeper", screen);
         Assert.Contains(Field + "power: 2", screen);
@@ -161,10 +161,10 @@ public class PlayJobsTests
     {
         var (friend, online) = await OnlineFriend();
         int n = Server.Matches.Count;
-        string screen = new Client().Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 3",
+        string screen = new Client().Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 2",
             "click PlayerTagScript[" + friend.Name + "].OnClick", "type FormatOptionScript.formatDropdown 2", "click PlayGameScript.startGame" }).ToArray(),
             Once(n, "click GameScript.OpenMenu", "show GameScript.menuPopup.activeSelf", "type GameScript.abandonToggle 1", "click GameScript.CloseMenu",
-                "type GameScript.chatInput hello", "type GameScript.chatInput again", "wait 1", "show", "click GameScript.OpenMenu", "click GameScript.ConcedeButton", "wait 4", "show"));
+                "type GameScript.chatInput hello", "type GameScript.chatInput again", "wait 1", "show", "click GameScript.OpenMenu", "click GameScript.ConcedeButton", "wait 3", "show"));
         online.Dispose();
         Assert.Equal(new[] { "READY", "ABANDON 1", "CHATMSG hello", "CONCEDE" }, Server.Matches[n].Received);
         Assert.Contains("\nTrue\n", screen);
@@ -187,13 +187,13 @@ public class PlayJobsTests
         Directory.CreateDirectory(Path.Combine(c.DataDir, "history"));
         File.WriteAllText(Path.Combine(c.DataDir, "history", "draw.final"), DrawLog);
         int n = Server.Matches.Count;
-        string screen = c.Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 3",
+        string screen = c.Run(ToPlay.Concat(AddFriend(friend.Name)).Concat(new[] { "click PlayGameScript.RefreshFriends", "wait 2",
             "click PlayerTagScript[" + friend.Name + "].OnClick", "type FormatOptionScript.formatDropdown 2", "click PlayGameScript.startGame" }).ToArray(),
-            Once(n, "click GameScript.ConcedeButton", "wait 3", "click GameScript.CloseGame", "wait 1",
+            Once(n, "type GameScript.chatInput say \"hi\" \\o/", "wait 1", "click GameScript.ConcedeButton", "wait 2", "click GameScript.CloseGame", "wait 1",
                 "type FormatOptionScript.formatDropdown 4", "wait 1", "type FormatOptionScript.replayDropdown 1", "wait 1", "show",
-                "click PlayGameScript.startGame", "wait 1", "click ReplayScript.OnPlay", "type ReplayScript.timeSlider 100", "wait 3", "show", "click ReplayScript.Close", "wait 1",
+                "click PlayGameScript.startGame", "wait 1", "click ReplayScript.OnPlay", "type ReplayScript.timeSlider 100", "wait 2", "show", "click ReplayScript.Close", "wait 1",
                 "type FormatOptionScript.replayDropdown 2", "wait 1", "show FormatOptionScript.replayText.text", "show PlayGameScript.replayPlayer1Toggle.gameObject.activeSelf",
-                "click PlayGameScript.startGame", "click ReplayScript.OnForward", "wait 4", "show", "show GameScript.sceneScale", "click ReplayScript.Close", "wait 1",
+                "click PlayGameScript.startGame", "click ReplayScript.OnForward", "wait 3", "show", "show GameScript.sceneScale", "click ReplayScript.Close", "wait 1",
                 "click FormatOptionScript.ClearReplays", "show FormatOptionScript.replayDropdown.options.Count", "show"));
         online.Dispose();
         string name = Server.Matches[n].Player.Name, game = "Game #" + Server.Matches[n].Id + " by " + name;

@@ -23,7 +23,6 @@ namespace UnityEngine
             while (true)
             {
                 EngineLoop.Tick();
-                Thread.Sleep(5);
                 if (Time.time < waitUntil || !lines.TryTake(out string line)) { if (lines.IsCompleted && Time.time >= waitUntil) break; continue; }
                 line = line.Trim();
                 if (line == "quit") break;
@@ -34,7 +33,7 @@ namespace UnityEngine
             EngineLoop.Quit();
         }
 
-        /// <summary>Carries out one command (show, type, click) and returns what it prints.</summary>
+        /// <summary>Carries out one command (show, type, click, key) and returns what it prints.</summary>
         public static string Execute(string line)
         {
             string[] words = line.Split(' ', 3);
@@ -46,7 +45,8 @@ namespace UnityEngine
                     case "show": return words.Length > 1 ? Value(words[1]) + "\n" : Show();
                     case "type": Type(words[1], words.Length > 2 ? words[2] : ""); return "";
                     case "click": return Click(words[1], words.Length > 2 ? words[2] : "");
-                    default: return "commands: show | type <Script>.<field> <text> | click <Script>.<Method> [args] | wait <seconds> | quit\n";
+                    case "key": GameObject.FindGameObjectWithTag("GameController").GetComponent<UnityEngine.InputSystem.PlayerInput>().actions[words[1]].Trigger(UnityEngine.InputSystem.InputActionPhase.Performed); return "";
+                    default: return "commands: show | type <Script>.<field> <text> | click <Script>.<Method> [args] | key <Submit|Cancel|Tab|Step> | wait <seconds> | quit\n";
                 }
             }
             catch (Exception e) { return "error: " + (e is TargetInvocationException t ? t.InnerException : e) + "\n"; }
@@ -91,8 +91,8 @@ namespace UnityEngine
         {
             object value = Member(target, out _);
             if (value is GameObject go) value = (object)go.GetComponent<InputField>() ?? go.GetComponent<TMP_InputField>();
-            if (value is InputField f) { f.text = text; f.onEndEdit.Invoke(text); }    // typed, then Enter
-            else if (value is TMP_InputField tf) tf.text = text;
+            if (value is InputField f) { f.Select(); f.text = text; f.onEndEdit.Invoke(text); }    // clicked into, typed, then its end of edit
+            else if (value is TMP_InputField tf) { tf.Select(); tf.text = text; }
             else if (value is Slider sl) sl.value = float.Parse(text, CultureInfo.InvariantCulture);    // a slider dragged to that value
             else if (value is Dropdown d) d.value = int.Parse(text);    // the option of that index picked
             else if (value is Toggle tg) tg.isOn = text == "1";    // a toggle checked (1) or not

@@ -78,6 +78,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly LoopContext context = new LoopContext();
         static Thread loopThread;
+        static readonly Stopwatch frameClock = new Stopwatch();
         static int suspended;
 
         sealed class LoopContext : SynchronizationContext
@@ -159,7 +160,7 @@ namespace UnityEngine
         public static void RunFor(float seconds)
         {
             float end = Time.time + seconds;
-            do { Tick(); Thread.Sleep(5); } while (Time.time < end);
+            do { Tick(); } while (Time.time < end);
         }
 
         /// <summary>One frame: posted work, Start, FixedUpdate/Update, coroutines, LateUpdate, end of frame, destroys.</summary>
@@ -201,9 +202,14 @@ namespace UnityEngine
                 if (p.Value <= now) { pendingDestroy.Remove(p); DestroyNow(p.Key); }
             behaviours.RemoveAll(b => b.destroyed);
 
+            // As in Unity, game time is the real time since the first frame; frames are paced at 60 a second
             Time.frameCount++;
-            Time.time += FrameTime;
-            Time.deltaTime = FrameTime;
+            if (!frameClock.IsRunning) frameClock.Start();
+            double early = Time.time + FrameTime - frameClock.Elapsed.TotalSeconds;
+            if (early > 0) Thread.Sleep(TimeSpan.FromSeconds(early));
+            float elapsed = (float)frameClock.Elapsed.TotalSeconds;
+            Time.deltaTime = elapsed - Time.time;
+            Time.time = elapsed;
         }
 
         /// <summary>
