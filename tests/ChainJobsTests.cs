@@ -54,11 +54,13 @@ public class ChainJobsTests
         s = c.Run(new[] { "wait 8" }, () =>
         {
             if (clock.Elapsed.TotalSeconds < 12) return null;
+            Server.Mine(Uuid(), RTYPE.R_XP, 10);    // another account's block closes while this one is online
             Server.Deposit(key, 2000);
             return new[] { "wait 2", "show" };
         });
         Assert.Equal("7", Line(s, Bank + "goldText"));
         Assert.Contains("msg: Tokens received 2", s);
+        Assert.Equal("7", Line(c.Run("wait 4", "show"), Bank + "goldText"));    // the deposit seen live is counted once after a restart
 
         RCheckPoint cp = Checkpoint(c, enc);
         uint height = cp.lastBlock;
@@ -129,6 +131,8 @@ public class ChainJobsTests
             "click Button[Upgrade].onClick", "wait 1", "click ActionOptionTextScript[Upgrade].confirmButton", "wait 3",
             "click Button[Upgrade].onClick", "wait 1", "show ActionOptionTextScript[Upgrade].confirmButton.interactable",
             "click Button[Send].onClick", "type ActionOptionTextScript[Send].input BAD1KEY", "click ActionOptionTextScript[Send].confirmButton", "wait 2",
+            "click Button[Send].onClick", "type ActionOptionTextScript[Send].input MIRAOKAF", "click ActionOptionTextScript[Send].confirmButton", "wait 6",
+            Lobby, "click CardUIScript[Lantern].OnClick", "wait 1",    // the refusal cleared the selection: closed and opened again
             "click Button[Send].onClick", "type ActionOptionTextScript[Send].input " + otherKey, "click ActionOptionTextScript[Send].confirmButton", "wait 3",
             "click Button[Burn].onClick", "wait 1", "click ActionOptionTextScript[Burn].confirmButton", "wait 3",
             "click CardUIScript[Lantern].OnClick", "wait 1", "show", Lobby, Lobby2, "wait 1", "show");    // the tile left: the upgraded copy
@@ -138,6 +142,7 @@ public class ChainJobsTests
         Assert.Contains("msg: Burning items was successful, received 10Xp.", s);
         Assert.Equal("Upgrade 1 / Common", Line(s, Action + "currentLevelText"));
         Assert.Equal(64, Line(s, Action + "uuidText").Length);    // the upgraded copy
+        Assert.Equal("1", Line(s, Bank + "cardsText"));    // MIRAOKAF decodes but is no public key: the chain refused that send
         s = other.Run("show");
         Assert.Equal("1", Line(s, Bank + "cardsText"));    // one copy sent: the bad key sent nothing (else the burn had none left)
         Assert.Contains("msg: Received an item successfully.", s);

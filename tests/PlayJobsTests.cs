@@ -43,6 +43,7 @@ public class PlayJobsTests
     [Fact]
     public async Task FriendsAreAddedRefusedRemovedAndAnOnlineOneIsPickedForAFriendlyGame()
     {
+        Server.Accounts.Delete(Server.Accounts.NewGuest());    // an account deleted (J9) before the friends are created
         var (friend, online) = await OnlineFriend();
         Account away = Server.Accounts.NewGuest();
         int n = Server.Matches.Count;
@@ -52,6 +53,7 @@ public class PlayJobsTests
                 "click PlayerTagScript[" + friend.Name + "].OnClick", "wait 1", "show PlayGameScript.startGame.interactable", "show", "click PlayGameScript.startGame", "wait 2", "show", "click WaitRoomScript.cancelGame", "wait 2" }).ToArray());
         online.Dispose();
         string[] lines = screen.Split('\n');
+        Assert.Null(Server.Accounts.ById(friend.Id - 1));    // both friends were added though an id before theirs is gone
         Assert.DoesNotContain("Nobody", screen);    // ADDFRIEND of an unknown name: FAILED, no row
         Assert.Equal(new[] { "True", "False", "False", "True" }, lines.Where(l => l == "True" || l == "False"));    // online flags; Start needs a picked friend
         string rows = screen.Substring(screen.LastIndexOf("Canvas/Play/accountNameText"));
@@ -115,12 +117,12 @@ public class PlayJobsTests
             "click GameScript.PassButton", "wait 3", "click GameScript.OnStepEvent", "show",
             "click CardUIScript[Sudden].OnClick", "click ChoiceScript.submitButton", "wait 3", "show", "click AbilityScript[YES].OnClick", "wait 3",
             "click GameScript.ConfirmButton", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "click CardScript[Lantern].OnCardSingleClick", "wait 3", "show",
-            "type GameScript.chatInput good game", "wait 3", "click GameScript.PassButton", "wait 5", "show",
+            "click GameScript.PassButton", "wait 5", "show",
             "click GameScript.CloseGame", "wait 3", "show", "click CloseWindowScript[Back].Close", "wait 3", "show"));
 
         Assert.Equal(new[] { "READY", "TAKEACTION 2:" + PlayHash, "CANCEL", "TAKEACTION 2:" + PlayHash, "PAYCOST 2 3", "TAKEACTION 4:" + PlayHash, "CARDHOVER 4 0",
             "TARGET 2", "PAYCOST 1 0", "TAKEACTION 3:" + PlayHash, "PAYCOST 1 0", "TAKEACTION 3:" + FlaskHash, "STACKSTEP", "SELECTCARD 7", "YES", "CONFIRM",
-            "PICKATTACKERS 2", "PICKATTACKERS 2", "CHATMSG good game", "PASS" }, Server.Matches[n].Received);    // CONFIRM was not expected at first: not sent
+            "PICKATTACKERS 2", "PICKATTACKERS 2", "PASS" }, Server.Matches[n].Received);    // CONFIRM was not expected at first: not sent
         Assert.Contains(Hand + "cardName: Lantern Keeper", screen);
         Assert.Contains("Canvas/Game/Player/reserveText: Reserve (5)", screen);
         Assert.Contains("Canvas/Game/payPopUp/payButton/payButtonText: Pay\\n2<sprite=3> ", screen);
@@ -133,6 +135,7 @@ public class PlayJobsTests
         Assert.Equal("2", Line(screen, "Canvas/Game/Opponent/battlefieldOffensePos/cardPrefab(Clone)/damageCounterText"));
         Assert.Contains("Canvas/Game/chatHistory/chatTextPrefab(Clone)/textLine: gg", screen);
         Assert.Equal("Victory!", Line(screen, "Canvas/Game/endGameVictory/endGameVictoryText"));
+        Assert.True(Server.Matches[n].Ended);    // the bot game reached its end without chat
         string back = screen.Substring(screen.LastIndexOf("Canvas/Game/"));
         Assert.Contains("Canvas/Play/selectedDeck/deckNameText: Season SamplerClone", back);    // the play screen, then the lobby with the reward
         Assert.Equal("Won Game Reward: Card!", Line(back, "Canvas/Lobby/historyScrollView/newsItemPrefab(Clone)/msg"));
@@ -166,6 +169,8 @@ public class PlayJobsTests
             Once(n, "click GameScript.OpenMenu", "show GameScript.menuPopup.activeSelf", "type GameScript.abandonToggle 1", "click GameScript.CloseMenu",
                 "type GameScript.chatInput hello", "type GameScript.chatInput again", "wait 1", "show", "click GameScript.OpenMenu", "click GameScript.ConcedeButton", "wait 4", "show"));
         online.Dispose();
+        string bot = new Client().Run(Start(3), Once(n + 1, "click GameScript.ConcedeButton", "wait 4", "show", "click GameScript.CloseGame", "wait 2", "show"));
+        Assert.Contains("\nCanvas/Play/selectedDeck/", bot.Substring(bot.LastIndexOf("endGameDefeatText: Defeat...")));    // a bot game conceded: defeat, then the play screen
         Assert.Equal(new[] { "READY", "ABANDON 1", "CHATMSG hello", "CONCEDE" }, Server.Matches[n].Received);
         Assert.Contains("\nTrue\n", screen);
         Assert.Contains("Canvas/Game/chatHistory/chatTextPrefab(Clone)/textLine: ***Too fast***", screen);

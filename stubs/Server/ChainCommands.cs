@@ -66,7 +66,7 @@ public partial class StandInServer
             List<RNFT> nfts = Nfts(F(f, "nfts"));
             List<string> addrs = Csv(F(f, "addresses"));
             string pub = Sender(f), target = addrs.Count > 1 ? addrs[1] : "";
-            return Signed(f, a, pub + string.Concat(nfts.Select(n => n.Data())) + target + string.Concat(inputs), () =>
+            return Signed(f, a, pub + string.Concat(nfts.Select(n => n.Data())) + target + string.Concat(inputs), () => !PubKey(target) ? null :
                 Chain.TxLine(TXID.TX_SEND, "2," + pub + "," + target + "," + Chain.List(inputs) + "," + Prints(nfts) + "," + F(f, "signature")));
         };
         Commands["BURN"] = (f, a) =>
@@ -85,7 +85,7 @@ public partial class StandInServer
             List<string> addrs = Csv(F(f, "addresses"));
             string pub = Sender(f), target = addrs.Count > 1 ? addrs[1] : "", amount = F(f, "amount"), fee = F(f, "fee");
             uint change = Change(f);
-            return Signed(f, a, pub + Spent(f) + (UInt(amount) + UInt(fee)) + (change > 0 ? pub + change : "") + target + amount, () =>
+            return Signed(f, a, pub + Spent(f) + (UInt(amount) + UInt(fee)) + (change > 0 ? pub + change : "") + target + amount, () => !PubKey(target) ? null :
                 Chain.TxLine(TXID.TX_GOLD, "2," + pub + "," + target + "," + Inputs(f) + "," + F(f, "signature") + "," + Outputs(f) + "," + amount + "," + fee));
         };
         Commands["WITHDRAW"] = (f, a) =>
@@ -154,7 +154,7 @@ public partial class StandInServer
         return nfts;
     }
 
-    /// <summary>Puts a tx line into the open block and pushes it as PUSH_TX to each account it names.</summary>
+    /// <summary>Puts a tx line into the open block and pushes it as PUSH_TX to each account it names (a TX_MINER to every account online).</summary>
     public void RecordTx(string txLine)
     {
         lock (Notifs)
@@ -167,6 +167,7 @@ public partial class StandInServer
             }
             openLines.Add(txLine);
             string frame = (int)PUSHTYPE.PUSH_TX + " " + (blocks.Count + 1) + " " + txLine;
+            if (fields[1] == ((int)TXID.TX_MINER).ToString()) { Notifs.PushAll(frame); return; }
             foreach (string key in Chain.Addresses(txLine).Distinct())
             {
                 Account a = Accounts.ByPubKey(key);
@@ -249,6 +250,8 @@ public partial class StandInServer
     static List<string> Csv(string s) => s == "" ? new List<string>() : s.Split(',').ToList();
     static uint UInt(string s) => uint.TryParse(s, out uint v) ? v : 0;
     static string Sender(IFormCollection f) => Csv(F(f, "addresses")).FirstOrDefault() ?? "";
+    /// <summary>A target the chain takes: a public key of 64 to 66 hex characters (as SendGoldScript requires).</summary>
+    static bool PubKey(string s) => s.Length >= 64 && s.Length <= 66 && s.All(Uri.IsHexDigit);
 
     /// <summary>NFTs from comma-joined RNFT.Print() texts (6 fields each).</summary>
     static List<RNFT> Nfts(string prints)

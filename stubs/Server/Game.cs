@@ -96,12 +96,7 @@ public partial class StandInServer
     /// <summary>ADDFRIEND {args=name}: the friend's id, or FAILED for an unknown name (or oneself).</summary>
     string AddFriend(IFormCollection form, Account a)
     {
-        string name = form["args"];
-        Account f = null;
-        for (uint id = 1; Accounts.ById(id) is Account x; id++)
-        {
-            if (x.Name == name) { f = x; }
-        }
+        Account f = Accounts.ByName(form["args"]);
         if (a == null || f == null || f == a) { return "FAILED"; }
         lock (friends)
         {
@@ -193,7 +188,7 @@ public partial class StandInServer
         var names = new Dictionary<string, string> { [header[2]] = m.Player.Id.ToString(), [header[4]] = m.OppId.ToString(), [header[5]] = m.OppName };
         var words = new Regex(@"\b(" + string.Join("|", names.Keys.Select(Regex.Escape)) + @")\b");
         string result = null;
-        foreach (string line in lines.Skip(1))
+        foreach (string line in lines.Skip(1).TakeWhile(l => result == null))
         {
             string[] f = line.Split(';', 5);
             if (f.Length < 5 || f[2] != "P1") { continue; }
@@ -206,12 +201,15 @@ public partial class StandInServer
                 if (!await SendText(ws, msg.ToString(Newtonsoft.Json.Formatting.None) + "<NRSPLIT>")) { Rejoin(m); return; }
                 continue;
             }
-            // In: wait for the client's message of that id; others (chat, hover, ...) are only recorded
+            // In: wait for the client's message of that id; others (chat, hover, ...) are only recorded, but a concede
+            // ends any game as a loss, as concede.log does
             while (true)
             {
                 string frame = await Notifs.Receive(ws);
                 if (frame == null) { Rejoin(m); return; }
-                if (Record(m, frame).Any(x => x.Split(' ')[0] == msgId)) { break; }
+                List<string> got = Record(m, frame);
+                if (got.Any(x => x.Split(' ')[0] == msgId)) { break; }
+                if (got.Contains("CONCEDE")) { result = "RESULTLOST"; await SendText(ws, "{\"msgId\":\"RESULTLOST\",\"args\":\"\",\"expected\":[]}<NRSPLIT>"); break; }
             }
         }
         m.Ended = true;

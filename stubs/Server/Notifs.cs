@@ -80,14 +80,17 @@ public class Notifs
         return true;
     }
 
-    /// <summary>Sends one frame to every socket whose last SUBSCRIBE was this "&lt;itemId&gt; &lt;level&gt;".</summary>
+    /// <summary>Sends one frame to every open socket.</summary>
+    public void PushAll(string frame) => PushMarket(null, frame);
+
+    /// <summary>Sends one frame to every socket whose last SUBSCRIBE was this "&lt;itemId&gt; &lt;level&gt;" (to every socket when item is null).</summary>
     public void PushMarket(string item, string frame)
     {
         List<NotifSocket> all;
         lock (sockets) { all = new List<NotifSocket>(sockets.Values); }
         foreach (NotifSocket c in all)
         {
-            if (c.Item == item) { c.Send(frame).GetAwaiter().GetResult(); }
+            if (item == null || c.Item == item) { c.Send(frame).GetAwaiter().GetResult(); }
         }
     }
 
