@@ -363,8 +363,9 @@ public static class Program
         // actions (added to the loaded scene, so that the targets it leaves empty stay empty)
         foreach (GameObject g in EngineLoop.AllObjects)
         {
+            MonoBehaviour[] scripts = g.GetComponents<MonoBehaviour>();
             GameObject[] targets = new[] { "OnSubmitEvent", "OnCancelEvent", "OnTabEvent", "OnStepEvent" }
-                .Select(m => g.GetComponents<MonoBehaviour>().Any(s => s.GetType().GetMethod(m) != null) ? g : null).ToArray();
+                .Select(m => scripts.Any(s => s.GetType().GetMethod(m) != null) ? g : null).ToArray();
             if (targets.All(t => t == null)) continue;
             InputEventScript input = g.AddComponent<InputEventScript>();
             (input.onSubmit, input.onCancel, input.onTab, input.onStep) = (targets[0], targets[1], targets[2], targets[3]);
