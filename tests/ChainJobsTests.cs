@@ -1,5 +1,6 @@
 using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
+using static ScreenText;
 
 /// <summary>Chain sync, rewards, collection, market and tokens (J17-J19, J27-J39), through the program and the stand-in chain.</summary>
 [Collection("server")]
@@ -8,10 +9,6 @@ public class ChainJobsTests
     readonly ServerFixture fixture;
     StandInServer Server => fixture.Server;
     public ChainJobsTests(ServerFixture fixture) { this.fixture = fixture; }
-
-    /// <summary>The text at that path the last time the screen showed it.</summary>
-    static string Line(string screen, string path) =>
-        screen.Split('\n').LastOrDefault(l => l.StartsWith(path + ": "))?.Substring(path.Length + 2);
 
     const string Bank = "Canvas/Lobby/Bank/", Action = "Canvas/Collection/Action/";
     const string Lobby = "click CollectionScript.MessageBoxCancel", Lobby2 = "key Cancel";    // back from the collection (Esc)

@@ -1,14 +1,12 @@
 using System.Text.RegularExpressions;
 using Xunit;
+using static ScreenText;
 
 [Collection("server")]
 public class DeckJobsTests
 {
     readonly ServerFixture fixture;
     public DeckJobsTests(ServerFixture fixture) { this.fixture = fixture; }
-
-    static string Line(string screen, string path) =>
-        screen.Split('\n').LastOrDefault(l => l.StartsWith(path + ": "))?.Substring(path.Length + 2);
 
     const string Mine = "Canvas/DeckSelect/playerDeckView/deckPrefab(Clone)/deckNameText: ";
 

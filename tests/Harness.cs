@@ -27,6 +27,14 @@ public sealed class ServerFixture : IDisposable
 [CollectionDefinition("server")]
 public class ServerCollection : ICollectionFixture<ServerFixture> { }
 
+/// <summary>What the program's console printed.</summary>
+public static class ScreenText
+{
+    /// <summary>The text at that path the last time the screen showed it.</summary>
+    public static string Line(string screen, string path) =>
+        screen.Split('\n').LastOrDefault(l => l.StartsWith(path + ": "))?.Substring(path.Length + 2);
+}
+
 /// <summary>Starts the program as its users do, in a data folder of its own, and types console lines into it.</summary>
 public sealed class Client
 {

@@ -1,5 +1,6 @@
 using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
+using static ScreenText;
 
 [Collection("server")]
 public class LobbyJobsTests
@@ -10,9 +11,6 @@ public class LobbyJobsTests
 
     const string Mark = "mark";    // an unknown console word: it prints the command list, which splits the output into steps
     static string[] Steps(string screen) => screen.Split("commands: show");
-
-    static string Line(string screen, string path) =>
-        screen.Split('\n').LastOrDefault(l => l.StartsWith(path + ": "))?.Substring(path.Length + 2);
 
     static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
 

@@ -1,6 +1,7 @@
 using System.Net.WebSockets;
 using System.Text;
 using Xunit;
+using static ScreenText;
 
 /// <summary>Friends, formats, matches, the game, chat and concede, results and replays (J45-J52), through the program and the stand-in game server.</summary>
 [Collection("server")]
@@ -9,10 +10,6 @@ public class PlayJobsTests
     readonly ServerFixture fixture;
     StandInServer Server => fixture.Server;
     public PlayJobsTests(ServerFixture fixture) { this.fixture = fixture; }
-
-    /// <summary>The text at that path the last time the screen showed it.</summary>
-    static string Line(string screen, string path) =>
-        screen.Split('\n').LastOrDefault(l => l.StartsWith(path + ": "))?.Substring(path.Length + 2);
 
     const string PlayHash = "c12ce5e91f59c37cb47729d5ac3362443505f513066f72b02497c845e5d9ad5d", FlaskHash = "8b707b6a1a05c9843b6bcd9377c6491ac0922fecf4820bcda0658587029d4fa6";
     const string Hand = "Canvas/Game/Player/handPos/cardPrefab(Clone)/", Field = "Canvas/Game/Player/battlefieldOffensePos/cardPrefab(Clone)/";
