@@ -485,6 +485,7 @@ public class GameScript : MonoBehaviour
             if (gameConnection == null)
             {
                 Debug.Log("gameConnection IS NULL!!!!!!!!!!!!!!!!!!!!!!!!!! You probably deleted it upon connecting...");
+                return;
             }
             gameConnection.Send(Encoding.UTF8.GetBytes("PLAYERID " + gc.playerID.ToString() + " " + gc.playerVerify));
             connected = true;
@@ -2076,7 +2077,7 @@ public class GameScript : MonoBehaviour
             targetArrows.Add(ArrowFX(startCard.transform.position, startCard.transform.position, endTargetable, co, startCard, endCard));
             startCard.cardAttackIconSprite.sprite = gc.cardAttackSprites[0];
             startCard.cardAttackIcon.SetActive(true);
-            endCard.cardAttackIconSprite.sprite = gc.cardAttackSprites[1];
+            if (endCard != null) endCard.cardAttackIconSprite.sprite = gc.cardAttackSprites[1];
         }
 
         nPasses = 0;
@@ -2971,6 +2972,7 @@ public class GameScript : MonoBehaviour
         if (msg == "") return;
         if (msg.Length > 250) msg = msg.Substring(0, 250);
         SendServerMessage(MSGID.CHATMSG, msg);
+        if (lastChatMsgTime != Time.time) return;    // too fast: not sent, so not shown and left in the field
         ChatReceive(msg, false);
         chatInput.text = "";
     }
@@ -5065,10 +5067,12 @@ public class GameScript : MonoBehaviour
 
         if (originList != null)
         {
+            // The cards left behind keep the offset of the zone they are in.
+            int originOffset = originalZone == PLAYZONE.HAND ? 150 : originalZone == PLAYZONE.JUNK ? 100 : originalZone == PLAYZONE.DRAW ? 50 : 0;
             for (int i = 0; i < originList.Count; i++)
             {
                 originList[i].GetComponent<CardScript>().state.pileIndex = i;
-                originList[i].GetComponent<CardScript>().sortingGroup.sortingOrder = i + offset;
+                originList[i].GetComponent<CardScript>().sortingGroup.sortingOrder = i + originOffset;
             }
         }
 

@@ -179,6 +179,7 @@ public class PlayJobsTests
         + "1000000;Out;P1;0;{\"msgId\":\"GAMESTART\",\"args\":\"7001\",\"expected\":[]}\n1000000;Out;P2;0;{\"msgId\":\"GAMESTART\",\"args\":\"7001\",\"expected\":[]}\n"
         + "1000000;Out;P1;0;{\"msgId\":\"CREATEDECK\",\"args\":\"1\",\"expected\":[]}\n1000000;Out;P1;0;{\"msgId\":\"CREATEOPDECK\",\"args\":\"51\",\"expected\":[]}\n"
         + "2000000;Out;P1;0;{\"msgId\":\"CHANGEZONE\",\"args\":\"1 7001 0 1002 0 7 3 51 7002 0 1002 0 7 3\",\"expected\":[]}\n"
+        + "2000000;Out;P1;0;{\"msgId\":\"ARROWCREATE\",\"args\":\"1 1 99\",\"expected\":[]}\n"    // an arrow to a card id not on the board
         + "2000000;In;P1;0;{\"msgId\":\"CONCEDE\",\"args\":\"\",\"expected\":[]}\n3000000;Out;P1;0;{\"msgId\":\"RESULTDRAW\",\"args\":\"\",\"expected\":[]}\n";
 
     [Fact]
