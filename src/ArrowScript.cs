@@ -99,7 +99,7 @@ public class ArrowScript : MonoBehaviour
 		// 57.29578 converts radians to degrees; minus 90 turns a sprite drawn pointing up to face
 		// along the x/z direction.
 		float angle = Mathf.Atan2(direction.z, direction.x) * 57.29578f - 90f;
-		arrowHead.transform.rotation = game.uiCamera.transform.rotation * Quaternion.Euler(0f, 0f, angle);
+		arrowHead.transform.rotation = (game != null ? game.uiCamera : cam).transform.rotation * Quaternion.Euler(0f, 0f, angle);
 		if (!locked)
 		{
 			arrowHead.GetComponent<SpriteRenderer>().color = Color.yellow;

@@ -154,14 +154,17 @@ public class AudioControlScript : MonoBehaviour
         {
 			float FadeTime = 1f;
 			float startVolume = currentSource.volume;
+			AudioClip fadingClip = currentSource.clip;
 
-            while (currentSource.volume > 0)
+            // A song that ChangeSong starts on this channel meanwhile ends the fade and is left playing.
+            while (currentSource.volume > 0 && currentSource.clip == fadingClip)
 			{
 				// Drops startVolume per FadeTime seconds, e.g. from 0.5 it reaches 0 after about
 				// one second whatever the frame rate.
 				currentSource.volume -= startVolume * Time.deltaTime / FadeTime;
 				yield return null;
 			}
+            if (currentSource.clip != fadingClip) yield break;
 
             // Restores the saved volume after stopping so the channel is ready to play again at
             // full level.

@@ -149,7 +149,7 @@ public class ReplayScript : MonoBehaviour {
 				// A clock running backwards is clamped to a zero gap so steps never wait a
 				// negative time.
 				if(step.time < 0) {
-					newFormatedTimer = 0;
+					newFormatedTimer = lastTime;
 					step.time = 0;
 				}
 				

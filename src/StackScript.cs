@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Shows pending abilities as a stack. Entry 0 of stackAbilities is the one ExecuteAbility and
-/// RemoveAbility act on; stackChildren maps each stackID to its spawned object.
+/// Shows pending abilities as a stack. Entry 0 of stackAbilities is the one ExecuteAbility acts on;
+/// RemoveAbility drops the entry of its stackID; stackChildren maps each stackID to its spawned object.
 /// </summary>
 public class StackScript : MonoBehaviour
 {
@@ -322,7 +322,7 @@ public class StackScript : MonoBehaviour
     }
     
     /// <summary>
-    /// Always pops entry 0, and only when an object exists for stackID; arrows are cleared either
+    /// Pops the entry of stackID, only when an object exists for it; arrows are cleared either
     /// way.
     /// </summary>
     public void RemoveAbility(string stackID)
@@ -341,7 +341,7 @@ public class StackScript : MonoBehaviour
             // Destroy would defer removal to the end of the frame, so transform.childCount in
             // RefreshNumberOfChild would still count this child.
             DestroyImmediate(child); // destroy immidiate needed for proper refresh
-            stackAbilities.RemoveAt(0);
+            stackAbilities.RemoveAll(ability => ability.stackID == id);
         }
 
         game.DestroyAllArrows(true);
