@@ -421,7 +421,7 @@ public class GenerateKeyScript : MonoBehaviour
             X9ECParameters ecParams = SecNamedCurves.GetByName("secp256k1");
             ECDomainParameters domainParams = new ECDomainParameters(ecParams.Curve, ecParams.G,
                 ecParams.N, ecParams.H);
-            ECPrivateKeyParameters privateKeyParameters = new ECPrivateKeyParameters(new BigInteger(privKeyBytes), domainParams);
+            ECPrivateKeyParameters privateKeyParameters = new ECPrivateKeyParameters(new BigInteger(1, privKeyBytes), domainParams);
         }
         catch (ArgumentException)
         {

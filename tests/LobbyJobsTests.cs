@@ -87,8 +87,10 @@ public class LobbyJobsTests
     [Fact]
     public void KeyIsImportedOrGeneratedOnADeviceWithoutIt()
     {
-        string[] pair = new UnityEngine.GameObject("keys").AddComponent<GenerateKeyScript>().GenerateKeyPairNow().Split(' ');    // made on the first device
+        GenerateKeyScript keys = new UnityEngine.GameObject("keys").AddComponent<GenerateKeyScript>();
+        string[] pair = keys.GenerateKeyPairNow().Split(' ');    // made on the first device
         string priv = pair[0], pub = pair[1];
+        string high = "f0" + new string('0', 60) + "01";    // a key whose first byte is 0x80 or more
         Account a = Server.Accounts.NewGuest();
         a.PubKey = RCrypto.Decode(pub);
         a.EncPubKey = pub;
@@ -97,11 +99,13 @@ public class LobbyJobsTests
         var first = OtherDevice(a);
         string[] steps = Steps(first.Run(toKeyScreen.Concat(new[] { "type GenerateKeyScript.privateInputField xyz", "click GenerateKeyScript.PrivateChanged", Mark,
             "type GenerateKeyScript.privateInputField 00", "click GenerateKeyScript.PrivateChanged", "show", Mark,
+            "type GenerateKeyScript.privateInputField " + high, "click GenerateKeyScript.PrivateChanged", "show",
             "type GenerateKeyScript.privateInputField " + priv, "click GenerateKeyScript.PrivateChanged", "show", Mark,
             "click GenerateKeyScript.RestartEnthropy", "wait 1", "click GenerateKeyScript.StopEnthropy", "click GenerateKeyScript.GoToLobby", "wait 2", "show" }).ToArray()));
         Assert.Contains("GameController/noPrivKeyNotif: WARNING: No private key found!\n", steps[0]);
         Assert.Contains("Canvas/GenerateKey/privKeyMessageText: NOT A VALID PRIVATE KEY!\n", steps[1]);
         Assert.DoesNotContain("publicInputField", steps[1]);
+        Assert.Contains("Canvas/GenerateKey/publicInputField: " + keys.GenerateEnthropy(high) + "\n", steps[2]);    // a valid key, not a negative number
         Assert.Contains("Canvas/GenerateKey/publicInputField: " + pub + "\n", steps[2]);    // J12: derived from the typed key
         Assert.Contains("Clipboard: Reapers Key Pair", steps[2]);
         string generated = Line(steps[3], "Canvas/Lobby/accountPublicKeyText");    // J11 without a password
