@@ -193,7 +193,7 @@ public class AccountScript : MonoBehaviour
           gc.splashLoading.SetActive( true );
           gc.playerEmail = email;
         }
-        else if ( ( parsed.Length >= 2 ) && ( parsed[0] == "Success" ) )
+        else if ( ( parsed.Length >= 3 ) && ( parsed[0] == "Success" ) )
         {
           string resultSessionID = GetSessionCookie( webRequest );
           string lastPubkey = "";
@@ -386,8 +386,9 @@ public class AccountScript : MonoBehaviour
       {
         string result = webRequest.downloadHandler.text.Trim();
         string[] parsed = result.Split( ' ' );
-        if ( ( parsed.Length >= 2 ) && ( parsed[0] == "Success" ) )
+        if ( ( parsed.Length >= 3 ) && ( parsed[0] == "Success" ) )
         {
+          this.waitForValidation = false;
           string resultSessionID = GetSessionCookie( webRequest );
           string lastPubkey = "";
           if ( parsed.Length >= 4 ) { lastPubkey = parsed[3]; }
@@ -496,7 +497,7 @@ public class AccountScript : MonoBehaviour
       {
         string result = webRequest.downloadHandler.text.Trim();
         string[] parsed = result.Split( ' ' );
-        if ( ( parsed.Length >= 2 ) && ( parsed[0] == "Success" ) )
+        if ( ( parsed.Length >= 3 ) && ( parsed[0] == "Success" ) )
         {
           string resultSessionID = GetSessionCookie( webRequest );
           gc.playerEmail = "";
