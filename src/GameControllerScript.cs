@@ -39,6 +39,8 @@ public class GameControllerScript : MonoBehaviour {
 
     public bool setIsLoaded = false;
     public bool shareIsLoaded = false;
+    // Set when the strings, a card set or the shared cards fail to load; the start then stops.
+    public bool loadFailed = false;
 
     public GameScript game;
 
@@ -154,6 +156,7 @@ public class GameControllerScript : MonoBehaviour {
     public Dictionary<uint, DeckInfoClass> decks = new Dictionary<uint, DeckInfoClass>();
     public DeckInfoClass currentDeck = null;
     public uint webVersion;
+    public bool versionLoaded = false;
 
     public int maxLevel;
 
@@ -178,8 +181,6 @@ public class GameControllerScript : MonoBehaviour {
     public GameControllerScript() {
         
         wantsToQuit = false;
-		// Hooked in the constructor so the quit handler is set before Awake runs.
-		Application.wantsToQuit += WantsToQuit;
 
         // Initialize Login Tokens
         loggedIn = false;
@@ -215,6 +216,8 @@ public class GameControllerScript : MonoBehaviour {
     public void Awake()
     {
         Application.logMessageReceived += LogCaughtException; // Hook into logMessageReceived
+        // Hooked here, not in the constructor, which Unity may run for objects that never awake.
+        Application.wantsToQuit += WantsToQuit;
         // The controller survives scene loads, such as the card editor scene added in Start.
         DontDestroyOnLoad(gameObject);
 
@@ -290,6 +293,11 @@ public class GameControllerScript : MonoBehaviour {
         oppScore = 1000;
         oppScoreLerp = 1000f;
     }
+
+    public void OnDestroy() {
+        Application.wantsToQuit -= WantsToQuit;
+    }
+
     //Method to handle log entry
     void LogCaughtException(string logText, string stackTrace, LogType logType)
     {
@@ -370,6 +378,7 @@ public class GameControllerScript : MonoBehaviour {
 
         splashScreen.SetActive(true);
         splashLoading.SetActive(false);
+        versionLoaded = false;
         StartCoroutine(GetWebVersionRequest());
     }
 
@@ -380,8 +389,10 @@ public class GameControllerScript : MonoBehaviour {
     }
 
     public IEnumerator ServerInitCoroutine() {
-        // webVersion is filled by GetWebVersionRequest from Init; if that has not finished yet it
-        // still holds its old value and this check passes.
+        // webVersion is filled by GetWebVersionRequest from Init, so the check waits for it.
+        while (!versionLoaded) {
+            yield return null;
+        }
         if (webVersion > VERSIONID) {
             //OUTDATED VERSION
             Debug.Log("Please, download the latest version " + webVersion);
@@ -396,22 +407,20 @@ public class GameControllerScript : MonoBehaviour {
             splashText.text = "Loading settings...";
             settingsLoaded = false;
             settingsPending = true;
-            SendWebServerMessage("SETTINGS", new Dictionary<string, string>(), GetWebSettingsRequest);
+            SendWebServerMessage("SETTINGS", new Dictionary<string, string>(), GetWebSettingsRequest, () => settingsPending = false);
             // Settings arrive through a callback on another coroutine, so this loop polls; when a
-            // reply came back without filling settings (pending cleared but not loaded), the
-            // request is sent again, with no limit on retries.
+            // reply came back without filling settings or no reply came (pending cleared but not
+            // loaded), the request is sent again, with no limit on retries.
             while (!settingsLoaded) {
                 yield return new WaitForSeconds(0.1f);
                 // Every wait while loading counts down splashTime, so a slow load shortens the
                 // minimum splash pause taken after login.
                 splashTime -= 0.1f;
-                // A connection error never invokes the callback, so settingsPending stays true and
-                // this loop waits forever without resending.
                 if (!settingsPending && !settingsLoaded) {
                     Debug.Log("Settings were not loaded");
                     settingsLoaded = false;
                     settingsPending = true;
-                    SendWebServerMessage("SETTINGS", new Dictionary<string, string>(), GetWebSettingsRequest);
+                    SendWebServerMessage("SETTINGS", new Dictionary<string, string>(), GetWebSettingsRequest, () => settingsPending = false);
                 }
             }
 
@@ -422,28 +431,35 @@ public class GameControllerScript : MonoBehaviour {
             yield return new WaitForSeconds(0.1f);
             splashText.text = "Loading strings...";
             stringsLoaded = false;
+            loadFailed = false;
 
             // Only the English strings file is requested.
             StartCoroutine(GetWebStringsLanguageRequest("Strings_En"));
-            while (!stringsLoaded) {
+            while (!stringsLoaded && !loadFailed) {
                 yield return new WaitForSeconds(0.1f);
                 splashTime -= 0.1f;
             }
             
-            splashText.text = "Loading card sets...";
+            // A failed strings file keeps its error on the splash.
+            if (!loadFailed)
+                splashText.text = "Loading card sets...";
             uint latestSet = System.Convert.ToUInt32(settings["LATESTSETID"]);
             // Sets are numbered from 1 to LATESTSETID and loaded one at a time; each pass waits
-            // for setIsLoaded, so a set that fails to download or parse leaves startup waiting on
-            // this loop.
-            for (uint j = 1; j <= latestSet; j++) {
+            // for setIsLoaded, or for loadFailed when the strings or a set failed to load.
+            for (uint j = 1; j <= latestSet && !loadFailed; j++) {
                 setIsLoaded = false;
                 StartCoroutine(GetWebCardSetsRequest(j));
                 // GetWebCardSetsRequest sets setIsLoaded only after the shared cards reply, so
                 // card sharing flags are known before the next set starts.
-                while (!setIsLoaded) {
+                while (!setIsLoaded && !loadFailed) {
                     yield return new WaitForSeconds(0.1f);
                     splashTime -= 0.1f;
                 }
+            }
+            // A failed load stops the start with its error on the splash, as an outdated version does.
+            if (loadFailed) {
+                splashLoadingIcon.SetActive(false);
+                yield break;
             }
         }
 
@@ -516,6 +532,7 @@ public class GameControllerScript : MonoBehaviour {
                     webVersion = VERSIONID;
                 }
             }
+            versionLoaded = true;
         }
     }
 
@@ -595,11 +612,13 @@ public class GameControllerScript : MonoBehaviour {
 
                 if (webRequest.result == UnityWebRequest.Result.ConnectionError) {
                     Debug.Log("Error: CARDSET " + webRequest.error);
+                    splashText.text = "Connection failed...";
+                    loadFailed = true;
                 }
                 else {
                     string data = webRequest.downloadHandler.text;
                     // A real set file starts with its CSV header "Source,"; any other body is
-                    // logged and the set is not added.
+                    // logged, shown and the set is not added.
                     if (data.StartsWith("Source,")) {
                         TextAsset cardCSV = new TextAsset(data);
                         cardCSV.name = setID.ToString();
@@ -618,14 +637,16 @@ public class GameControllerScript : MonoBehaviour {
 
                         shareIsLoaded = false;
                         splashText.text = "Getting shared cards...";
-                        SendWebServerMessage("GETSHAREDCARDS", null, GetSharedCardsCallback);
-                        while (!shareIsLoaded) {
+                        SendWebServerMessage("GETSHAREDCARDS", null, GetSharedCardsCallback, () => { splashText.text = "Connection failed..."; loadFailed = true; });
+                        while (!shareIsLoaded && !loadFailed) {
                             yield return new WaitForSeconds(0.1f);
                         }
                         setIsLoaded = true;
                     }
                     else {
                         Debug.Log("Error: " + data);
+                        splashText.text = "Invalid card set " + setID + "...";
+                        loadFailed = true;
                     }
                 }
             }
@@ -643,11 +664,13 @@ public class GameControllerScript : MonoBehaviour {
 
             if (webRequest.result == UnityWebRequest.Result.ConnectionError) {
                 Debug.Log("Error: STRINGS " + webRequest.error);
+                splashText.text = "Connection failed...";
+                loadFailed = true;
             }
             else {
                 string data = webRequest.downloadHandler.text;
                 // The strings file is accepted only if it contains "INVALID,"; otherwise
-                // stringsLoaded stays false and the startup loop keeps waiting.
+                // loadFailed stops the start.
                 if (data.Contains("INVALID,")) {
                     TextAsset cardStringsCSV = new TextAsset(data);
                     if (cardStringsCSV) {
@@ -660,6 +683,8 @@ public class GameControllerScript : MonoBehaviour {
                 }
                 else {
                     Debug.Log("Error: " + data);
+                    splashText.text = "Invalid strings file...";
+                    loadFailed = true;
                 }
             }
         }
@@ -891,11 +916,11 @@ public class GameControllerScript : MonoBehaviour {
         }
     }
 
-    public void SendWebServerMessage(string msg, Dictionary<string, string> args, Action<string> callback) {
-        StartCoroutine(SendWebServerMessageCoroutine(msg, args, callback));
+    public void SendWebServerMessage(string msg, Dictionary<string, string> args, Action<string> callback, Action failed = null) {
+        StartCoroutine(SendWebServerMessageCoroutine(msg, args, callback, failed));
     }
 
-    IEnumerator SendWebServerMessageCoroutine(string cmd, Dictionary<string, string> args, Action<string> callback) {
+    IEnumerator SendWebServerMessageCoroutine(string cmd, Dictionary<string, string> args, Action<string> callback, Action failed) {
         List<IMultipartFormSection> formData = new List<IMultipartFormSection>();
         formData.Add(new MultipartFormDataSection("msg", cmd));
 
@@ -915,10 +940,11 @@ public class GameControllerScript : MonoBehaviour {
             // Request and wait for the desired page.
             yield return webRequest.SendWebRequest();
 
-            // On a connection error the callback is never called, so callers waiting on it get no
-            // reply.
+            // On a connection error the callback is never called; failed is called instead, when
+            // given.
             if (webRequest.result == UnityWebRequest.Result.ConnectionError) {
                 Debug.Log("Error: " + cmd + " with error " + webRequest.error);
+                failed?.Invoke();
             }
             else {
                 string data = webRequest.downloadHandler.text.Trim();
@@ -945,6 +971,7 @@ public class GameControllerScript : MonoBehaviour {
 
         if(sharedCardsArray == null) {
             splashText.text = "Invalid SharedCardInfo..."+ args;
+            loadFailed = true;
             return;
         }
 

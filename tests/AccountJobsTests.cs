@@ -12,10 +12,36 @@ public class AccountJobsTests
     [Fact]
     public void StartLoadsTheDataAndShowsTheAccountForm()
     {
-        string screen = new Client().Run("show");
-        Assert.Equal("v.1", Line(screen, "Canvas/Splash/splashVersionText"));
-        Assert.DoesNotContain("Canvas/Lobby", screen);
-        Assert.Null(Line(screen, "Canvas/Splash/splashText"));    // the loading texts ran through to the form
+        int port = ServerFixture.FreePort();
+        var down = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+        down.Start();
+        Task failed = Task.Run(() =>    // the version and settings requests (and the client's own retries of them) get no reply
+        {
+            DateTime end = DateTime.MaxValue;
+            while (DateTime.Now < end)
+            {
+                if (!down.Pending()) { Thread.Sleep(20); continue; }
+                using var c = down.AcceptTcpClient();
+                byte[] head = new byte[64];
+                if (System.Text.Encoding.ASCII.GetString(head, 0, c.GetStream().Read(head)).StartsWith("POST /app/reapersMsg.php") && end == DateTime.MaxValue)
+                    end = DateTime.Now.AddSeconds(0.5);
+            }
+            down.Stop();
+        });
+        Microsoft.AspNetCore.Builder.WebApplication app = null;
+        try
+        {
+            string screen = new Client { Address = "127.0.0.1:" + port }.Run(new string[0], () =>
+            {
+                if (!failed.IsCompleted) return null;
+                app ??= StandInServer.Start(StandInServer.DefaultDataDir, port);    // then the server is up
+                return new[] { "wait 4", "show" };
+            });
+            Assert.Equal("v.1", Line(screen, "Canvas/Splash/splashVersionText"));
+            Assert.DoesNotContain("Canvas/Lobby", screen);
+            Assert.Null(Line(screen, "Canvas/Splash/splashText"));    // the settings were asked again and the loading texts ran through to the form
+        }
+        finally { down.Stop(); app?.StopAsync().Wait(); }
     }
 
     [Fact]
