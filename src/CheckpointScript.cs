@@ -177,9 +177,11 @@ public class CheckpointScript : MonoBehaviour
     /// </summary>
     public async void CloseLibraryConnection()
     {
-        if (libraryConnection != null)
-            await libraryConnection.Close();
+        // the field is let go first: a new connection may be set before this close completes
+        var connection = libraryConnection;
         libraryConnection = null;
+        if (connection != null)
+            await connection.Close();
     }
 
     /// <summary>
@@ -981,7 +983,7 @@ public class CheckpointScript : MonoBehaviour
             while (true)
             {
                 var l = GetLine(data);
-                if (l[0] == "")
+                if (l[0] == "" && l[1] == "")
                 {
                     break;
                 }
@@ -1138,6 +1140,8 @@ public class CheckpointScript : MonoBehaviour
     /// </summary>
     public async void ConnectLibraryConnection()
     {
+        // the error or close of a connection that was since replaced leaves the new one alone
+        var connection = libraryConnection;
 
         libraryConnection.OnOpen += () =>
         {
@@ -1148,6 +1152,10 @@ public class CheckpointScript : MonoBehaviour
         libraryConnection.OnError += (string errMsg) =>
         {
             Debug.Log("Socket Error: " + errMsg);
+            if (connection != libraryConnection)
+            {
+                return;
+            }
             syncConnect = false;
 
             StopServerConnection();
@@ -1163,6 +1171,10 @@ public class CheckpointScript : MonoBehaviour
             if (gc.DEVPLAY)
             {
                 Debug.Log("If you cannot connect to the local notif, make sure it the server.crt is for the local website and that cert registered in Windows");
+            }
+            if (connection != libraryConnection)
+            {
+                return;
             }
 
             syncConnect = false;
@@ -2576,7 +2588,7 @@ public class CheckpointScript : MonoBehaviour
                         string my = "SENDGOLD:" + (txdata.amount + txdata.fee).ToString();
                         RemovePending(my, false);
                     }
-                    else
+                    else if (txdata.addresses.Contains(playerPublicKey))
                     {
                         AddRewardNotification(tx, RTYPE.R_TOKEN, null);
                     }
@@ -2696,7 +2708,8 @@ public class CheckpointScript : MonoBehaviour
 
                         RReward r = new RReward();
                         r.type = RTYPE.R_XP;
-                        if (FindXp(tx.txHash) == null)
+                        r.xp = FindXp(tx.txHash);
+                        if (r.xp == null)
                         {
                             RXp xp = new RXp(txdata.burnXP);
                             xp.txHash = tx.txHash;

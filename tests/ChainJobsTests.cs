@@ -1,4 +1,5 @@
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
 using Xunit;
 using static ScreenText;
 
@@ -34,10 +35,20 @@ public class ChainJobsTests
     {
         var (c, enc, key) = Guest();
         Server.Deposit(key, 5000);
+        Server.RecordTx(Chain.TxLine(TXID.TX_GOLD, "2," + Uuid() + "," + Uuid() + ",1," + Uuid() + ",0,sig,1,1,1,1000,1000,0"));    // between two others
         Server.Mine(key, RTYPE.R_PACK, 1);
         Server.Mine(key, RTYPE.R_XP, 300);
-        string s = c.Run("wait 1.5", "show", "click LobbyScript.RewardClaim", "wait 1", "show",
-            "key Cancel", "key Cancel", "wait 1", "mark", "show");    // Esc closes the popup, then the reward banner
+        // the blocks come with an empty line after their first tx line
+        Func<uint, List<string>> catchUp = Server.Notifs.CatchUp;
+        Server.Notifs.CatchUp = b => catchUp(b).Select(f => Regex.Replace(f, "(\nTransactions: \\d+\n[^\n]*\n)", "$1\n")).ToList();
+        string s;
+        try
+        {
+            s = c.Run("wait 1.5", "show", "show CheckpointScript.notifAreaGroup.childCount", "click LobbyScript.RewardClaim", "wait 1", "show",
+                "key Cancel", "key Cancel", "wait 1", "mark", "show");    // Esc closes the popup, then the reward banner
+        }
+        finally { Server.Notifs.CatchUp = catchUp; }
+        Assert.Contains("publicKeyField: " + enc + "\n3\n", s);    // popups for the deposit and the two block rewards, none for the others' transfer
         Assert.Equal("5", Line(s, Bank + "goldText"));
         Assert.Equal("1", Line(s, Bank + "packsText"));
         Assert.Equal("300", Line(s, Bank + "xpText"));
@@ -65,6 +76,7 @@ public class ChainJobsTests
         cp.lastBlock = 999;
         using (var f = File.Create(Path.Combine(c.DataDir, "checkpoint" + enc + ".dat"))) new BinaryFormatter().Serialize(f, cp);
         s = c.Run("wait 3", "show");
+        Assert.DoesNotContain("Trying to connect to notifs server", s);    // the connection made on the resync was kept
         Assert.Equal("7", Line(s, Bank + "goldText"));
         Assert.Equal("300", Line(s, Bank + "xpText"));
         Assert.True(Checkpoint(c, enc).lastBlock >= height);
