@@ -3123,6 +3123,7 @@ public class CheckpointScript : MonoBehaviour
             {
                 xpTotal -= checkpoint.myXp[n].amount;
                 checkpoint.myXp.RemoveAt(n);
+                n--;
             }
         }
 
@@ -3252,6 +3253,7 @@ public class CheckpointScript : MonoBehaviour
                 // get rid of these gone as well from the temp list
                 xpTotal -= checkpoint.myXp[n].amount;
                 checkpoint.myXp.RemoveAt(n);
+                n--;
             }
         }
 

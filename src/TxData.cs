@@ -232,7 +232,7 @@ public class TxDataPackOpen : Tx
 			allInputs += inputs [i];
 		}
         string allPackData = "";
-        for (int i = 0; i < inputs.Count; i++)
+        for (int i = 0; i < packs.Count; i++)
         {
             allPackData += packs[i].Data();
         }
