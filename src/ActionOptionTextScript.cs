@@ -215,6 +215,7 @@ public class ActionOptionTextScript : MonoBehaviour {
                 } else {
                     text.text = "Send this pack to this target Public Key:";
                 }
+                confirmButton.interactable = true;
                 break;
             case ACTION.BURN:
                 nPacksText.text = nPacks.ToString();
@@ -251,6 +252,7 @@ public class ActionOptionTextScript : MonoBehaviour {
                 } else {
                     text.text = "Burn level " + level.ToString() + " pack(s) to receive " + xpBurnTxt + "XP:";
                 }
+                confirmButton.interactable = true;
                 break;
             case ACTION.OFFER:
                 nPacksText.text = nPacks.ToString();
@@ -320,13 +322,13 @@ public class ActionOptionTextScript : MonoBehaviour {
                             // Amounts are stored in thousandths and shown with three decimals. An
                             // amount of 12500 shows as 12.500.
                             input.text = ((float)ro.amount / 1000f).ToString("#,#.000");
-                            text.text = "Remove your offer to buy this card.";
+                            text.text = "Remove your offer to sell this card.";
                         }
                     } else {
                         if (ro == null || ro.pack.nft.UUID != actionScript.currentUUID) { 
                             ro = gc.checkpoint.FindOfferUUID(actionScript.currentUUID);
                             input.text = ((float)ro.amount / 1000f).ToString("#,#.000");
-                            text.text = "Remove your offer to buy this pack.";
+                            text.text = "Remove your offer to sell this pack.";
                         }
                     }
                     confirmButton.interactable = true;
@@ -341,9 +343,9 @@ public class ActionOptionTextScript : MonoBehaviour {
                         rd = gc.checkpoint.FindDemandUUID(idRD, actionScript.id, actionScript.level);
                         input.text = ((float)rd.amount / 1000f).ToString("#,#.000");
                         if (actionScript.type == RTYPE.R_CARD) {
-                            text.text = "Remove your offer to sell this card.";
+                            text.text = "Remove your offer to buy this card.";
                         } else {
-                            text.text = "Remove your offer to sell this pack.";
+                            text.text = "Remove your offer to buy this pack.";
                         }
                     }
                     confirmButton.interactable = true;

@@ -212,7 +212,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 		} else if (currentUUID != "") {
 			// Amounts are kept in thousandths of a token. For example, "DEMANDPACK:1500,7,2" is
 			// shown as "1.500 Tokens".
-			string amount = ((float)uint.Parse(currentUUID.Split(':')[1].Split(',')[0]) / 1000.0f).ToString("#,#.000");
+			string amount = ((float)uint.Parse(currentUUID.Split(':')[1].Split(',')[0]) / 1000.0f).ToString("#,0.000");
 			uuidText.text = amount + " Tokens";
 		} else {
 			uuidText.text = "";
@@ -675,7 +675,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 		// With no copies and no bids left (the last one was just used) there is nothing to select.
 		List<string> allList = new List<string>();
 		allList.AddRange(UUIDs);
-		allList.AddRange(buyingUUIDs);
+		allList.AddRange(buyingUUIDs.FindAll(u => !UUIDs.Contains(u)));
 		if (allList.Count == 0) {
 			currentUUID = "";
 			return;
@@ -903,6 +903,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 			if (cardUUIDs.Count != nPacks) {
 				Debug.Log("Not enough cards!");
+				return;
 			} else {
 				List<string> newUUIDs = gc.checkpoint.BurnCard(cardUUIDs);
 				if (newUUIDs != null) {
@@ -926,6 +927,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 			if (packUUIDs.Count != nPacks) {
 				Debug.Log("Not enough packs!");
+				return;
 			} else {
 				List<string> newUUIDs = gc.checkpoint.BurnPack(packUUIDs);
 				if (newUUIDs != null) {
@@ -967,7 +969,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 				if (sellingUUIDs.Contains(UUIDi)) {
 					continue;
 				}
-				if (gc.checkpoint.pendingUUIDs.Contains(UUIDi)) {
+				if (gc.checkpoint.pendingUUIDs.Exists(p => p.Split(';')[0] == UUIDi)) {
 					continue;
 				}
 
@@ -988,7 +990,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 				if (sellingUUIDs.Contains(UUIDi)) {
 					continue;
 				}
-				if (gc.checkpoint.pendingUUIDs.Contains(UUIDi)) {
+				if (gc.checkpoint.pendingUUIDs.Exists(p => p.Split(';')[0] == UUIDi)) {
 					continue;
 				}
 

@@ -41,7 +41,7 @@ public class BankScript : MonoBehaviour
         // Fixed en-US culture makes '.' the decimal separator and ',' the group separator on every
         // machine, so the split below holds. For example, 1234567 tokens becomes "1,234.567", so
         // the whole part shows "1,234" and the fraction shows ".567".
-        string[] tokensSplit = ((float)this.gc.checkpoint.tokensTotal / 1000f).ToString("N03", new System.Globalization.CultureInfo("en-us")).Split('.');
+        string[] tokensSplit = ((double)this.gc.checkpoint.tokensTotal / 1000.0).ToString("N03", new System.Globalization.CultureInfo("en-us")).Split('.');
         string tokenString = "";
         if (tokensSplit.Length > 0){
             tokenString = tokensSplit[0];

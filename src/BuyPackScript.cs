@@ -47,7 +47,7 @@ public class BuyPackScript : MonoBehaviour
 
 	public void Update()
     {
-        availableText.text = ((float)gc.checkpoint.tokensTotal / 1000).ToString("#,0.000");
+        availableText.text = ((double)gc.checkpoint.tokensTotal / 1000).ToString("#,0.000");
         nPacksText.text = nPacks.ToString();
         // Limits the buttons to 1 through 1000 packs.
         if (nPacks <= 1)
@@ -108,8 +108,8 @@ public class BuyPackScript : MonoBehaviour
             libraryLock.SetActive(false);
         }
 
-        // Compares the balance with the price of one pack, not packPrice * nPacks.
-        if (gc.checkpoint.tokensTotal >= packPrice)
+        // Compares the balance with the price of all the chosen packs.
+        if (gc.checkpoint.tokensTotal >= packPrice * (uint)nPacks)
         {
             if (pendingBuy)
             {

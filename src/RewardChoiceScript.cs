@@ -94,14 +94,13 @@ public class RewardChoiceScript : MonoBehaviour {
 			}
 		}
 
-		// A pick needs a selection and a loaded private key; otherwise the unlock error is shown.
+		// A pick needs a selection and a loaded private key; the unlock error shows while no key is loaded.
 		if (selectedIndex == -1 || gc.checkpoint.playerPrivateKey == "") {
 			confirmButton.SetActive (false);
-			if (gc.checkpoint.playerPrivateKey == "")
-				unlockError.SetActive (true);
 		} else if(!spinner.activeSelf) {
 			confirmButton.SetActive (true);
 		}
+		unlockError.SetActive (gc.checkpoint.playerPrivateKey == "");
 
 		CheckCompleted();
 	}
@@ -135,7 +134,7 @@ public class RewardChoiceScript : MonoBehaviour {
 	/// </summary>
 	public void CheckCompleted() {
 		if(choice == null) return;
-		if(fireballFXList.Count == 0) return;
+		if(fireballFXList.Count < choiceList.Count - 1) return;
 		if(pendingUUID == "") return;
 
 		bool allCompleted = true;

@@ -55,7 +55,7 @@ public class SendGoldScript : MonoBehaviour
         bool error1 = false;
         bool error2 = false;
 
-        availableText.text = ((float)gc.checkpoint.tokensTotal/1000f).ToString("#,0.000");
+        availableText.text = ((double)gc.checkpoint.tokensTotal/1000f).ToString("#,0.000");
 
         if (targetInput.text != "")
         {
@@ -69,10 +69,11 @@ public class SendGoldScript : MonoBehaviour
 		    }
         }
 
-        // A leading "0" lets input such as ".5" parse.
-        if (amountInput.text != "" && float.Parse("0" + amountInput.text, CultureInfo.InvariantCulture) > 0)
+        // A leading "0" lets input such as ".5" parse; a partial entry such as "-" counts as empty.
+        float am;
+        if (amountInput.text != "" && float.TryParse("0" + amountInput.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out am) && am > 0)
         {
-            float am = float.Parse("0" + amountInput.text, CultureInfo.InvariantCulture) * 1000;
+            am *= 1000;
             // Fee is a fraction of the amount with a floor of minFee, e.g. 2.5 tokens -> 2500
             // units at fee 0.01 gives 25.
             uint f = Convert.ToUInt32(Mathf.RoundToInt(am * fee));
@@ -117,7 +118,7 @@ public class SendGoldScript : MonoBehaviour
             errorText.gameObject.SetActive(false);
         }
 
-		totalFeeText.text = ((float)(amount+fees)/1000f).ToString("#,0.000");
+		totalFeeText.text = ((double)(amount+fees)/1000f).ToString("#,0.000");
 
         if (amount > 0 && !error2 && !error1 && targetInput.text != "")
         {
@@ -159,8 +160,12 @@ public class SendGoldScript : MonoBehaviour
         float newAmountFloat = (float)newAmount;
 
         uint newFees = Convert.ToUInt32(Mathf.RoundToInt(newAmountFloat * fee));
-        if (newFees < minFee)
+        // A raised minimum fee leaves the rest of the balance as the amount.
+        if (newFees < minFee) {
             newFees = minFee;
+            newAmount = gc.checkpoint.tokensTotal > newFees ? gc.checkpoint.tokensTotal - newFees : 0;
+            newAmountFloat = (float)newAmount;
+        }
 
         amount = Convert.ToUInt32(newAmountFloat);
         fees = newFees;

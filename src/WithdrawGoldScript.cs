@@ -55,27 +55,33 @@ public class WithdrawGoldScript : MonoBehaviour
         bool error1 = false;
         bool error2 = false;
 
-        availableText.text = ((float)gc.checkpoint.tokensTotal / 1000.0f).ToString("#,0.000");
+        availableText.text = ((double)gc.checkpoint.tokensTotal / 1000.0f).ToString("#,0.000");
 
         // The amount field is parsed with the invariant culture, so the decimal separator is
-        // always a dot.
-        if (amountInput.text != "" && float.Parse(amountInput.text, CultureInfo.InvariantCulture) > 0)
+        // always a dot; a partial entry such as "-" or "." counts as empty.
+        float newAmount;
+        if (amountInput.text != "" && float.TryParse(amountInput.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out newAmount) && newAmount > 0)
         {
-            float newAmount = float.Parse(amountInput.text, CultureInfo.InvariantCulture) * 1000.0f;
+            newAmount *= 1000.0f;
             // The fee is the rounded amount times the rate, raised to at least minWithdrawFee;
-            // with rate 0.01 and 2000 units it is 20.
-            uint newFees = Convert.ToUInt32(Mathf.RoundToInt(newAmount * withdrawFee));
+            // with rate 0.01 and 2000 units it is 20. It is rounded in double, as an amount
+            // beyond any balance would overflow an int.
+            uint newFees = Convert.ToUInt32(Math.Min(Math.Round(newAmount * withdrawFee), uint.MaxValue));
 
             if (newFees < minWithdrawFee)
             {
                 newFees = minWithdrawFee;
             }
 
+            // An amount below the minimum or above the balance shows just the minimum fee, as
+            // an empty entry does.
+            amount = 0;
+            fees = minWithdrawFee;
             if (newAmount < minWithdraw) 
             {
                 error1 = true;
             }
-            else if (gc.checkpoint.tokensTotal > Convert.ToUInt32(newAmount + newFees))
+            else if (gc.checkpoint.tokensTotal >= (double)newAmount + newFees)
             {
                 amount = Convert.ToUInt32(newAmount);
                 fees = newFees;
@@ -99,7 +105,7 @@ public class WithdrawGoldScript : MonoBehaviour
         }
         if (error1 == true)
         {
-            errorString += " Must be at least " + (minWithdraw/1000).ToString("#,#") + ".";
+            errorString += " Must be at least " + ((float)minWithdraw / 1000.0f).ToString("#,0.###") + ".";
         }
         if (error2 == true)
         {
@@ -116,7 +122,7 @@ public class WithdrawGoldScript : MonoBehaviour
             errorText.gameObject.SetActive(false);
         }
 
-        totalFeeText.text = ((float)(amount + fees) / 1000.0f).ToString("#,0.000") + "T";
+        totalFeeText.text = ((double)(amount + fees) / 1000.0f).ToString("#,0.000") + "T";
 
         if (amount > 0 && !error2 && !error1)
         {
@@ -152,9 +158,12 @@ public class WithdrawGoldScript : MonoBehaviour
 
         uint newFees = Convert.ToUInt32(Mathf.RoundToInt(totalAmountFloat * withdrawFee));
 
+        // A raised minimum fee leaves the rest of the balance as the amount.
         if (newFees < minWithdrawFee)
         {
             newFees = minWithdrawFee;
+            totalAmountInt = gc.checkpoint.tokensTotal > newFees ? gc.checkpoint.tokensTotal - newFees : 0;
+            totalAmountFloat = (float)totalAmountInt;
         }
 
         amount = Convert.ToUInt32(totalAmountFloat);

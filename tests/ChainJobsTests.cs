@@ -77,9 +77,15 @@ public class ChainJobsTests
         var pack = new RNFT(RTYPE.R_PACK, Uuid(), 1, 1, 0, 0, "", "");
         var card = new RNFT(RTYPE.R_CARD, Uuid(), 1003, 1, 0, 0, "", "");
         var xp = new RNFT(RTYPE.R_XP, Uuid(), 200, 0, 0, 0, "", "");
+        var only = new RNFT(RTYPE.R_CARD, Uuid(), 1009, 1, 0, 0, "", "");
         Server.RecordTx(Chain.TxLine(TXID.TX_GAME, "3,0," + key + ",0,42,0,0,3," + pack.Print() + "," + card.Print() + "," + xp.Print() + ",sig,3,50,10,20,1"));
+        Server.RecordTx(Chain.TxLine(TXID.TX_GAME, "3,0," + key + ",0,43,0,0,1," + only.Print() + ",sig,1,30,1"));    // a choice of one card: no effects to wait for
         string s = c.Run("click LobbyScript.RewardClaim", "wait 1", "show", "click MultiCardUIScript[Lantern].FocusCard", "wait 1",
-            "click RewardChoiceScript.OnConfirm", "show", "wait 3", "show");
+            "click RewardChoiceScript.OnConfirm", "show", "wait 3", "show", "mark",
+            "click LobbyScript.RewardClaim", "wait 1", "show", "click MultiCardUIScript[Thick].FocusCard", "wait 1",
+            "click RewardChoiceScript.OnConfirm", "wait 3", "mark", "show");
+        string[] part = s.Split("commands: show");
+        s = part[0];
         Assert.Contains("RewardChoice/container/xpPrefab(Clone)/child: 200 XP", s);
         Assert.Contains("fireballFXPrefab(Clone)/child/xpText: 50XP", s);
         Assert.Equal("1", Line(s, Bank + "cardsText"));
@@ -87,6 +93,10 @@ public class ChainJobsTests
         Assert.Equal("70", Line(s, Bank + "xpText"));
         Assert.Contains("msg: Chose item 1 was successful, received 70Xp.", s);
         Assert.DoesNotContain("RewardChoice", s.Substring(s.LastIndexOf(Bank + "goldText")));    // the popup closed
+        Assert.Contains("RewardChoice/container/cardPrefab(Clone)/cardsParent/cardUIPrefab(Clone)/cardName: Thick Fog", part[1]);
+        Assert.Equal("2", Line(part[2], Bank + "cardsText"));
+        Assert.Contains("msg: Chose item 0 was successful, received 0Xp.", part[2]);
+        Assert.DoesNotContain("RewardChoice", part[2]);    // the one-card choice closed as well
     }
 
     [Fact]
@@ -99,12 +109,16 @@ public class ChainJobsTests
         Server.Deposit(key, 12000);
         Server.Mine(key, RTYPE.R_CARD, 1009);
         s = c.Run("click LobbyScript.OnClickCollection", "wait 1", "click CollectionScript.BuyPackButton", "click BuyPackScript.moreButton",
+            "click BuyPackScript.moreButton", "wait 1", "mark", "show", "mark", "click BuyPackScript.lessButton",
             "wait 1", "show", "click BuyPackScript.buyButton", "wait 2", "click SimpleCloseScript.OnCancelEvent",
             "click PackUIScript.OnPointerClick", "click PackUIScript.OnPointerClick", "wait 1", "click Button[Open].onClick", "wait 1",
             "click ActionOptionTextScript[Open].moreButton", "click ActionOptionTextScript[Open].confirmButton", "wait 2", "show",
             "click NewCardsScript.OnCancelEvent", "click CollectionScript.MessageBoxCancel", "type CollectionScript.rarityFilter 3",
             "type CollectionScript.searchFilter fog", "wait 1", "show CollectionScript.searchFilter.text", "show", "click CardUIScript[Thick].OnClick", "wait 1.5",
             "click ActionScript.ChangeLevel 1", "wait 1", "show", Lobby, Lobby2, "wait 1", "show");
+        string three = s.Split("commands: show")[1];    // 3 packs cost 15 of the 12 tokens
+        Assert.Equal("Buy 3 Season Packs", Line(three, "Canvas/BuyPack/buyButtonText"));
+        Assert.Equal("Not enough Tokens", Line(three, "Canvas/BuyPack/errorText"));
         Assert.Equal("Buy 2 Season Packs", Line(s, "Canvas/BuyPack/buyButtonText"));
         Assert.Equal("Price: 10 Tokens", Line(s, "Canvas/BuyPack/packPriceText"));
         Assert.Contains("msg: Pack was purchased successfully.", s);
@@ -157,19 +171,21 @@ public class ChainJobsTests
         string s = seller.Run(open.Concat(new[] {
             "click Button[Sell].onClick", "type ActionOptionTextScript[Place].input 2.5", "click ActionOptionTextScript[Place].confirmButton", "wait 2", "show",
             "click ActionScript.ChangeUUID 1", "click Button[Sell].onClick", "type ActionOptionTextScript[Place].input 9", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
-            "click MarketTagScript[9.000].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "click ActionOptionTextScript[Remove].confirmButton", "wait 2", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
+            "click MarketTagScript[9.000].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "show ActionOptionTextScript[Remove].text.text", "click ActionOptionTextScript[Remove].confirmButton", "wait 2", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
         Assert.Contains("msg: Offer was placed on the market.", s);
         Assert.Contains("infoText/infoTextText: Your card is up for sale for: 2.500G", s);
+        Assert.Contains("\nRemove your offer to sell this card.\n", s);
         Assert.Contains("msg: Offer was cancelled.", s);
         Assert.DoesNotContain("amountText: 9.000", s.Substring(s.LastIndexOf(Bank + "goldText")));
 
         s = buyer.Run(open.Concat(new[] { "show", "click MarketTagScript[For].OnClick", "wait 1", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
             "click Button[Bid].onClick", "type ActionOptionTextScript[Place].input 1", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
             "click Button[Bid].onClick", "type ActionOptionTextScript[Place].input 0.5", "click ActionOptionTextScript[Place].confirmButton", "wait 2",
-            "click MarketTagScript[.500].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "click ActionOptionTextScript[Remove].confirmButton", "wait 2", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
+            "click MarketTagScript[.500].OnClick", "wait 1", "click Button[Remove].onClick", "wait 1", "show ActionOptionTextScript[Remove].text.text", "click ActionOptionTextScript[Remove].confirmButton", "wait 2", "show", Lobby, Lobby2, "wait 1", "show" }).ToArray());
         Assert.Contains(Action + "marketOfferGroup/marketTagPrefab(Clone)/kindText: For Sale (1)", s);
         Assert.Contains("msg: Item was purchased.", s);
         Assert.Contains("msg: Demand was placed on the market.", s);
+        Assert.Contains("\nRemove your offer to buy this card.\n", s);
         Assert.Contains("msg: Demand was cancelled.", s);
         Assert.Equal("16", Line(s, Bank + "goldText"));    // 20 - 2.5 - fee 0.125 - bid 1 - fee 0.05 (the cancelled bid of 0.5 came back)
         Assert.Equal("2.500", Line(s, Action + "lastPriceText"));
@@ -189,10 +205,12 @@ public class ChainJobsTests
         Server.Deposit(key, 20000);
         string s = c.Run("click Button[Send].onClick", "wait 1", "type SendGoldScript.targetInput BAD1KEY", "type SendGoldScript.amountInput 5", "wait 1", "show",
             "type SendGoldScript.targetInput " + otherKey, "type SendGoldScript.amountInput 100", "wait 1", "show",
+            "type SendGoldScript.amountInput -", "wait 1", "mark", "show", "mark",
             "type SendGoldScript.amountInput 5", "wait 1", "click SendGoldScript.continueButton", "wait 2", "click SimpleCloseScript.OnCancelEvent",
             "click Button[Deposit].onClick", "type DepositGoldScript.amountInput 3", "wait 1", "show DepositGoldScript.warning.activeSelf",
             "type DepositGoldScript.amountInput 10", "click DepositGoldScript.buyButton", "click SimpleCloseScript.OnCancelEvent",
             "click Button[Withdraw].onClick", "type WithdrawGoldScript.amountInput 5", "wait 1", "show",
+            "type WithdrawGoldScript.amountInput -", "wait 1", "mark", "show", "mark", "click WithdrawGoldScript.OnMax", "wait 1", "mark", "show", "mark",
             "type WithdrawGoldScript.amountInput 10", "wait 1", "click WithdrawGoldScript.wireButton", "wait 2", "show");
         Assert.Contains("errorText: Error: Invalid receiver public Key", s);
         Assert.Contains("errorText: Error: Not enough tokens", s);
@@ -200,6 +218,12 @@ public class ChainJobsTests
         Assert.Contains("\nTrue\n", s);    // 3 is not a deposit amount
         Assert.Contains("https://cardgame.example/payments/index.php?amount=10&target=" + enc, s);
         Assert.Contains("unpaid", await new HttpClient().GetStringAsync("http://" + ServerFixture.Address + "/payments/index.php?amount=10&target=" + enc));
+        string[] part = s.Split("commands: show");
+        Assert.Null(Line(part[1], "Canvas/SendGold/errorText"));    // a lone sign is no amount: no error left from 100
+        Assert.Null(Line(part[3], "Canvas/Withdraw/errorText"));    // nor the one left from 5
+        Assert.Equal("14.802", Line(part[5], "Canvas/Withdraw/amountInput"));    // Max: 14.802 + fee 0.148 is the whole balance
+        Assert.Equal("14.950T", Line(part[5], "Canvas/Withdraw/totalFeeText"));
+        Assert.Null(Line(part[5], "Canvas/Withdraw/errorText"));
         Assert.Contains("Canvas/Withdraw/errorText: Error: Must be at least 10.", s);
         Assert.Contains("msg: Tokens sent -10.1", s);
         Assert.Equal("4", Line(s, Bank + "goldText"));    // 20 - 5.05 - 10.1, and no deposit arrived
