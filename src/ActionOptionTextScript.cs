@@ -287,7 +287,7 @@ public class ActionOptionTextScript : MonoBehaviour {
                 // smallest units make one token. With input "2.5" and nPacks 3, the check is 4 *
                 // 2500 = 10000 against tokensTotal, so "more" turns off when one more item would
                 // cost more than the balance.
-                if (((nPacks + 1) * ((float.Parse("0" + input.text, CultureInfo.InvariantCulture)) * 1000f)) > gc.checkpoint.tokensTotal) {
+                if (((nPacks + 1) * ((float.TryParse("0" + input.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float price) ? price : 0f) * 1000f)) > gc.checkpoint.tokensTotal) {
                     moreButton.interactable = false;
                 } else {
                     moreButton.interactable = true;
@@ -377,7 +377,7 @@ public class ActionOptionTextScript : MonoBehaviour {
             case ACTION.DEMAND:
                 // This must match the DEMAND check in Update. Otherwise AddPack could raise nPacks
                 // past the count the "more" button allows.
-                if ((nPacks + 1) * ((float.Parse("0" + input.text, CultureInfo.InvariantCulture)) * 1000f) > gc.checkpoint.tokensTotal && amount == 1) {
+                if ((nPacks + 1) * ((float.TryParse("0" + input.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float price) ? price : 0f) * 1000f) > gc.checkpoint.tokensTotal && amount == 1) {
                     amount = 0;
                 }
                 break;

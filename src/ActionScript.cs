@@ -1079,7 +1079,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 		}
 
 		string input = aos.input.text;
-		uint tokenAmount = Convert.ToUInt32(float.Parse("0" + input, CultureInfo.InvariantCulture.NumberFormat) * 1000.0f);
+		uint tokenAmount = Convert.ToUInt32((float.TryParse("0" + input, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out float price) ? price : 0f) * 1000.0f);
 		int nPacks = aos.nPacks;
 		float feeFactor = gc.settings["FEE"];
 		uint feeMin = Convert.ToUInt32(gc.settings["MINFEE"]);
