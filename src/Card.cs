@@ -298,11 +298,11 @@ public class Card
                     bool found = false;
                     for (int j = 0; j < rl.Count; j++)
                     {
-                        // A plain entry of a type already in the list is added to it ("%G%G" gives
-                        // one GOLD of 2). Wildcards are always added as their own entry.
+                        // A plain entry is added to a plain entry of its type already in the list
+                        // ("%G%G" gives one GOLD of 2). Wildcards are always added as their own entry.
                         if (rl[j].type == ress1.type)
                         {
-                            if (!ress1.wildcard)
+                            if (!ress1.wildcard && !rl[j].wildcard)
                             {
                                 found = true;
                                 RESSOURCELIST temp = rl[j];
@@ -317,10 +317,10 @@ public class Card
                         rl.Add(ress1);
                     }
 
-                    // Cuts from the "%" plus the code length, so the remaining string starts with
-                    // the resource letter and no longer contains this "%"; the loop ends when no
-                    // "%" is left.
-                    costStr = costStr.Substring(symbol + ress.Length);
+                    // Cuts the "%" and its code, so no letter of it is read as the next
+                    // multiplier ("%X%G" is any, then plain gold); the loop ends when no "%" is
+                    // left.
+                    costStr = costStr.Substring(symbol + 1 + ress.Length);
                 }
                 else
                 {
@@ -554,8 +554,7 @@ public class Card
     {
         try
         {
-            // Only the first letter counts, and unknown letters give COMMON. An empty string
-            // throws IndexOutOfRangeException, which the ArgumentException handler does not catch.
+            // Only the first letter counts, and unknown letters and an empty string give COMMON.
             switch (rar[0])
             {
                 case 'C':
@@ -575,7 +574,7 @@ public class Card
                     break;
             }
         }
-        catch (ArgumentException)
+        catch (IndexOutOfRangeException)
         {
             Debug.Log("Cannot convert " + rar + " to enum RARITY");
             cardInfo.rarity = RARITY.COMMON;

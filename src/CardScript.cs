@@ -1420,7 +1420,7 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
         CardScript tempCard = this;
         if (tempCard.parentCard == null) return p;
 
-        while (tempCard != null)
+        while (tempCard.parentCard != null)
         {
             tempCard = tempCard.parentCard;
             p++;

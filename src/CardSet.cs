@@ -83,8 +83,8 @@ public class CardSet
 
         for (int i=(p.csvData.Count - 1); i >= 0;i--)  
         {
-            // Count > 1 still lets a two-column row reach index 2 and throw.
-            if ((p.csvData[i].Count > 1) && (p.csvData[i][2] != ""))
+            // A row shorter than three columns holds no ID and is skipped.
+            if ((p.csvData[i].Count > 2) && (p.csvData[i][2] != ""))
             {
                 Card c = new Card(gc, this, p.csvData[i]);
                 cardSet.Add(uint.Parse(p.csvData[i][2]),c);

@@ -653,7 +653,7 @@ public class CollectionScript : MonoBehaviour, IPointerClickHandler
 					convertedCost += Card.ConvertTypeToSymbol(cardInfo.abilities[j].reward2[k].type);
 				}
 			}
-			convertedCost.Replace("%", "");
+			convertedCost = convertedCost.Replace("%", "");
 
 			// Gold Only rejects any card whose cost, harvest or ability symbols include a listed
 			// coloured letter.

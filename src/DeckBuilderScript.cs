@@ -554,7 +554,7 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
                 }
             }
             // remove % symbols
-            s.Replace("%", "");
+            s = s.Replace("%", "");
             // do the actual filtering
             if (ressourceFilter == RESSOURCE.GOLD) 
             {
@@ -1086,11 +1086,19 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
             // Load all UUIDs baed on cardsetid to allow swap to other uuids on the fly during editing
             // goes through checkpoint and add only the ones that are mine
             List<string> uuds = new List<string>();
-            // All owned copies of this card ID are handed over, so the count can later rise up to
-            // the number owned.
+            // The deck's own copies of this card ID come first, so saving sends them again.
+            for (int j = 0; j < cards.Count; j ++) 
+            {
+                if (cards[j].ID == cards[i].ID && cards[j].UUID != "")
+                {
+                    uuds.Add(cards[j].UUID);
+                }
+            }
+            // All other owned copies of this card ID are handed over, so the count can later rise
+            // up to the number owned.
             for (int j = 0; j < gc.checkpoint.checkpoint.myCards.Count; j ++) 
             {
-                if (gc.checkpoint.checkpoint.myCards[j].nft.ID == cards[i].ID)
+                if (gc.checkpoint.checkpoint.myCards[j].nft.ID == cards[i].ID && !uuds.Contains(gc.checkpoint.checkpoint.myCards[j].nft.UUID))
                 {
                     uuds.Add(gc.checkpoint.checkpoint.myCards[j].nft.UUID);
                 }

@@ -265,6 +265,7 @@ public class DeckCardItemScript : MonoBehaviour, IPointerEnterHandler, IPointerE
         if (dbs.currentItem != this)
         {
             Focus();
+            ignoreFirstClick = true;
             StartCoroutine(WaitForClick());
         }
     }

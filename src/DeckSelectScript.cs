@@ -233,12 +233,11 @@ public class DeckSelectScript : MonoBehaviour
     /// </summary>
     public void DeleteDeckButton()
     {
-        if (gc.currentDeckId == 0)
+        // Only the player's own decks can be deleted; a selected shared deck is not among them.
+        if (gc.currentDeckId == 0 || !gc.decks.ContainsKey(gc.currentDeckId))
             return;
 
 	    Dictionary<string, string> fields = new Dictionary<string, string>();
-		// The indexer throws if the selected id is not among the player's own decks, for example
-		// when a shared deck is selected.
 		fields.Add("did", gc.decks[gc.currentDeckId].account_deck_id.ToString());
 		fields.Add("pk", gc.checkpoint.playerPublicKey);
 		gc.SendWebServerMessage("DELETEDECK", fields, null);

@@ -15,8 +15,8 @@ public class EventSensitiveScrollRect : MonoBehaviour
         sr = gameObject.GetComponent<ScrollRect>();
         p = gameObject.GetComponentInParent<Dropdown>();
         // Position 1 is the top of the list, so the first option gives 1 and the last gives 0.
-        // With a single option this divides by zero.
-        float x = 1 - p.value / (p.options.Count - 1f);
+        // A single option stays at the top.
+        float x = p.options.Count > 1 ? 1 - p.value / (p.options.Count - 1f) : 1;
         sr.normalizedPosition = new Vector2(0, x);
     }
 }

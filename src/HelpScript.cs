@@ -48,6 +48,7 @@ public class HelpScript : MonoBehaviour, IPointerClickHandler
         {
             Destroy(content.GetChild(i).gameObject);
         }
+        keywords.Clear();
     }
 
     // On First Instance create the HelpCard

@@ -48,7 +48,7 @@ public class MultiCardUIScript : MonoBehaviour
     {
         for (int i = 0; i < cards.Count; i++)
         {
-            if (cards[i].originalId == id)
+            if (cards[i].cardSetID == id)
             {
                 return true;
             }
@@ -206,9 +206,12 @@ public class MultiCardUIScript : MonoBehaviour
             {
                 //Create referenced card
                 CardInfo card = gc.LoadCardID(ab.cardRef);
-                // CreateCard can return null for an unknown ID, which the next line does not
-                // check.
+                // CreateCard returns null for an unknown ID; such a reference is skipped.
                 CardUIScript product = CreateCard(card, level, null, showQty);
+                if (product == null)
+                {
+                    continue;
+                }
 
                 product.cardShared.SetActive(false);
                 RecursiveLoadCardRef(product.cardInfo, level, showQty);

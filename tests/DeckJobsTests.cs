@@ -59,27 +59,47 @@ public class DeckJobsTests
     public void BuildsADeckFromOwnedAndSharedCardsAndSavesIt()
     {
         Account me = null;
-        List<RNFT> fogs = null;
+        List<RNFT> fogs = null, mends = null;
         var lines = new List<string> { "click DeckSelectScript.CreateNewDeck", "wait 1", "type DeckBuilderScript.scaleSlider 0.5", "type DeckBuilderScript.libraryFilter 1",
-            "show DeckBuilderScript.cardListParent.transform.childCount", "type DeckBuilderScript.libraryFilter 0", "type DeckBuilderScript.deckName Hybrid" };
+            "show DeckBuilderScript.cardListParent.transform.childCount", "type DeckBuilderScript.libraryFilter 2", "type DeckBuilderScript.searchFilter Echo",
+            "show DeckBuilderScript.searchFilter.text", "show DeckBuilderScript.cardListParent.transform.childCount", "type DeckBuilderScript.searchFilter ",
+            "type DeckBuilderScript.libraryFilter 0", "type DeckBuilderScript.deckName Hybrid" };
         lines.AddRange(Add(("Plain", 4), ("Lantern", 1), ("Pale", 1), ("Dusk", 1)));    // 1 owned + 2 more copies, a shared card, the orb replaces the reaper
+        lines.AddRange(new[] { "click DeckCardItemScript[Plain].OnPointerEnter", "click DeckCardItemScript[Plain].DecreaseCount",    // the entering click is swallowed
+            "click DeckCardItemScript[Lantern].OnPointerEnter", "show DeckBuilderScript.hoverCard.originalCard.cardName.text", "show DeckBuilderScript.hoverCard.helpView.keywords.Count" });
         lines.AddRange(new[] { "wait 1", "show", "show DeckBuilderScript.deckCount.color", "click DeckBuilderScript.SaveDeck", "wait 1.5", "show",
             "click DeckScript[Hybrid].OnClick", "wait 1" });    // the saved deck is the selected one: a second click edits it
         lines.AddRange(Add(("Lantern", 2), ("Rust", 3), ("Stone", 3), ("Sudden", 3), ("Small", 3), ("Thick", 1)));
         lines.AddRange(new[] { "wait 1", "show DeckBuilderScript.deckCount.text", "show DeckBuilderScript.deckCount.color", "click DeckBuilderScript.SaveDeck", "wait 1.5",
             "show", "click DeckScript[Hybrid].OnClick", "wait 1" });
         lines.AddRange(Add(("Thick", 1)).Append("click DeckBuilderScript.SaveDeck").Append("wait 1.5").Append("show"));
+        lines.AddRange(new[] { "wait 3", "click DeckScript[Old].OnClick", "click DeckScript[Old].OnClick", "wait 1", "click DeckBuilderScript.SaveDeck", "wait 1.5" });
+        // the set also holds a card referencing an unknown card, cards referencing each other and a row without an id
+        string set = Path.Combine(fixture.Server.DataDir, "sets", "1.csv"), given = File.ReadAllText(set);
+        File.AppendAllText(set, string.Concat(new[] { (1010, 1099), (1011, 1012), (1012, 1013), (1013, 1012) }.Select(c =>
+            "Sample,1," + c.Item1 + ",9,4,Ally,Common,3,Echo " + c.Item1 + ",Ally,%B,1,,AA_TRANSFORM C:%B T:" + c.Item2 + "\n")) + "Notes,draft\n");
         var client = new Client();
-        string screen = AsGuest(client, a =>
+        string screen;
+        try
         {
-            me = a;
-            foreach (uint id in new uint[] { 1006, 1007, 1008 }) fixture.Server.Mine(a.PubKey, RTYPE.R_CARD, id);
-            fogs = fixture.Server.Mine(a.PubKey, RTYPE.R_CARD, 1009, 2);
-            // the chain burns the second copy without the client hearing of it
-            fixture.Server.RecordTx(Chain.TxLine(TXID.TX_BURN, "1,elsewhere,1,0,1," + fogs[1].Print() + ",0,0"));
-        }, lines.ToArray());
+            screen = AsGuest(client, a =>
+            {
+                me = a;
+                foreach (uint id in new uint[] { 1006, 1008 }) fixture.Server.Mine(a.PubKey, RTYPE.R_CARD, id);
+                mends = fixture.Server.Mine(a.PubKey, RTYPE.R_CARD, 1007, 2);
+                fogs = fixture.Server.Mine(a.PubKey, RTYPE.R_CARD, 1009, 2);
+                // the chain burns the second copy without the client hearing of it
+                fixture.Server.RecordTx(Chain.TxLine(TXID.TX_BURN, "1,elsewhere,1,0,1," + fogs[1].Print() + ",0,0"));
+                DeckInfoClass old = Deck("Old");
+                old.account_deck_cardlist = "{\"uuids\":[\"" + mends[1].UUID + "\"],\"ids\":[]}";    // the second copy
+                Give(a, old);
+            }, lines.ToArray());
+        }
+        finally { File.WriteAllText(set, given); }
 
         Assert.Contains("\n4\n", screen);    // the "Owned" filter lists the four mined cards
+        Assert.Contains("\nEcho\n4\n", screen);
+        Assert.Contains("\nLantern Keeper\n1\n", screen);    // the help of the hovered card alone
         Assert.Equal("0.5", client.Pref("deckListSize"));
         const string item = "Canvas/DeckBuilder/deckListParent/deckCardPrefab(Clone)/";
         Assert.Contains(item + "cardCounterText: 1\n" + item + "cardNameText: Dusk Orb\n", screen);
@@ -92,7 +112,8 @@ public class DeckJobsTests
         Assert.Contains(Mine + "Hybrid\n", legal);
         Assert.DoesNotContain("Invalid", legal);
         Assert.Equal("Illegal card UUIDs, triggered a resync of your library...", Line(screen, "Canvas/DeckSelect/validStateText"));
-        DeckInfoClass stored = Assert.Single(Stored(me));
+        Assert.Equal(new[] { mends[1].UUID }, JsonHelper.FromJson<DeckData>(Stored(me).Single(d => d.account_deck_name == "Old").account_deck_cardlist)[0].uuids);
+        DeckInfoClass stored = Stored(me).Single(d => d.account_deck_name == "Hybrid");
         Assert.Equal(("Hybrid", "0", "Deck is illegal for play. Cause : INVNFTS"), (stored.account_deck_name, stored.account_deck_valid, stored.account_deck_state));
         Assert.Contains(fogs[1].UUID, stored.account_deck_cardlist);
     }
