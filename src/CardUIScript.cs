@@ -518,7 +518,8 @@ public class CardUIScript : MonoBehaviour, IPointerClickHandler
     {
         DefocusCard();
         MultiCardUIScript mcui = GetComponentInParent<MultiCardUIScript>();
-        mcui.DefocusCard();
+        if (mcui != null)
+            mcui.DefocusCard();
 
         if (module == MODULE.COLLECTION)
         {
