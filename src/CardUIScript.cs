@@ -664,7 +664,8 @@ public class CardUIScript : MonoBehaviour, IPointerClickHandler
             else if (module == MODULE.COLLECTION)
             {
                 MultiCardUIScript mcui = GetComponentInParent<MultiCardUIScript>();
-                gc.collectionScreen.GetComponent<CollectionScript>().SelectCard(mcui);
+                if (mcui != null)
+                    gc.collectionScreen.GetComponent<CollectionScript>().SelectCard(mcui);
                 CloseCard();
             }
         }
