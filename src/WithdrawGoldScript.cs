@@ -62,7 +62,7 @@ public class WithdrawGoldScript : MonoBehaviour
         float newAmount;
         if (amountInput.text != "" && float.TryParse(amountInput.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out newAmount) && newAmount > 0)
         {
-            newAmount *= 1000.0f;
+            newAmount = (float)Math.Round(newAmount * 1000.0f);
             // The fee is the rounded amount times the rate, raised to at least minWithdrawFee;
             // with rate 0.01 and 2000 units it is 20. It is rounded in double, as an amount
             // beyond any balance would overflow an int.
@@ -157,6 +157,13 @@ public class WithdrawGoldScript : MonoBehaviour
         float totalAmountFloat = (float)totalAmountInt;
 
         uint newFees = Convert.ToUInt32(Mathf.RoundToInt(totalAmountFloat * withdrawFee));
+
+        // An amount and a fee both rounded up can pass the balance by one; one less then fits.
+        if (totalAmountInt + newFees > gc.checkpoint.tokensTotal)
+        {
+            totalAmountInt--;
+            totalAmountFloat = (float)totalAmountInt;
+        }
 
         // A raised minimum fee leaves the rest of the balance as the amount.
         if (newFees < minWithdrawFee)

@@ -214,7 +214,7 @@ public class ChainJobsTests
     {
         var (other, otherKey, _) = Guest();
         var (c, enc, key) = Guest();
-        Server.Deposit(key, 20000);
+        Server.Deposit(key, 31461);
         string s = c.Run("click Button[Send].onClick", "wait 1", "type SendGoldScript.targetInput BAD1KEY", "type SendGoldScript.amountInput 5", "wait 1", "show",
             "type SendGoldScript.targetInput " + otherKey, "type SendGoldScript.amountInput 100", "wait 1", "show",
             "type SendGoldScript.amountInput -", "wait 1", "mark", "show", "mark",
@@ -223,7 +223,7 @@ public class ChainJobsTests
             "type DepositGoldScript.amountInput 10", "click DepositGoldScript.buyButton", "click SimpleCloseScript.OnCancelEvent",
             "click Button[Withdraw].onClick", "type WithdrawGoldScript.amountInput 5", "wait 1", "show",
             "type WithdrawGoldScript.amountInput -", "wait 1", "mark", "show", "mark", "click WithdrawGoldScript.OnMax", "wait 1", "mark", "show", "mark",
-            "type WithdrawGoldScript.amountInput 10", "wait 1", "click WithdrawGoldScript.wireButton", "wait 2", "show");
+            "type WithdrawGoldScript.amountInput 10.148", "wait 1", "click WithdrawGoldScript.wireButton", "wait 2", "click WithdrawGoldScript.OnMax", "wait 1", "mark", "show", "mark");
         Assert.Contains("errorText: Error: Invalid receiver public Key", s);
         Assert.Contains("errorText: Error: Not enough tokens", s);
         Assert.Contains("msg: Tokens sent -5.05", s);
@@ -233,13 +233,16 @@ public class ChainJobsTests
         string[] part = s.Split("commands: show");
         Assert.Null(Line(part[1], "Canvas/SendGold/errorText"));    // a lone sign is no amount: no error left from 100
         Assert.Null(Line(part[3], "Canvas/Withdraw/errorText"));    // nor the one left from 5
-        Assert.Equal("14.802", Line(part[5], "Canvas/Withdraw/amountInput"));    // Max: 14.802 + fee 0.148 is the whole balance
-        Assert.Equal("14.950T", Line(part[5], "Canvas/Withdraw/totalFeeText"));
+        Assert.Equal("26.149", Line(part[5], "Canvas/Withdraw/amountInput"));    // Max on 26.411: 26.150 + fee 0.262 would pass it
+        Assert.Equal("26.410T", Line(part[5], "Canvas/Withdraw/totalFeeText"));
         Assert.Null(Line(part[5], "Canvas/Withdraw/errorText"));
+        Assert.Equal("16.002", Line(part[7], "Canvas/Withdraw/amountInput"));    // Max on 16.162: 16.002 + fee 0.160 is the whole balance
+        Assert.Equal("16.162T", Line(part[7], "Canvas/Withdraw/totalFeeText"));
+        Assert.Null(Line(part[7], "Canvas/Withdraw/errorText"));
         Assert.Contains("Canvas/Withdraw/errorText: Error: Must be at least 10.", s);
-        Assert.Contains("msg: Tokens sent -10.1", s);
-        Assert.Equal("4", Line(s, Bank + "goldText"));    // 20 - 5.05 - 10.1, and no deposit arrived
-        Assert.Equal(".850", Line(s, Bank + "goldFractionText"));
+        Assert.Contains("msg: Tokens sent -10.249", s);
+        Assert.Equal("16", Line(s, Bank + "goldText"));    // 31.461 - 5.05 - 10.249, and no deposit arrived
+        Assert.Equal(".162", Line(s, Bank + "goldFractionText"));
         s = other.Run("show");
         Assert.Contains("msg: Tokens received 5", s);
     }
