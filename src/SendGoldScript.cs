@@ -160,6 +160,12 @@ public class SendGoldScript : MonoBehaviour
         float newAmountFloat = (float)newAmount;
 
         uint newFees = Convert.ToUInt32(Mathf.RoundToInt(newAmountFloat * fee));
+        // An amount and a fee both rounded up can pass the balance by one; one less then fits.
+        if (newAmount + newFees > gc.checkpoint.tokensTotal)
+        {
+            newAmount--;
+            newAmountFloat = (float)newAmount;
+        }
         // A raised minimum fee leaves the rest of the balance as the amount.
         if (newFees < minFee) {
             newFees = minFee;

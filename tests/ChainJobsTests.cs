@@ -217,7 +217,7 @@ public class ChainJobsTests
         Server.Deposit(key, 31461);
         string s = c.Run("click Button[Send].onClick", "wait 1", "type SendGoldScript.targetInput BAD1KEY", "type SendGoldScript.amountInput 5", "wait 1", "show",
             "type SendGoldScript.targetInput " + otherKey, "type SendGoldScript.amountInput 100", "wait 1", "show",
-            "type SendGoldScript.amountInput -", "wait 1", "mark", "show", "mark",
+            "type SendGoldScript.amountInput -", "wait 1", "mark", "show", "mark", "click SendGoldScript.OnMax", "wait 1", "mark", "show", "mark",
             "type SendGoldScript.amountInput 5", "wait 1", "click SendGoldScript.continueButton", "wait 2", "click SimpleCloseScript.OnCancelEvent",
             "click Button[Deposit].onClick", "type DepositGoldScript.amountInput 3", "wait 1", "show DepositGoldScript.warning.activeSelf",
             "type DepositGoldScript.amountInput 10", "click DepositGoldScript.buyButton", "click SimpleCloseScript.OnCancelEvent",
@@ -232,13 +232,15 @@ public class ChainJobsTests
         Assert.Contains("unpaid", await new HttpClient().GetStringAsync("http://" + ServerFixture.Address + "/payments/index.php?amount=10&target=" + enc));
         string[] part = s.Split("commands: show");
         Assert.Null(Line(part[1], "Canvas/SendGold/errorText"));    // a lone sign is no amount: no error left from 100
-        Assert.Null(Line(part[3], "Canvas/Withdraw/errorText"));    // nor the one left from 5
-        Assert.Equal("26.149", Line(part[5], "Canvas/Withdraw/amountInput"));    // Max on 26.411: 26.150 + fee 0.262 would pass it
-        Assert.Equal("26.410T", Line(part[5], "Canvas/Withdraw/totalFeeText"));
-        Assert.Null(Line(part[5], "Canvas/Withdraw/errorText"));
-        Assert.Equal("16.002", Line(part[7], "Canvas/Withdraw/amountInput"));    // Max on 16.162: 16.002 + fee 0.160 is the whole balance
-        Assert.Equal("16.162T", Line(part[7], "Canvas/Withdraw/totalFeeText"));
+        Assert.Equal("31.149", Line(part[3], "Canvas/SendGold/amountInput"));    // Max on 31.461: 31.150 + fee 0.312 would pass it
+        Assert.Null(Line(part[3], "Canvas/SendGold/errorText"));
+        Assert.Null(Line(part[5], "Canvas/Withdraw/errorText"));    // nor the one left from 5
+        Assert.Equal("26.149", Line(part[7], "Canvas/Withdraw/amountInput"));    // Max on 26.411: 26.150 + fee 0.262 would pass it
+        Assert.Equal("26.410T", Line(part[7], "Canvas/Withdraw/totalFeeText"));
         Assert.Null(Line(part[7], "Canvas/Withdraw/errorText"));
+        Assert.Equal("16.002", Line(part[9], "Canvas/Withdraw/amountInput"));    // Max on 16.162: 16.002 + fee 0.160 is the whole balance
+        Assert.Equal("16.162T", Line(part[9], "Canvas/Withdraw/totalFeeText"));
+        Assert.Null(Line(part[9], "Canvas/Withdraw/errorText"));
         Assert.Contains("Canvas/Withdraw/errorText: Error: Must be at least 10.", s);
         Assert.Contains("msg: Tokens sent -10.249", s);
         Assert.Equal("16", Line(s, Bank + "goldText"));    // 31.461 - 5.05 - 10.249, and no deposit arrived
