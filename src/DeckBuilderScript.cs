@@ -375,16 +375,16 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
                                 // In POSSIBLE mode a card/level is listed if at least one copy is
                                 // owned at that level, or if the card is shared and the level is
                                 // 0.
-                                bool t = true; // not possible unless proven otherwise
+                                bool impossible = true; // not possible unless proven otherwise
                                 if (n != 0) 
                                 {
-                                    t = false; // owned, possible
+                                    impossible = false; // owned, possible
                                 } else if (c.shared && lvl == 0) 
                                 {
-                                    t = false; // shared at level 0, possible
+                                    impossible = false; // shared at level 0, possible
                                 }
                                 
-                                if (!t)
+                                if (!impossible)
                                 {
                                     // POSSBILE BE HERE
                                     if (MatchesFilters(c))
@@ -527,40 +527,40 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
         if (ressourceFilter != RESSOURCE.INVALID) 
         {
             // get string from filter ressource
-            string c = (Card.ConvertTypeToSymbol(ressourceFilter)).Replace("%", "");
+            string symbol = (Card.ConvertTypeToSymbol(ressourceFilter)).Replace("%", "");
 
             // build a string with the whole cost and harvest
-            string s = "";
+            string symbols = "";
             for (int i = 0; i <  cardInfo.cost.Count; i++) {
-                s = s + Card.ConvertTypeToSymbol(cardInfo.cost[i].type);
+                symbols = symbols + Card.ConvertTypeToSymbol(cardInfo.cost[i].type);
             }
             for (int i = 0; i < cardInfo.harvest.Count; i++) {
-                s = s + Card.ConvertTypeToSymbol(cardInfo.harvest[i].type);
+                symbols = symbols + Card.ConvertTypeToSymbol(cardInfo.harvest[i].type);
             }
             
             for (int i = 0; i < cardInfo.abilities.Count; i ++ ) 
             {
                 for (int j = 0; j < cardInfo.abilities[i].cost.Count; j++) 
                 {
-                    s = s + Card.ConvertTypeToSymbol(cardInfo.abilities[i].cost[j].type);
+                    symbols = symbols + Card.ConvertTypeToSymbol(cardInfo.abilities[i].cost[j].type);
                 }
                 for (int j = 0; j < cardInfo.abilities[i].reward1.Count; j++) 
                 {
-                    s = s + Card.ConvertTypeToSymbol(cardInfo.abilities[i].reward1[j].type);
+                    symbols = symbols + Card.ConvertTypeToSymbol(cardInfo.abilities[i].reward1[j].type);
                 }
                 for (int j = 0; j < cardInfo.abilities[i].reward2.Count; j++) 
                 {
-                    s = s + Card.ConvertTypeToSymbol(cardInfo.abilities[i].reward2[j].type);
+                    symbols = symbols + Card.ConvertTypeToSymbol(cardInfo.abilities[i].reward2[j].type);
                 }
             }
             // remove % symbols
-            s = s.Replace("%", "");
+            symbols = symbols.Replace("%", "");
             // do the actual filtering
             if (ressourceFilter == RESSOURCE.GOLD) 
             {
                 // Gold Only rejects any card whose costs, harvests or ability costs and rewards
                 // contain one of these resource letters.
-                if (s.Contains('M') || s.Contains('B') || s.Contains('D') || s.Contains('A') || s.Contains('E') || s.Contains('X')) 
+                if (symbols.Contains('M') || symbols.Contains('B') || symbols.Contains('D') || symbols.Contains('A') || symbols.Contains('E') || symbols.Contains('X')) 
                 {
                     return false;
                 }
@@ -569,13 +569,13 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
             {
                 bool isValid = false;
 
-                if (s.Contains(c))
+                if (symbols.Contains(symbol))
                 {
                     isValid = true;
                 }
                 // For a two-letter colour symbol, a card also matches when both letters appear
                 // separately anywhere in the combined string, in any order.
-                if (c.Length == 2 && s.Contains(c.Substring(0, 1)) && s.Contains(c.Substring(1, 1)))
+                if (symbol.Length == 2 && symbols.Contains(symbol.Substring(0, 1)) && symbols.Contains(symbol.Substring(1, 1)))
                 {
                     isValid = true;
                 }
@@ -949,9 +949,9 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
         }
 
         // The reply is expected as "STATUS causes id", exactly three space-separated parts.
-        string[] args2 = args.Split(' ');
+        string[] parts = args.Split(' ');
         // should be 3
-        if (args2.Length != 3) 
+        if (parts.Length != 3) 
         {
             Debug.Log("Wrong deck reply status " + args);
             gc.currentDeck.account_deck_valid = "0";
@@ -960,7 +960,7 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
 
         uint newDeckId = 0;
         // An unparsable ID stays 0 and is rejected below like an explicit 0.
-        uint.TryParse(args2[2], out newDeckId);
+        uint.TryParse(parts[2], out newDeckId);
 
         if (newDeckId == 0)
         {
@@ -969,24 +969,24 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
             return;
         }
 
-        if (args2[0] == "ILLEGAL")
+        if (parts[0] == "ILLEGAL")
         {
-            Debug.Log("DECK IS ILLEGAL FOR PLAY! Cause : " + args2[1]);
+            Debug.Log("DECK IS ILLEGAL FOR PLAY! Cause : " + parts[1]);
             // Causes are comma-separated. INVNFTS means the library holds UUIDs the server
             // rejects, so the library is resynced.
-            List<string> r = new List<string>(args2[1].Split(','));
-            if (r.Contains("INVNFTS")) 
+            List<string> causes = new List<string>(parts[1].Split(','));
+            if (causes.Contains("INVNFTS")) 
             {
                 gc.checkpoint.ResyncBlockchain();
                 gc.currentDeck.account_deck_state = "Illegal card UUIDs, triggered a resync of your library...";
             }
             else
             {
-                gc.currentDeck.account_deck_state = "Deck is illegal for play. Cause : " + args2[1];
+                gc.currentDeck.account_deck_state = "Deck is illegal for play. Cause : " + parts[1];
             } 
             gc.currentDeck.account_deck_valid = "0";
         }
-        else if (args2[0] == "LEGAL")
+        else if (parts[0] == "LEGAL")
         {
             Debug.Log("Deck is legal");
             gc.currentDeck.account_deck_state = "";
@@ -1224,33 +1224,33 @@ public class DeckBuilderScript : MonoBehaviour, IPointerClickHandler {
         // Gold is seeded first and dropped below if the harvest adds any other resource. The
         // result is gold only when nothing else is harvested, otherwise the other symbols in order
         // of first appearance.
-        List<RESSOURCE> t = new List<RESSOURCE>();
-        t.Add(RESSOURCE.GOLD);
-        CardInfo r = gc.LoadCardID(reaper);
-        if (r != null)
+        List<RESSOURCE> colors = new List<RESSOURCE>();
+        colors.Add(RESSOURCE.GOLD);
+        CardInfo reaperInfo = gc.LoadCardID(reaper);
+        if (reaperInfo != null)
         {
-            for (int i = 0; i < r.harvest.Count; i ++)
+            for (int i = 0; i < reaperInfo.harvest.Count; i ++)
             {
-                List<RESSOURCE> tt = Card.SplitMultiRessource(r.harvest[i].type);
-                for (int j = 0; j < tt.Count; j ++)
+                List<RESSOURCE> split = Card.SplitMultiRessource(reaperInfo.harvest[i].type);
+                for (int j = 0; j < split.Count; j ++)
                 {
-                    if (!t.Contains(tt[j]))
+                    if (!colors.Contains(split[j]))
                     {
-                        t.Add(tt[j]);
+                        colors.Add(split[j]);
                     }
                 }
             }
         }
 
-        if (t.Count != 1) 
+        if (colors.Count != 1) 
         {
-            t.RemoveAt(0);
+            colors.RemoveAt(0);
         }
         
         string retstr = "";
-        for (int i = 0; i < t.Count; i ++) 
+        for (int i = 0; i < colors.Count; i ++) 
         {
-            retstr = retstr + Card.ConvertTypeToSymbol(t[i]).Replace("%","");
+            retstr = retstr + Card.ConvertTypeToSymbol(colors[i]).Replace("%","");
         }
         
         return retstr;
