@@ -437,11 +437,11 @@ public class CollectionScript : MonoBehaviour, IPointerClickHandler
 							}
 							else if (count > listOffset)
 							{
-								GameObject ucui2 = Instantiate(listPackPrefab, cardListParent.transform);
-								PackUIScript puis = ucui2.GetComponent<PackUIScript>();
+								GameObject packObj = Instantiate(listPackPrefab, cardListParent.transform);
+								PackUIScript puis = packObj.GetComponent<PackUIScript>();
 								puis.LoadPackInfo(gc, searchSetList[s].setID, level, packUUIDs, sellingPackUUIDs, buyingPackUUIDs);
 								puis.module = MODULE.COLLECTION;
-								FixScrollRect fsc = ucui2.GetComponent<FixScrollRect>();
+								FixScrollRect fsc = packObj.GetComponent<FixScrollRect>();
 								fsc.parentScrollRect = cardListScrollRect;
 								fsc.parentPackUIItem = puis;
 								puis.transform.localScale = Vector3.one;
@@ -450,7 +450,7 @@ public class CollectionScript : MonoBehaviour, IPointerClickHandler
 
 								if (sellingPackUUIDs.Count > 0 || buyingPackUUIDs.Count > 0)
 								{
-									GameObject buySellObj = Instantiate(buySellPrefab, ucui2.transform);
+									GameObject buySellObj = Instantiate(buySellPrefab, packObj.transform);
 									buySellObj.transform.localScale = puis.scaleGoal;
 									buySellObj.transform.localPosition = new Vector3(0, 0, buySellObj.transform.localPosition.z);
 									if (sellingPackUUIDs.Count == 0)
@@ -551,15 +551,15 @@ public class CollectionScript : MonoBehaviour, IPointerClickHandler
 									}
 									else if (count > listOffset)
 									{
-										GameObject ucui = Instantiate(listCardPrefab, cardListParent.transform);
-										MultiCardUIScript mcui = ucui.GetComponent<MultiCardUIScript>();
+										GameObject cardObj = Instantiate(listCardPrefab, cardListParent.transform);
+										MultiCardUIScript mcui = cardObj.GetComponent<MultiCardUIScript>();
 										mcui.scaleGoal = Vector3.one * scaleSlider.value;
 										mcui.transform.localScale = mcui.scaleGoal;
 										mcui.LoadCard(gc, MODULE.COLLECTION, c, level, ownedUUIDs, sellingUUIDs, buyingUUIDs, true);
 
 										if (sellingUUIDs.Count > 0 || buyingUUIDs.Count > 0)
 										{
-											GameObject buySellObj = Instantiate(buySellPrefab, ucui.transform);
+											GameObject buySellObj = Instantiate(buySellPrefab, cardObj.transform);
 											buySellObj.transform.localScale = mcui.scaleGoal;
 											buySellObj.transform.localPosition = new Vector3(0, 0, buySellObj.transform.localPosition.z);
 											if (sellingUUIDs.Count == 0)
