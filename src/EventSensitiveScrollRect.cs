@@ -7,16 +7,16 @@ using UnityEngine.UI;
 public class EventSensitiveScrollRect : MonoBehaviour
 {
     private ScrollRect sr;
-    private Dropdown p;
+    private Dropdown dropdown;
 
     // Start is called before the first frame update
     public void Start()
     {
         sr = gameObject.GetComponent<ScrollRect>();
-        p = gameObject.GetComponentInParent<Dropdown>();
+        dropdown = gameObject.GetComponentInParent<Dropdown>();
         // Position 1 is the top of the list, so the first option gives 1 and the last gives 0.
         // A single option stays at the top.
-        float x = p.options.Count > 1 ? 1 - p.value / (p.options.Count - 1f) : 1;
-        sr.normalizedPosition = new Vector2(0, x);
+        float y = dropdown.options.Count > 1 ? 1 - dropdown.value / (dropdown.options.Count - 1f) : 1;
+        sr.normalizedPosition = new Vector2(0, y);
     }
 }
