@@ -196,11 +196,11 @@ public class AccountScript : MonoBehaviour
         else if ( ( parsed.Length >= 3 ) && ( parsed[0] == "Success" ) )
         {
           string resultSessionID = GetSessionCookie( webRequest );
+          string verify = "";
+          if ( parsed.Length >= 4 ) { verify = parsed[3]; }
           string lastPubkey = "";
-          if ( parsed.Length >= 4 ) { lastPubkey = parsed[3]; }
-          string recoverPubkey = "";
-          if ( parsed.Length >= 5 ) { recoverPubkey = parsed[4]; }
-          DoLogin( resultSessionID, parsed[0], UInt32.Parse( parsed[1] ), parsed[2], lastPubkey, recoverPubkey );
+          if ( parsed.Length >= 5 ) { lastPubkey = parsed[4]; }
+          DoLogin( resultSessionID, parsed[0], UInt32.Parse( parsed[1] ), parsed[2], verify, lastPubkey );
         }
         else
         {
@@ -390,11 +390,11 @@ public class AccountScript : MonoBehaviour
         {
           this.waitForValidation = false;
           string resultSessionID = GetSessionCookie( webRequest );
+          string verify = "";
+          if ( parsed.Length >= 4 ) { verify = parsed[3]; }
           string lastPubkey = "";
-          if ( parsed.Length >= 4 ) { lastPubkey = parsed[3]; }
-          string recoverPubkey = "";
-          if ( parsed.Length >= 5 ) { recoverPubkey = parsed[4]; }
-          DoLogin( resultSessionID, parsed[0], UInt32.Parse( parsed[1] ), parsed[2], lastPubkey, recoverPubkey );
+          if ( parsed.Length >= 5 ) { lastPubkey = parsed[4]; }
+          DoLogin( resultSessionID, parsed[0], UInt32.Parse( parsed[1] ), parsed[2], verify, lastPubkey );
         }
         else
         {
@@ -501,11 +501,11 @@ public class AccountScript : MonoBehaviour
         {
           string resultSessionID = GetSessionCookie( webRequest );
           gc.playerEmail = "";
+          string verify = "";
+          if ( parsed.Length >= 4 ) { verify = parsed[3]; }
           string lastPubkey = "";
-          if ( parsed.Length >= 4 ) { lastPubkey = parsed[3]; }
-          string recoverPubkey = "";
-          if ( parsed.Length >= 5 ) { recoverPubkey = parsed[4]; }
-          DoLogin( resultSessionID, parsed[0], UInt32.Parse( parsed[1] ), parsed[2], lastPubkey, recoverPubkey );
+          if ( parsed.Length >= 5 ) { lastPubkey = parsed[4]; }
+          DoLogin( resultSessionID, parsed[0], UInt32.Parse( parsed[1] ), parsed[2], verify, lastPubkey );
         }
         else
         {
