@@ -29,28 +29,27 @@ public class UpdateAccountScript : MonoBehaviour
             return;
         }
 
-        // The next field is found with the Selectable's down navigation; the variable is named
-        // previous but holds the field below.
-        Selectable previousSelectable = thisEvent.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
-        if (previousSelectable != null)
+        // The next field is found with the Selectable's down navigation.
+        Selectable nextSelectable = thisEvent.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
+        if (nextSelectable != null)
         {
-            TMP_InputField previousfield = previousSelectable.GetComponent<TMP_InputField>();
+            TMP_InputField nextTmpField = nextSelectable.GetComponent<TMP_InputField>();
             // TextMeshPro and legacy input fields are tried in turn; a Selectable that is neither
             // leaves the selection unchanged.
-            if (previousfield != null)
+            if (nextTmpField != null)
             {
-                thisEvent.SetSelectedGameObject(previousfield.gameObject);
-                previousfield.Select();
-                previousfield.ActivateInputField();
+                thisEvent.SetSelectedGameObject(nextTmpField.gameObject);
+                nextTmpField.Select();
+                nextTmpField.ActivateInputField();
             }
             else
             {
-                InputField previousfield2 = previousSelectable.GetComponent<InputField>();
-                if (previousfield2 != null)
+                InputField nextInputField = nextSelectable.GetComponent<InputField>();
+                if (nextInputField != null)
                 {
-                    thisEvent.SetSelectedGameObject(previousfield2.gameObject);
-                    previousfield2.Select();
-                    previousfield2.ActivateInputField();
+                    thisEvent.SetSelectedGameObject(nextInputField.gameObject);
+                    nextInputField.Select();
+                    nextInputField.ActivateInputField();
                 }
             }
         }

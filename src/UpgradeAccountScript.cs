@@ -27,26 +27,26 @@ public class UpgradeAccountScript : MonoBehaviour
         }
 
         // Tab moves to the field below the current one via the down navigation link.
-        Selectable previousSelectable = thisEvent.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
-        if (previousSelectable != null)
+        Selectable nextSelectable = thisEvent.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
+        if (nextSelectable != null)
         {
             // Both TMP_InputField and the legacy InputField are handled; other Selectables are
             // skipped.
-            TMP_InputField previousfield = previousSelectable.GetComponent<TMP_InputField>();
-            if (previousfield != null)
+            TMP_InputField nextTmpField = nextSelectable.GetComponent<TMP_InputField>();
+            if (nextTmpField != null)
             {
-                thisEvent.SetSelectedGameObject(previousfield.gameObject);
-                previousfield.Select();
-                previousfield.ActivateInputField();
+                thisEvent.SetSelectedGameObject(nextTmpField.gameObject);
+                nextTmpField.Select();
+                nextTmpField.ActivateInputField();
             }
             else
             {
-                InputField previousfield2 = previousSelectable.GetComponent<InputField>();
-                if (previousfield2 != null)
+                InputField nextInputField = nextSelectable.GetComponent<InputField>();
+                if (nextInputField != null)
                 {
-                    thisEvent.SetSelectedGameObject(previousfield2.gameObject);
-                    previousfield2.Select();
-                    previousfield2.ActivateInputField();
+                    thisEvent.SetSelectedGameObject(nextInputField.gameObject);
+                    nextInputField.Select();
+                    nextInputField.ActivateInputField();
                 }
             }
         }
