@@ -249,8 +249,7 @@ public class GenerateKeyScript : MonoBehaviour
         {
             return "";
         }
-        string result = RCrypto.Encode(RCrypto.PrintByteArray(RCrypto.GetPublicKeyFromPrivateKeyEx(RCrypto.HexStringToByteArray(privKey))));
-        return result;
+        return RCrypto.Encode(RCrypto.PrintByteArray(RCrypto.GetPublicKeyFromPrivateKeyEx(RCrypto.HexStringToByteArray(privKey))));
     }
 
     /// <summary>
