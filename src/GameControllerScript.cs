@@ -1052,18 +1052,18 @@ public class GameControllerScript : MonoBehaviour {
             bool exists = false;
             for (int jj=0; jj < lobby.newsScrollView.transform.childCount; jj++) {
                 NewsItemScript newsClass = lobby.newsScrollView.transform.GetChild(jj).GetComponent<NewsItemScript>();
-                uint tempID = 0;
-                uint.TryParse(newsItem["news_id"], out tempID);
-                if (newsClass.id == tempID) {
+                uint newsID = 0;
+                uint.TryParse(newsItem["news_id"], out newsID);
+                if (newsClass.id == newsID) {
                     exists = true;
                     break;
                 }
             }
             if (!exists) {
                 NewsItemScript newItem = Instantiate(lobby.newsItemPrefab, lobby.newsScrollView.transform).GetComponent<NewsItemScript>();
-                uint tempID = 0;
-                uint.TryParse(newsItem["news_id"], out tempID);
-                newItem.id = tempID;
+                uint newsID = 0;
+                uint.TryParse(newsItem["news_id"], out newsID);
+                newItem.id = newsID;
                 newItem.date.text = newsItem["news_date"];
                 newItem.msg.text = newsItem["news_msg"];
                 // Shows the news notice when an item is newer than the last news id saved in the

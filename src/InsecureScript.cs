@@ -33,10 +33,10 @@ public class InsecureScript : MonoBehaviour
             toPrint += "The email unlocks multi-device logins and allows me to contact you if needed.\n\n";
         }
 
-        string playerPubKeyHex = RCrypto.Encode(gc.checkpoint.playerPublicKey);
+        string playerPubKeyBase32 = RCrypto.Encode(gc.checkpoint.playerPublicKey);
         // A missing, empty or "0" stored private key, or no library key, marks the collection
         // read-only.
-        if (!PlayerPrefs.HasKey("PrivateKey" + playerPubKeyHex) || PlayerPrefs.GetString("PrivateKey" + playerPubKeyHex) == "" || PlayerPrefs.GetString("PrivateKey" + playerPubKeyHex) == "0" || !gc.libraryKeyExists)
+        if (!PlayerPrefs.HasKey("PrivateKey" + playerPubKeyBase32) || PlayerPrefs.GetString("PrivateKey" + playerPubKeyBase32) == "" || PlayerPrefs.GetString("PrivateKey" + playerPubKeyBase32) == "0" || !gc.libraryKeyExists)
         {
             toPrint += "<b>This is a read-only collection</b>\n";
             toPrint += "You could be playing for someone else or never have a full access to your items!\n";

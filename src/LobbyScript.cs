@@ -1128,11 +1128,11 @@ public class LobbyScript : MonoBehaviour
             var fileList = directory.GetFiles("*.replay").OrderByDescending(p => p.CreationTime).ToArray();
             foreach (var file in fileList)
             {
-                var temp = file.Name.Split('.')[0].Split(';');
-                if(temp.Length == 2)
+                var nameParts = file.Name.Split('.')[0].Split(';');
+                if(nameParts.Length == 2)
                 {
-                    var gameID = temp[1];
-                    var opp = temp[0];
+                    var gameID = nameParts[1];
+                    var opp = nameParts[0];
                     replayName = "Game #" + gameID + " by " + opp;
                     break;
                 }
