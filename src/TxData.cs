@@ -71,14 +71,14 @@ public class TxDataGame : Tx
 		gameId = UInt32.Parse(args[c]); c++;
         gameHash = args[c]; c++;
         winner = Int32.Parse(args[c]); c++;
-        string loserKey = addresses[0];
+        string winnerKey = addresses[0];
         if (winner == 0)
         {
-            loserKey = addresses[1];
+            winnerKey = addresses[1];
         }
         else
         {
-            loserKey = addresses[2];
+            winnerKey = addresses[2];
         }
         int numN = Int32.Parse(args[c]); c++;
         nfts = new List<RNFT>();
@@ -91,7 +91,7 @@ public class TxDataGame : Tx
             int lvl = Int32.Parse(args[c]); c++;
             UInt32 artist = UInt32.Parse(args[c]); c++;
 
-            RNFT outNFT = new RNFT((RTYPE)rtype, uuid, tid, print, lvl, artist, txHash, loserKey);
+            RNFT outNFT = new RNFT((RTYPE)rtype, uuid, tid, print, lvl, artist, txHash, winnerKey);
             nfts.Add(outNFT);
         }
         signature = args[c]; c++;
