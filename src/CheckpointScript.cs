@@ -3782,19 +3782,14 @@ public class CheckpointScript : MonoBehaviour
             return "";
         }
 
-        RTYPE t = RTYPE.R_PACK;
-        uint i = id;
-        int l = lvl;
-        uint p = 0;
-
         float feePercent = gc.settings["FEE"];
         uint minFeePerTx = Convert.ToUInt32(gc.settings["MINFEE"]);
 
         RNFT nft = new RNFT();
-        nft.type = t;
-        nft.ID = i;
-        nft.level = l;
-        nft.artist = p;
+        nft.type = RTYPE.R_PACK;
+        nft.ID = id;
+        nft.level = lvl;
+        nft.artist = 0;
 
         uint fee = Convert.ToUInt32(Mathf.RoundToInt((float)amount * feePercent));
 
@@ -3889,19 +3884,14 @@ public class CheckpointScript : MonoBehaviour
             return "";
         }
 
-        RTYPE t = RTYPE.R_CARD;
-        uint i = id;
-        int l = lvl;
-        uint p = 0;
-
         float feePercent = gc.settings["FEE"];
         uint minFeePerTx = Convert.ToUInt32(gc.settings["MINFEE"]);
 
         RNFT nft = new RNFT();
-        nft.type = t;
-        nft.ID = i;
-        nft.level = l;
-        nft.artist = p;
+        nft.type = RTYPE.R_CARD;
+        nft.ID = id;
+        nft.level = lvl;
+        nft.artist = 0;
 
         uint fee = Convert.ToUInt32(Mathf.RoundToInt((float)amount * feePercent));
 
