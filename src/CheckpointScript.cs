@@ -1239,12 +1239,12 @@ public class CheckpointScript : MonoBehaviour
                 continue;
             }
 
-            var cmdThread = pushCommands[0];
+            var pushCommand = pushCommands[0];
 
-            PUSHTYPE cmd = cmdThread.cmd;
-            string data = cmdThread.data;
-            byte[] bytes = cmdThread.bytes;
-            string current = cmdThread.current;
+            PUSHTYPE cmd = pushCommand.cmd;
+            string data = pushCommand.data;
+            byte[] bytes = pushCommand.bytes;
+            string current = pushCommand.current;
 
             pushCommands.RemoveAt(0);
 
@@ -1952,8 +1952,8 @@ public class CheckpointScript : MonoBehaviour
             RNFT nft = ReadBinaryNft(br);
             nfts.Add(nft);
 
-            uint a2 = br.ReadUInt32();
-            amounts.Add(a2);
+            uint amount = br.ReadUInt32();
+            amounts.Add(amount);
         }
 
         string txHash = ReadBinaryString(br);
@@ -2053,17 +2053,17 @@ public class CheckpointScript : MonoBehaviour
             return null;
         }
 
-        string[] i = line.Split(new char[] { ',' }, 3);
+        string[] parts = line.Split(new char[] { ',' }, 3);
 
         // get timestamp
-        DateTime ts = DateTime.Parse(i[0]);
+        DateTime ts = DateTime.Parse(parts[0]);
 
         // get id
-        TXID txid = (TXID)(Int32.Parse(i[1]));
+        TXID txid = (TXID)(Int32.Parse(parts[1]));
 
         if (txid == TXID.TX_CHANGESET)
         {
-            string[] set = i[2].Split(new char[] { ',' }, 11);
+            string[] set = parts[2].Split(new char[] { ',' }, 11);
             if (set[1] != playerPublicKey)
             {
                 var realsetSmall = set.ToList();
@@ -2073,14 +2073,14 @@ public class CheckpointScript : MonoBehaviour
             }
             else
             {
-                var realset = i[2].Split(',').ToList();
+                var realset = parts[2].Split(',').ToList();
                 realset.Insert(0, ((Int32)txid).ToString());
                 return new RBlockTransaction(line, ts, txid, bh, realset.ToArray());
             }
         }
 
         // make it a bit nicer to use
-        var real = i[2].Split(',').ToList();
+        var real = parts[2].Split(',').ToList();
         real.Insert(0, ((Int32)txid).ToString());
         return new RBlockTransaction(line, ts, txid, bh, real.ToArray());
     }
@@ -2585,8 +2585,8 @@ public class CheckpointScript : MonoBehaviour
                     {
                         goldTally += ProcessPaidGold(txdata.inputTransactions, txdata.inputIndexes);
 
-                        string my = "SENDGOLD:" + (txdata.amount + txdata.fee).ToString();
-                        RemovePending(my, false);
+                        string pendingKey = "SENDGOLD:" + (txdata.amount + txdata.fee).ToString();
+                        RemovePending(pendingKey, false);
                     }
                     else if (txdata.addresses.Contains(playerPublicKey))
                     {
@@ -2682,8 +2682,8 @@ public class CheckpointScript : MonoBehaviour
                             ProcessUUID(tx, txdata.nfts[n], tx.txHash);
                         }
 
-                        string a1 = "BUYPACK:" + txdata.amount.ToString();
-                        RemovePending(a1, false);
+                        string pendingKey = "BUYPACK:" + txdata.amount.ToString();
+                        RemovePending(pendingKey, false);
 
                         AddRewardNotification(tx, RTYPE.R_PACK, null);
 
