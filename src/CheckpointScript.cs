@@ -1125,8 +1125,7 @@ public class CheckpointScript : MonoBehaviour
     /// <returns></returns>
     public string GetPlatform()
     {
-        string result = "0";
-        result = "3";
+        string result = "3";
         if (gc.STEAMBUILD)
         {
             result = "7";
@@ -1760,9 +1759,7 @@ public class CheckpointScript : MonoBehaviour
     {
         try
         {
-            int count = 0;
-
-            count = br.ReadInt32();
+            int count = br.ReadInt32();
 
             if (count == 0)
             {
