@@ -844,8 +844,7 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
         }
         else
         {
-            String bisText = "?";
-            harvestCounterText.text = bisText;
+            harvestCounterText.text = "?";
 
             if (state.zone == PLAYZONE.BATTLEFIELD)
             {
@@ -1700,7 +1699,7 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
     {
         if (game.timeline.playerPriority)
         {
-            if (PlayerPrefs.GetInt("tutorial" + 12.ToString()) == 1)
+            if (PlayerPrefs.GetInt("tutorial" + (int)TUTORIAL.EQUIP) == 1)
             {
                 game.tutorial.ShowPopUp(TUTORIAL.EQUIPNONE);
             }
@@ -1879,9 +1878,9 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
         for (int i = 0; i < finalRessources.Count; i++) //copy each element in a temp variable to be able to modify it
         {
             RESSOURCELIST RL = finalRessources[i];
-            // Types above 5 are resolved to the resource chosen on the harvest counter. If no
+            // Types past DREAM are resolved to the resource chosen on the harvest counter. If no
             // choice has been made yet, the entry keeps its original type.
-            if ((int)RL.type > 5)
+            if (RL.type > RESSOURCE.HARVESTSIZE)
             {
                 if (harvestCounterValue == RESSOURCE.INVALID) continue;
 
@@ -1915,7 +1914,7 @@ public class CardScript : MonoBehaviour, IPointerClickHandler, IPointerEnterHand
 
         // Opens the rows from the root downward, because each ExpandChildren call first collapses
         // rows outside its own chain.
-        for (int i = (int)(chain.Count) - 1; i >= 0; i--)
+        for (int i = chain.Count - 1; i >= 0; i--)
         {
             chain[i].ExpandChildren();
         }
