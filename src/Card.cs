@@ -15,27 +15,26 @@ public class Card
         // Row layout: 0 source, 1 tested flag, 2 set card ID, 3 image ID, 4 unused here, 5
         // category, 6 rarity, 7 max copies, 8 name, 9 types, 10 cost, 11 power, 12 harvest, 13 and
         // on abilities. A row shorter than 13 columns throws before any field is set.
-        string s = data[0];
-        CardSet cardSet = cs;
-        uint id = uint.Parse(data[2]);
-        int tst = int.Parse(data[1]);
-        int img = int.Parse(data[3]);
+        string s = data[(int)CARDFIELD.Source];
+        uint id = uint.Parse(data[(int)CARDFIELD.CardUniqueID]);
+        int tst = int.Parse(data[(int)CARDFIELD.Tested]);
+        int img = int.Parse(data[(int)CARDFIELD.Image]);
 
-        string cat = data[5];
-        string rar = data[6];
-        uint max = uint.Parse(data[7]);
+        string cat = data[(int)CARDFIELD.Category];
+        string rar = data[(int)CARDFIELD.Rarity];
+        uint max = uint.Parse(data[(int)CARDFIELD.MaxDeck]);
 
-        string nam = data[8];
-        string typ = data[9];
-        string cos = data[10];
-        string pow = data[11];
-        string har = data[12];
+        string nam = data[(int)CARDFIELD.Name];
+        string typ = data[(int)CARDFIELD.Types];
+        string cos = data[(int)CARDFIELD.Cost];
+        string pow = data[(int)CARDFIELD.Power];
+        string har = data[(int)CARDFIELD.Harvest];
 
         string abi = "";
         // The row was split on commas, so abilities with their own commas arrive as several
         // columns; rejoining columns 13 onward with "," gives back the original ability list for
         // ParseCardAbilities to split again.
-        for (int i = 13; i < data.Count; i++)
+        for (int i = (int)CARDFIELD.Abilities; i < data.Count; i++)
         {
             abi += data[i];
             if (i < data.Count - 1) abi += ",";
@@ -43,7 +42,7 @@ public class Card
 
         cardInfo = new CardInfo();
 
-        ParseCard(gcs, cardInfo, s, cardSet, id, img, cat, rar, max, nam, typ, cos, pow, har, abi);
+        ParseCard(gcs, cardInfo, s, cs, id, img, cat, rar, max, nam, typ, cos, pow, har, abi);
         // Only the exact value 1 marks the card as tested; any other number leaves it untested,
         // and a non-numeric column throws in int.Parse above.
         cardInfo.tested = tst == 1 ? true : false;
@@ -1067,12 +1066,12 @@ public class Card
 
         for (int i = 0; i < list.Count; i++)
         {
-            string split = "";
-            if (list[i].wildcard) split = "X";
+            string wild = "";
+            if (list[i].wildcard) wild = "X";
 
             string mult = "";
             if (list[i].multiplier > 1) mult = list[i].multiplier + "";
-            if (list[i].multiplier > 0) str += mult + split + "<sprite=" + (int)list[i].type + ">";
+            if (list[i].multiplier > 0) str += mult + wild + "<sprite=" + (int)list[i].type + ">";
         }
 
         return str;
