@@ -84,18 +84,18 @@ public class CardSet
         for (int i=(p.csvData.Count - 1); i >= 0;i--)  
         {
             // A row shorter than three columns holds no ID and is skipped.
-            if ((p.csvData[i].Count > 2) && (p.csvData[i][2] != ""))
+            if ((p.csvData[i].Count > (int)CARDFIELD.CardUniqueID) && (p.csvData[i][(int)CARDFIELD.CardUniqueID] != ""))
             {
                 Card c = new Card(gc, this, p.csvData[i]);
-                cardSet.Add(uint.Parse(p.csvData[i][2]),c);
+                cardSet.Add(uint.Parse(p.csvData[i][(int)CARDFIELD.CardUniqueID]),c);
 
-                if (uint.Parse(p.csvData[i][2]) < setMinRange) 
+                if (uint.Parse(p.csvData[i][(int)CARDFIELD.CardUniqueID]) < setMinRange) 
                 {
-                    setMinRange = uint.Parse(p.csvData[i][2]);
+                    setMinRange = uint.Parse(p.csvData[i][(int)CARDFIELD.CardUniqueID]);
                 }
-                if (uint.Parse(p.csvData[i][2]) > setMaxRange)
+                if (uint.Parse(p.csvData[i][(int)CARDFIELD.CardUniqueID]) > setMaxRange)
                 {
-                    setMaxRange = uint.Parse(p.csvData[i][2]);
+                    setMaxRange = uint.Parse(p.csvData[i][(int)CARDFIELD.CardUniqueID]);
                 }
             }
         }
