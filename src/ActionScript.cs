@@ -492,7 +492,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 	}
 
 	/// <summary>
-	/// Applies one live market change in the form "command offerID amount isLast". Any other number
+	/// Applies one live market change in the form "command quantity amount isLast". Any other number
 	/// of fields is ignored.
 	/// </summary>
 	public void UpdateMarket(string data) {
@@ -502,13 +502,13 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			return;
 		}
 		TXID command = (TXID)int.Parse(tokens[0]);
-		uint offerID = uint.Parse(tokens[1]);
+		uint quantity = uint.Parse(tokens[1]);
 		uint amount = uint.Parse(tokens[2]);
 		int isLast = int.Parse(tokens[3]);
 		if (command == TXID.TX_OFFER) {
-			// An id of 0 removes every tag at that price. Any other id updates the tag at that
-			// price or inserts a new one.
-			if (offerID == 0) {
+			// A count of 0 removes every tag at that price. Any other count updates the tag at
+			// that price or inserts a new one.
+			if (quantity == 0) {
 				for (int i = marketOfferGroup.transform.childCount - 1; i >=  0; i--) {
 					MarketTagScript ts = marketOfferGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
@@ -522,7 +522,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 					MarketTagScript ts = marketOfferGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
 						found = true;
-						ts.Init(gc, this, RTYPE.R_OFFER, offerID, amount);
+						ts.Init(gc, this, RTYPE.R_OFFER, quantity, amount);
 					}
 					// Offers are kept in ascending price order. The new tag goes after the last
 					// cheaper one, so 5 placed among 3,4,6 lands at index 2.
@@ -533,13 +533,13 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 				if (!found) {
 					GameObject newTagObject = Instantiate(marketTagPrefab, marketOfferGroup.transform);
 					MarketTagScript newTS = newTagObject.GetComponent<MarketTagScript>();
-					newTS.Init(gc, this, RTYPE.R_OFFER, offerID, amount);
+					newTS.Init(gc, this, RTYPE.R_OFFER, quantity, amount);
 					newTagObject.transform.SetSiblingIndex(insertion);
 					newTagObject.SetActive(true);
 				}
 			}
 		} else if (command == TXID.TX_DEMAND) {
-			if (offerID == 0) {
+			if (quantity == 0) {
 				for (int i = marketDemandGroup.transform.childCount - 1; i >=  0; i--) {
 					MarketTagScript ts = marketDemandGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
@@ -553,7 +553,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 					MarketTagScript ts = marketDemandGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
 						found = true;
-						ts.Init(gc, this, RTYPE.R_DEMAND, offerID, amount);
+						ts.Init(gc, this, RTYPE.R_DEMAND, quantity, amount);
 					}
 					// Demands are kept in descending price order, the mirror of the offers.
 					if (amount < ts.price) {
@@ -563,7 +563,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 				if (!found) {
 					GameObject newTagObject = Instantiate(marketTagPrefab, marketDemandGroup.transform);
 					MarketTagScript newTS = newTagObject.GetComponent<MarketTagScript>();
-					newTS.Init(gc, this, RTYPE.R_DEMAND, offerID, amount);
+					newTS.Init(gc, this, RTYPE.R_DEMAND, quantity, amount);
 					newTagObject.transform.SetSiblingIndex(insertion);
 					newTagObject.SetActive(true);
 				}
@@ -594,7 +594,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 	/// <summary>
 	/// Full market reply: an optional "LASTPRICE" line followed by its value, then "OFFERS" or
-	/// "DEMANDS" headers, each followed by "id:price" lines.
+	/// "DEMANDS" headers, each followed by "quantity:price" lines.
 	/// </summary>
 	public void MarketCallback(string data) {
 		string error;
