@@ -245,14 +245,14 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 		}
 		if (pendingFound) {
 			spinnerShown = true;
-			// The loop runs over the first 8 ACTION values in order, so the button list must be
+			// The loop runs over the ACTION values before LAST in order, so the button list must be
 			// indexed by ACTION ordinal.
-			for (ACTION i = ACTION.BUYPACK; (int)i < 8; i++) {
+			for (ACTION i = ACTION.BUYPACK; i < ACTION.LAST; i++) {
 				InteractButton(false, i);
 			}
 			spinnerFlag.SetActive(true);
 		} else {
-			for (ACTION i = ACTION.BUYPACK; (int)i < 8; i++) {
+			for (ACTION i = ACTION.BUYPACK; i < ACTION.LAST; i++) {
 				InteractButton(true, i);
 			}
 			spinnerFlag.SetActive(false);
@@ -668,7 +668,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 	/// only if they also appear in UUIDs.
 	/// </summary>
 	public void ChangeUUID(int direction) {
-		for (ACTION action = ACTION.BUYPACK; (int)action < 8; action++) {
+		for (ACTION action = ACTION.BUYPACK; action < ACTION.LAST; action++) {
 			ToggleButton(false, action);
 		}
 

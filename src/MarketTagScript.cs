@@ -100,10 +100,10 @@ public class MarketTagScript : MonoBehaviour
             }
 
             //haven't open custom offer window
-            actionScript.allAction[6].GetComponent<ActionOptionTextScript>().input.text = (price / 1000f).ToString("#,#.000");
+            actionScript.allAction[(int)ACTION.DEMAND].GetComponent<ActionOptionTextScript>().input.text = (price / 1000f).ToString("#,#.000");
             // Invoking the button runs the same handler as a user click, after the input was
             // pre-filled.
-            actionScript.buttons[6].onClick.Invoke();
+            actionScript.buttons[(int)ACTION.DEMAND].onClick.Invoke();
         }
         else if (market == RTYPE.R_DEMAND)
         {
@@ -148,8 +148,8 @@ public class MarketTagScript : MonoBehaviour
                     break;
                 }
             }
-            actionScript.allAction[5].GetComponent<ActionOptionTextScript>().input.text = (price / 1000f).ToString("#,#.000");
-            actionScript.buttons[5].onClick.Invoke();
+            actionScript.allAction[(int)ACTION.OFFER].GetComponent<ActionOptionTextScript>().input.text = (price / 1000f).ToString("#,#.000");
+            actionScript.buttons[(int)ACTION.OFFER].onClick.Invoke();
         }
         else
         {
