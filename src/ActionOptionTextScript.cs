@@ -63,7 +63,7 @@ public class ActionOptionTextScript : MonoBehaviour {
             gc.game.tutorial.ShowPopUp(TUTORIAL.ACTIONUPGRADE);
         }else if (action == ACTION.SEND) {
             gc.game.tutorial.ShowPopUp(TUTORIAL.ACTIONSEND);
-        }else if (action == ACTION. BURN) {
+        }else if (action == ACTION.BURN) {
             gc.game.tutorial.ShowPopUp(TUTORIAL.ACTIONFIREPIT);
         }else if (action == ACTION.OFFER) {
             gc.game.tutorial.ShowPopUp(TUTORIAL.ACTIONSELL);
@@ -144,24 +144,24 @@ public class ActionOptionTextScript : MonoBehaviour {
 
                 if (actionScript.type == RTYPE.R_CARD) {
 
-                    int xpToUp = actionScript.level + 1;
+                    int targetLevel = actionScript.level + 1;
                     // The target level is capped at gc.maxLevel, so the cost lookup always uses an
                     // existing CARDLEVEL key. The text still goes blank above level 2, and that
                     // keeps the button off.
-                    if (xpToUp > gc.maxLevel) { xpToUp = gc.maxLevel; }
+                    if (targetLevel > gc.maxLevel) { targetLevel = gc.maxLevel; }
                     // The per-item cost comes from settings as text and is multiplied by the count
                     // in UInt32 arithmetic. A cost of 1,000 with nPacks 4 gives 4,000 XP.
-                    UInt32 xp = Convert.ToUInt32(gc.settings["CARDLEVEL" + xpToUp.ToString()])* (UInt32)nPacks;
+                    UInt32 xp = Convert.ToUInt32(gc.settings["CARDLEVEL" + targetLevel.ToString()])* (UInt32)nPacks;
                     // With format "#,#", zero prints as an empty string, so a zero cost reads as
                     // "Cost: XP".
                     string xpTxt = xp.ToString("#,#");
 
                     if (actionScript.level == 0) {
-                        text.text = "Upgrade card to level " + xpToUp.ToString() + ". It will have black borders.\nCost: " + xpTxt + "XP";
+                        text.text = "Upgrade card to level " + targetLevel.ToString() + ". It will have black borders.\nCost: " + xpTxt + "XP";
                     } else if (actionScript.level == 1) {
-                        text.text = "Upgrade card to level " + xpToUp.ToString() + ". It will be full art.\nCost: " + xpTxt + "XP";
+                        text.text = "Upgrade card to level " + targetLevel.ToString() + ". It will be full art.\nCost: " + xpTxt + "XP";
                     } else if (actionScript.level == 2) {
-                        text.text = "Upgrade card to level " + xpToUp.ToString() + ". It will be shiny full art.\nCost: " + xpTxt + "XP";
+                        text.text = "Upgrade card to level " + targetLevel.ToString() + ". It will be shiny full art.\nCost: " + xpTxt + "XP";
                     } else {
                         text.text = "";
                     }
@@ -175,17 +175,17 @@ public class ActionOptionTextScript : MonoBehaviour {
                     }
                 } else {
 
-                    int xpToUp = actionScript.level + 1;
-                    if (xpToUp > gc.maxLevel) { xpToUp = gc.maxLevel; }
-                    UInt32 xp = Convert.ToUInt32(gc.settings["PACKLEVEL" + xpToUp.ToString()]) * (UInt32)nPacks;
+                    int targetLevel = actionScript.level + 1;
+                    if (targetLevel > gc.maxLevel) { targetLevel = gc.maxLevel; }
+                    UInt32 xp = Convert.ToUInt32(gc.settings["PACKLEVEL" + targetLevel.ToString()]) * (UInt32)nPacks;
                     string xpTxt = xp.ToString("#,#");
 
                     if (actionScript.level == 0) {
-                        text.text = "Upgrade pack to level " + xpToUp.ToString() + ".\nContent will be:\n4 commons\n4 uncommons\n2 rare / special\nCost: " + xpTxt + "XP";
+                        text.text = "Upgrade pack to level " + targetLevel.ToString() + ".\nContent will be:\n4 commons\n4 uncommons\n2 rare / special\nCost: " + xpTxt + "XP";
                     } else if (actionScript.level == 1) {
-                        text.text = "Upgrade pack to level " + xpToUp.ToString() + ".\nContent will be:\n0 commons\n5 uncommons\n5 rare / special\nCost: " + xpTxt + "XP";
+                        text.text = "Upgrade pack to level " + targetLevel.ToString() + ".\nContent will be:\n0 commons\n5 uncommons\n5 rare / special\nCost: " + xpTxt + "XP";
                     } else if (actionScript.level == 2) {
-                        text.text = "Upgrade pack to level " + xpToUp.ToString() + ".\nContent will be:\n0 commons\n0 uncommons\n10 rare / special\nCost: " + xpTxt + "XP";
+                        text.text = "Upgrade pack to level " + targetLevel.ToString() + ".\nContent will be:\n0 commons\n0 uncommons\n10 rare / special\nCost: " + xpTxt + "XP";
                     } else {
                         text.text = "";
                     }
@@ -339,8 +339,8 @@ public class ActionOptionTextScript : MonoBehaviour {
                         // The integer used to look up the demand is the text after the first ':'
                         // up to the next ','. A UUID without ':' or with a non-numeric part there
                         // throws.
-                        UInt32 idRD = UInt32.Parse(actionScript.currentUUID.Split(':')[1].Split(',')[0]);
-                        rd = gc.checkpoint.FindDemandUUID(idRD, actionScript.id, actionScript.level);
+                        UInt32 amount = UInt32.Parse(actionScript.currentUUID.Split(':')[1].Split(',')[0]);
+                        rd = gc.checkpoint.FindDemandUUID(amount, actionScript.id, actionScript.level);
                         input.text = ((float)rd.amount / 1000f).ToString("#,#.000");
                         if (actionScript.type == RTYPE.R_CARD) {
                             text.text = "Remove your offer to buy this card.";
