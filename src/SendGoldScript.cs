@@ -52,8 +52,8 @@ public class SendGoldScript : MonoBehaviour
 
     public void Update()
     {
-        bool error1 = false;
-        bool error2 = false;
+        bool invalidKey = false;
+        bool notEnoughTokens = false;
 
         availableText.text = ((double)gc.checkpoint.tokensTotal/1000f).ToString("#,0.000");
 
@@ -65,26 +65,26 @@ public class SendGoldScript : MonoBehaviour
 		    if (decoded.Length >= 64 && decoded.Length <= 66 && decoded != gc.checkpoint.playerPublicKey) {
 			    targetKey = decoded;
 		} else {
-			    error1 = true;
+			    invalidKey = true;
 		    }
         }
 
         // A leading "0" lets input such as ".5" parse; a partial entry such as "-" counts as empty.
-        float am;
-        if (amountInput.text != "" && float.TryParse("0" + amountInput.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out am) && am > 0)
+        float newAmount;
+        if (amountInput.text != "" && float.TryParse("0" + amountInput.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out newAmount) && newAmount > 0)
         {
-            am *= 1000;
+            newAmount *= 1000;
             // Fee is a fraction of the amount with a floor of minFee, e.g. 2.5 tokens -> 2500
             // units at fee 0.01 gives 25.
-            uint f = Convert.ToUInt32(Mathf.RoundToInt(am * fee));
-            if (f < minFee)
-                f = minFee;
-            amount = Convert.ToUInt32(am);
-            fees = f;
+            uint newFees = Convert.ToUInt32(Mathf.RoundToInt(newAmount * fee));
+            if (newFees < minFee)
+                newFees = minFee;
+            amount = Convert.ToUInt32(newAmount);
+            fees = newFees;
 
-            if (gc.checkpoint.tokensTotal < Convert.ToUInt32(am + f))
+            if (gc.checkpoint.tokensTotal < Convert.ToUInt32(newAmount + newFees))
             {
-                error2 = true;
+                notEnoughTokens = true;
             }
         }
         else
@@ -94,16 +94,16 @@ public class SendGoldScript : MonoBehaviour
         }
 
         string error = "";
-        if(errorServer || error1 || error2) {
+        if(errorServer || invalidKey || notEnoughTokens) {
             error += "Error: ";
         }
 
-        if (error1)
+        if (invalidKey)
         {
             error += "Invalid receiver public Key ";
             targetKey = "";
         }
-        if (error2)
+        if (notEnoughTokens)
         {
             error += "Not enough tokens "; 
         }
@@ -120,7 +120,7 @@ public class SendGoldScript : MonoBehaviour
 
 		totalFeeText.text = ((double)(amount+fees)/1000f).ToString("#,0.000");
 
-        if (amount > 0 && !error2 && !error1 && targetInput.text != "")
+        if (amount > 0 && !notEnoughTokens && !invalidKey && targetInput.text != "")
         {
             continueButton.interactable = true;
         }
@@ -129,17 +129,17 @@ public class SendGoldScript : MonoBehaviour
             continueButton.interactable = false;
         }
 
-        bool hidden = false;
+        bool pending = false;
         // The spinner stays while any pending request starts with this transfer's id.
         if(currentUuid != "") {
             for(int i = 0; i < gc.checkpoint.pendingUUIDs.Count; i++) {
                 if(gc.checkpoint.pendingUUIDs[i].StartsWith(currentUuid)) {
-                    hidden = true;
+                    pending = true;
                     break;
                 }
             }
         } 
-        spinner.SetActive(hidden);
+        spinner.SetActive(pending);
     }
 
     public void OnMax()

@@ -52,8 +52,8 @@ public class WithdrawGoldScript : MonoBehaviour
 
     public void Update()
     {
-        bool error1 = false;
-        bool error2 = false;
+        bool belowMinimum = false;
+        bool notEnoughTokens = false;
 
         availableText.text = ((double)gc.checkpoint.tokensTotal / 1000.0f).ToString("#,0.000");
 
@@ -79,7 +79,7 @@ public class WithdrawGoldScript : MonoBehaviour
             fees = minWithdrawFee;
             if (newAmount < minWithdraw) 
             {
-                error1 = true;
+                belowMinimum = true;
             }
             else if (gc.checkpoint.tokensTotal >= (double)newAmount + newFees)
             {
@@ -88,7 +88,7 @@ public class WithdrawGoldScript : MonoBehaviour
             }
             else
             {
-                error2 = true;
+                notEnoughTokens = true;
             }
         }
         else
@@ -99,15 +99,15 @@ public class WithdrawGoldScript : MonoBehaviour
         }
 
         string errorString = "";
-        if (error2 | error1 == true)
+        if (belowMinimum || notEnoughTokens)
         {
             errorString += "Error:";
         }
-        if (error1 == true)
+        if (belowMinimum)
         {
             errorString += " Must be at least " + ((float)minWithdraw / 1000.0f).ToString("#,0.###") + ".";
         }
-        if (error2 == true)
+        if (notEnoughTokens)
         {
             errorString += " Not enough tokens.";
         }
@@ -124,7 +124,7 @@ public class WithdrawGoldScript : MonoBehaviour
 
         totalFeeText.text = ((double)(amount + fees) / 1000.0f).ToString("#,0.000") + "T";
 
-        if (amount > 0 && !error2 && !error1)
+        if (amount > 0 && !notEnoughTokens && !belowMinimum)
         {
             wireButton.interactable = true;
         }
