@@ -382,7 +382,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			Text t = infoText.GetComponentInChildren<Text>();
 			// The card split per level is hard-coded here. Levels above 3 get only the first
 			// sentence.
-			t.text = "A pack of Level " + level. ToString() + " contains 10 cards distributed like this:";
+			t.text = "A pack of Level " + level.ToString() + " contains 10 cards distributed like this:";
 			if (level == 0) {
 				t.text += "\n5 commons\n4 uncommons\n1 rare/special";
 			} else if (level == 1) {
@@ -1126,14 +1126,11 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 	public void ChangeLevel(int lvl) {
 		if (type == RTYPE.R_PACK) {
-			List<RPack> packs = new List<RPack>();
-			packs = gc.checkpoint.FindAllPacks(setId, lvl);
+			List<RPack> packs = gc.checkpoint.FindAllPacks(setId, lvl);
 
-			List<ROffer> offers = new List<ROffer>();
-			offers = gc.checkpoint.FindAllOfferPacks(setId, lvl);
+			List<ROffer> offers = gc.checkpoint.FindAllOfferPacks(setId, lvl);
 
-			List<RDemand> demands = new List<RDemand>();
-			demands = gc.checkpoint.FindAllDemandPacks(setId, lvl);
+			List<RDemand> demands = gc.checkpoint.FindAllDemandPacks(setId, lvl);
 
 			List<string> allUUIDs = new List<string>();
 			for (int i = 0; i < packs.Count; i++) {
@@ -1150,23 +1147,20 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			for (int i = 0; i < demands.Count; i++) {
 				// Bids have no item id, so a string key is built from amount, id and level. Card
 				// bids use "DEMANDCARD:" in the same shape, which the amount parsing in Update relies on.
-				string pendingU = "DEMANDPACK:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
-				demandUUIDs.Add(pendingU);
-				allUUIDs.Add(pendingU);
+				string demandUUID = "DEMANDPACK:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
+				demandUUIDs.Add(demandUUID);
+				allUUIDs.Add(demandUUID);
 			}
 
 			// Init is run again with lists built for the chosen level. This resets the selection
 			// and fetches that level's market.
 			Init(setId, id, type, lvl, allUUIDs, offerUUIDs, demandUUIDs);
 		} else if (type == RTYPE.R_CARD) {
-			List<RCard> cards = new List<RCard>();
-			cards = gc.checkpoint.FindAllCards(id, lvl);
+			List<RCard> cards = gc.checkpoint.FindAllCards(id, lvl);
 
-			List<ROffer> offers = new List<ROffer>();
-			offers = gc.checkpoint.FindAllOfferCards(id, lvl);
+			List<ROffer> offers = gc.checkpoint.FindAllOfferCards(id, lvl);
 
-			List<RDemand> demands = new List<RDemand>();
-			demands = gc.checkpoint.FindAllDemandCards(id, lvl);
+			List<RDemand> demands = gc.checkpoint.FindAllDemandCards(id, lvl);
 
 			List<string> allUUIDs = new List<string>();
 			for (int i = 0; i < cards.Count; i++) {
@@ -1181,9 +1175,9 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 			List<string> demandUUIDs = new List<string>();
 			for (int i = 0; i < demands.Count; i++) {
-				string pendingU = "DEMANDCARD:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
-				demandUUIDs.Add(pendingU);
-				allUUIDs.Add(pendingU);
+				string demandUUID = "DEMANDCARD:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
+				demandUUIDs.Add(demandUUID);
+				allUUIDs.Add(demandUUID);
 			}
 
 			Init(setId, id, type, lvl, allUUIDs, offerUUIDs, demandUUIDs);
