@@ -46,33 +46,33 @@ public class RewardChoiceScript : MonoBehaviour {
 			RNFT nft = choice.nfts[i];
 
 			if(nft.type == RTYPE.R_PACK) {
-				GameObject prefab = Instantiate(packPrefab, container.transform);
-				PackUIScript packUIScript = prefab.GetComponent<PackUIScript>();
+				GameObject item = Instantiate(packPrefab, container.transform);
+				PackUIScript packUIScript = item.GetComponent<PackUIScript>();
 				packUIScript.LoadPackInfo (gc, nft.ID, nft.level, null, null, null);
 				packUIScript.module = MODULE.COLLECTION;
-				FixScrollRect fixScrollRect = prefab.GetComponent<FixScrollRect>();
+				FixScrollRect fixScrollRect = item.GetComponent<FixScrollRect>();
 				fixScrollRect.parentScrollRect = scrollrect;
 				fixScrollRect.parentPackUIItem = packUIScript;
 				packUIScript.transform.localScale = Vector3.one;
 				packUIScript.scaleGoal = Vector3.one;
 				packUIScript.packScale.transform.localScale = packUIScript.scaleGoal;
-				choiceList.Add(prefab);
+				choiceList.Add(item);
 			} else if(nft.type == RTYPE.R_CARD) {
 				CardInfo cardInfo = gc.LoadCardID(nft.ID);
-				GameObject prefab = Instantiate(cardPrefab, container.transform);
-				MultiCardUIScript cardUIScript = prefab.GetComponent<MultiCardUIScript>();
+				GameObject item = Instantiate(cardPrefab, container.transform);
+				MultiCardUIScript cardUIScript = item.GetComponent<MultiCardUIScript>();
 				cardUIScript.scaleGoal = Vector3.one;
 				cardUIScript.transform.localScale = cardUIScript.scaleGoal;
 				cardUIScript.LoadCard(gc, MODULE.COLLECTION, cardInfo, nft.level, null, null, null, true);
 				cardUIScript.faded = false;
 				cardUIScript.fadeBG = false;
 				cardUIScript.cards[0].cardShared.SetActive (false);
-				choiceList.Add(prefab);
+				choiceList.Add(item);
 			} else if(nft.type == RTYPE.R_XP) {
-				GameObject prefab = Instantiate(xpPrefab, container.transform);
-				prefab.transform.localScale = Vector3.one;
-				prefab.GetComponentInChildren<Text>().text = nft.ID.ToString()+" XP";
-				choiceList.Add(prefab);
+				GameObject item = Instantiate(xpPrefab, container.transform);
+				item.transform.localScale = Vector3.one;
+				item.GetComponentInChildren<Text>().text = nft.ID.ToString()+" XP";
+				choiceList.Add(item);
 			}
 		}
 	}
