@@ -1040,8 +1040,8 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 	/// </summary>
 	public void ConfirmCancel() {
 		if (sellingUUIDs.Contains(currentUUID)) {
-			ROffer offerPack = gc.checkpoint.FindOfferUUID(currentUUID);
-			if (offerPack == null) {
+			ROffer offer = gc.checkpoint.FindOfferUUID(currentUUID);
+			if (offer == null) {
 				return;
 			}
 			List<string> pendingUUIDs = new List<string>();
