@@ -245,14 +245,14 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 		}
 		if (pendingFound) {
 			spinnerShown = true;
-			// The loop runs over the first 8 ACTION values in order, so the button list must be
+			// The loop runs over the ACTION values before LAST in order, so the button list must be
 			// indexed by ACTION ordinal.
-			for (ACTION i = ACTION.BUYPACK; (int)i < 8; i++) {
+			for (ACTION i = ACTION.BUYPACK; i < ACTION.LAST; i++) {
 				InteractButton(false, i);
 			}
 			spinnerFlag.SetActive(true);
 		} else {
-			for (ACTION i = ACTION.BUYPACK; (int)i < 8; i++) {
+			for (ACTION i = ACTION.BUYPACK; i < ACTION.LAST; i++) {
 				InteractButton(true, i);
 			}
 			spinnerFlag.SetActive(false);
@@ -382,7 +382,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			Text t = infoText.GetComponentInChildren<Text>();
 			// The card split per level is hard-coded here. Levels above 3 get only the first
 			// sentence.
-			t.text = "A pack of Level " + level. ToString() + " contains 10 cards distributed like this:";
+			t.text = "A pack of Level " + level.ToString() + " contains 10 cards distributed like this:";
 			if (level == 0) {
 				t.text += "\n5 commons\n4 uncommons\n1 rare/special";
 			} else if (level == 1) {
@@ -492,7 +492,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 	}
 
 	/// <summary>
-	/// Applies one live market change in the form "command offerID amount isLast". Any other number
+	/// Applies one live market change in the form "command quantity amount isLast". Any other number
 	/// of fields is ignored.
 	/// </summary>
 	public void UpdateMarket(string data) {
@@ -502,13 +502,13 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			return;
 		}
 		TXID command = (TXID)int.Parse(tokens[0]);
-		uint offerID = uint.Parse(tokens[1]);
+		uint quantity = uint.Parse(tokens[1]);
 		uint amount = uint.Parse(tokens[2]);
 		int isLast = int.Parse(tokens[3]);
 		if (command == TXID.TX_OFFER) {
-			// An id of 0 removes every tag at that price. Any other id updates the tag at that
-			// price or inserts a new one.
-			if (offerID == 0) {
+			// A count of 0 removes every tag at that price. Any other count updates the tag at
+			// that price or inserts a new one.
+			if (quantity == 0) {
 				for (int i = marketOfferGroup.transform.childCount - 1; i >=  0; i--) {
 					MarketTagScript ts = marketOfferGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
@@ -522,7 +522,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 					MarketTagScript ts = marketOfferGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
 						found = true;
-						ts.Init(gc, this, RTYPE.R_OFFER, offerID, amount);
+						ts.Init(gc, this, RTYPE.R_OFFER, quantity, amount);
 					}
 					// Offers are kept in ascending price order. The new tag goes after the last
 					// cheaper one, so 5 placed among 3,4,6 lands at index 2.
@@ -533,13 +533,13 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 				if (!found) {
 					GameObject newTagObject = Instantiate(marketTagPrefab, marketOfferGroup.transform);
 					MarketTagScript newTS = newTagObject.GetComponent<MarketTagScript>();
-					newTS.Init(gc, this, RTYPE.R_OFFER, offerID, amount);
+					newTS.Init(gc, this, RTYPE.R_OFFER, quantity, amount);
 					newTagObject.transform.SetSiblingIndex(insertion);
 					newTagObject.SetActive(true);
 				}
 			}
 		} else if (command == TXID.TX_DEMAND) {
-			if (offerID == 0) {
+			if (quantity == 0) {
 				for (int i = marketDemandGroup.transform.childCount - 1; i >=  0; i--) {
 					MarketTagScript ts = marketDemandGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
@@ -553,7 +553,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 					MarketTagScript ts = marketDemandGroup.transform.GetChild(i).GetComponent<MarketTagScript>();
 					if (ts.price == amount) {
 						found = true;
-						ts.Init(gc, this, RTYPE.R_DEMAND, offerID, amount);
+						ts.Init(gc, this, RTYPE.R_DEMAND, quantity, amount);
 					}
 					// Demands are kept in descending price order, the mirror of the offers.
 					if (amount < ts.price) {
@@ -563,7 +563,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 				if (!found) {
 					GameObject newTagObject = Instantiate(marketTagPrefab, marketDemandGroup.transform);
 					MarketTagScript newTS = newTagObject.GetComponent<MarketTagScript>();
-					newTS.Init(gc, this, RTYPE.R_DEMAND, offerID, amount);
+					newTS.Init(gc, this, RTYPE.R_DEMAND, quantity, amount);
 					newTagObject.transform.SetSiblingIndex(insertion);
 					newTagObject.SetActive(true);
 				}
@@ -594,7 +594,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 	/// <summary>
 	/// Full market reply: an optional "LASTPRICE" line followed by its value, then "OFFERS" or
-	/// "DEMANDS" headers, each followed by "id:price" lines.
+	/// "DEMANDS" headers, each followed by "quantity:price" lines.
 	/// </summary>
 	public void MarketCallback(string data) {
 		string error;
@@ -668,7 +668,7 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 	/// only if they also appear in UUIDs.
 	/// </summary>
 	public void ChangeUUID(int direction) {
-		for (ACTION action = ACTION.BUYPACK; (int)action < 8; action++) {
+		for (ACTION action = ACTION.BUYPACK; action < ACTION.LAST; action++) {
 			ToggleButton(false, action);
 		}
 
@@ -1040,8 +1040,8 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 	/// </summary>
 	public void ConfirmCancel() {
 		if (sellingUUIDs.Contains(currentUUID)) {
-			ROffer offerPack = gc.checkpoint.FindOfferUUID(currentUUID);
-			if (offerPack == null) {
+			ROffer offer = gc.checkpoint.FindOfferUUID(currentUUID);
+			if (offer == null) {
 				return;
 			}
 			List<string> pendingUUIDs = new List<string>();
@@ -1126,14 +1126,11 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 	public void ChangeLevel(int lvl) {
 		if (type == RTYPE.R_PACK) {
-			List<RPack> packs = new List<RPack>();
-			packs = gc.checkpoint.FindAllPacks(setId, lvl);
+			List<RPack> packs = gc.checkpoint.FindAllPacks(setId, lvl);
 
-			List<ROffer> offers = new List<ROffer>();
-			offers = gc.checkpoint.FindAllOfferPacks(setId, lvl);
+			List<ROffer> offers = gc.checkpoint.FindAllOfferPacks(setId, lvl);
 
-			List<RDemand> demands = new List<RDemand>();
-			demands = gc.checkpoint.FindAllDemandPacks(setId, lvl);
+			List<RDemand> demands = gc.checkpoint.FindAllDemandPacks(setId, lvl);
 
 			List<string> allUUIDs = new List<string>();
 			for (int i = 0; i < packs.Count; i++) {
@@ -1150,23 +1147,20 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 			for (int i = 0; i < demands.Count; i++) {
 				// Bids have no item id, so a string key is built from amount, id and level. Card
 				// bids use "DEMANDCARD:" in the same shape, which the amount parsing in Update relies on.
-				string pendingU = "DEMANDPACK:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
-				demandUUIDs.Add(pendingU);
-				allUUIDs.Add(pendingU);
+				string demandUUID = "DEMANDPACK:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
+				demandUUIDs.Add(demandUUID);
+				allUUIDs.Add(demandUUID);
 			}
 
 			// Init is run again with lists built for the chosen level. This resets the selection
 			// and fetches that level's market.
 			Init(setId, id, type, lvl, allUUIDs, offerUUIDs, demandUUIDs);
 		} else if (type == RTYPE.R_CARD) {
-			List<RCard> cards = new List<RCard>();
-			cards = gc.checkpoint.FindAllCards(id, lvl);
+			List<RCard> cards = gc.checkpoint.FindAllCards(id, lvl);
 
-			List<ROffer> offers = new List<ROffer>();
-			offers = gc.checkpoint.FindAllOfferCards(id, lvl);
+			List<ROffer> offers = gc.checkpoint.FindAllOfferCards(id, lvl);
 
-			List<RDemand> demands = new List<RDemand>();
-			demands = gc.checkpoint.FindAllDemandCards(id, lvl);
+			List<RDemand> demands = gc.checkpoint.FindAllDemandCards(id, lvl);
 
 			List<string> allUUIDs = new List<string>();
 			for (int i = 0; i < cards.Count; i++) {
@@ -1181,9 +1175,9 @@ public class ActionScript : MonoBehaviour, IPointerClickHandler {
 
 			List<string> demandUUIDs = new List<string>();
 			for (int i = 0; i < demands.Count; i++) {
-				string pendingU = "DEMANDCARD:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
-				demandUUIDs.Add(pendingU);
-				allUUIDs.Add(pendingU);
+				string demandUUID = "DEMANDCARD:" + demands[i].amount.ToString() + "," + demands[i].nft.ID.ToString() + "," + demands[i].nft.level.ToString();
+				demandUUIDs.Add(demandUUID);
+				allUUIDs.Add(demandUUID);
 			}
 
 			Init(setId, id, type, lvl, allUUIDs, offerUUIDs, demandUUIDs);
