@@ -1,4 +1,4 @@
-// Stand-in for the game's servers (not the real service): block texts of the chain (protocol.md §2.5), built with the project's RBlock.
+// Stand-in for the game's servers (not the real service): block texts of the chain, built with the project's RBlock.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -16,7 +16,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Crypto.Signers;
 
 /// <summary>
-/// The chain (protocol.md §2.1, §2.4-2.5): each signed command becomes a tx line, pushed as PUSH_TX to the accounts it
+/// The chain: each signed command becomes a tx line, pushed as PUSH_TX to the accounts it
 /// names and gathered into the open block, which Mine seals with its TX_MINER. Every member locks Notifs, as the
 /// notification socket does while it sends a client's catch-up.
 /// </summary>

@@ -1,4 +1,4 @@
-// Stand-in for the game's servers (not the real service): decks per account, the shared season decks and the free cards (protocol.md §2.1).
+// Stand-in for the game's servers (not the real service): decks per account, the shared season decks and the free cards.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the game's servers (not the real service): friends, match making (PUSH_GAME) and a game server that plays scripted matches (protocol.md §2.1, §2.4, §3).
+// Stand-in for the game's servers (not the real service): friends, match making (PUSH_GAME) and a game server that plays scripted matches.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -232,7 +232,7 @@ public partial class StandInServer
     }
 
     /// <summary>
-    /// The TX_GAME line (protocol.md §2.5) of a match: addresses game server, player 1, player 2; the winner (0 = player 1)
+    /// The TX_GAME line of a match: addresses game server, player 1, player 2; the winner (0 = player 1)
     /// gets a card, or after a standard (ranked) game a choice of a card, a pack or XP, each with the XP paid for the others.
     /// </summary>
     string GameTx(Match m, int winner, string script)

@@ -1,4 +1,4 @@
-// Stand-in for the game's servers (not the real service): the notification websocket /notifs/ (protocol.md §2.4).
+// Stand-in for the game's servers (not the real service): the notification websocket /notifs/.
 using System;
 using System.Collections.Generic;
 using System.Net.WebSockets;

@@ -10,7 +10,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 /// <summary>
-/// One process, one port, serves the web calls of protocol.md §2.1-2.3 and /notifs/ (§2.4).
+/// One process, one port, serves the web calls (/app/...) and the notification websocket (/notifs/).
 /// Accounts and sessions are kept in memory; replies are plain text in the format the client parses.
 /// </summary>
 public partial class StandInServer
