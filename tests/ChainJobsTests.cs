@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static ScreenText;
 
-/// <summary>Chain sync, rewards, collection, market and tokens (J17-J19, J27-J39), through the program and the stand-in chain.</summary>
+/// <summary>Chain sync, rewards, collection, market and tokens, through the program and the stand-in chain.</summary>
 [Collection("server")]
 public class ChainJobsTests
 {

@@ -106,9 +106,9 @@ public class LobbyJobsTests
         Assert.Contains("Canvas/GenerateKey/privKeyMessageText: NOT A VALID PRIVATE KEY!\n", steps[1]);
         Assert.DoesNotContain("publicInputField", steps[1]);
         Assert.Contains("Canvas/GenerateKey/publicInputField: " + keys.GenerateEnthropy(high) + "\n", steps[2]);    // a valid key, not a negative number
-        Assert.Contains("Canvas/GenerateKey/publicInputField: " + pub + "\n", steps[2]);    // J12: derived from the typed key
+        Assert.Contains("Canvas/GenerateKey/publicInputField: " + pub + "\n", steps[2]);    // the public key derived from the typed private key
         Assert.Contains("Clipboard: Reapers Key Pair", steps[2]);
-        string generated = Line(steps[3], "Canvas/Lobby/accountPublicKeyText");    // J11 without a password
+        string generated = Line(steps[3], "Canvas/Lobby/accountPublicKeyText");    // a key pair generated without a password
         Assert.NotEqual(pub, generated);
         Assert.Equal(generated, a.EncPubKey);
         Assert.Equal(RCrypto.Decode(generated), a.PubKey);

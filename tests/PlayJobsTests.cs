@@ -3,7 +3,7 @@ using System.Text;
 using Xunit;
 using static ScreenText;
 
-/// <summary>Friends, formats, matches, the game, chat and concede, results and replays (J45-J52), through the program and the stand-in game server.</summary>
+/// <summary>Friends, formats, matches, the game, chat and concede, results and replays, through the program and the stand-in game server.</summary>
 [Collection("server")]
 public class PlayJobsTests
 {
@@ -40,7 +40,7 @@ public class PlayJobsTests
     [Fact]
     public async Task FriendsAreAddedRefusedRemovedAndAnOnlineOneIsPickedForAFriendlyGame()
     {
-        Server.Accounts.Delete(Server.Accounts.NewGuest());    // an account deleted (J9) before the friends are created
+        Server.Accounts.Delete(Server.Accounts.NewGuest());    // an account deleted before the friends are created
         var (friend, online) = await OnlineFriend();
         Account away = Server.Accounts.NewGuest();
         int n = Server.Matches.Count;
