@@ -77,7 +77,7 @@ namespace UnityEngine
             foreach (string n in names.Skip(1))
             {
                 Type t = v.GetType();
-                v = (object)t.GetField(n)?.GetValue(v) ?? t.GetProperty(n)?.GetValue(v) ?? throw new MissingMemberException(target);
+                v = t.GetField(n)?.GetValue(v) ?? t.GetProperty(n)?.GetValue(v) ?? throw new MissingMemberException(target);
             }
             return v;
         }
