@@ -2000,10 +2000,10 @@ public class GameScript : MonoBehaviour
         {
             string[] split2;
 
-            uint fromCardId = uint.Parse(split[1]);
-            uint outOfCardId = uint.Parse(split[2]);
-            uint stackId = uint.Parse(split[3]);
-            uint cardWhereAbility = uint.Parse(split[4]);
+            uint stackId = uint.Parse(split[1]);
+            uint ownerId = uint.Parse(split[2]);
+            uint cardId = uint.Parse(split[3]);
+            uint setId = uint.Parse(split[4]);
             string abilityhash = split[5];
 
             split2 = split[6].Split(' ');
@@ -2020,13 +2020,13 @@ public class GameScript : MonoBehaviour
             for (int i = 0; i < split2.Length; i++)
             {
                 if (split2[i] == "") continue;
-                uint aaa = 0;
-                if (!uint.TryParse(split2[i], out aaa))
+                uint targetId = 0;
+                if (!uint.TryParse(split2[i], out targetId))
                 {
                     Debug.Log("Wrong parse value X" + args + "X");
                 }
 
-                CardScript card = FindCard(aaa);
+                CardScript card = FindCard(targetId);
                 if (card != null)
                 {
                     if (!TARGET.Contains(card))
@@ -2037,7 +2037,7 @@ public class GameScript : MonoBehaviour
             }
 
             List<RESSOURCELIST> COST = ConverStringToList(split[8]);
-            stack.AddAbility(fromCardId, outOfCardId, stackId, cardWhereAbility, abilityhash, HASH, TARGET, COST);
+            stack.AddAbility(stackId, ownerId, cardId, setId, abilityhash, HASH, TARGET, COST);
         }
         else if (split[0] == "0") //for targeting
         {
