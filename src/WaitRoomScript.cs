@@ -36,8 +36,8 @@ public class WaitRoomScript : MonoBehaviour
     public void Init()
     {
         if (gc.playerAvatar != 0) { 
-            CardInfo cardName = gc.LoadCardID(gc.playerAvatar);
-            playerAvatar.sprite = cardName.sourceSet.cardFgSprites[cardName.sprite];
+            CardInfo playerAvatarCard = gc.LoadCardID(gc.playerAvatar);
+            playerAvatar.sprite = playerAvatarCard.sourceSet.cardFgSprites[playerAvatarCard.sprite];
             playerAvatar.gameObject.SetActive(true);
         } else {
             Debug.Log("No Player Reaper ID " + gc.playerAvatar);
@@ -45,8 +45,8 @@ public class WaitRoomScript : MonoBehaviour
             playerAvatar.gameObject.SetActive(false);
         }
         if (gc.game.opponentAvatar != 0) { 
-            CardInfo oppName = gc.LoadCardID(gc.game.opponentAvatar);
-            opponentAvatar.sprite = oppName.sourceSet.cardFgSprites[oppName.sprite];
+            CardInfo opponentAvatarCard = gc.LoadCardID(gc.game.opponentAvatar);
+            opponentAvatar.sprite = opponentAvatarCard.sourceSet.cardFgSprites[opponentAvatarCard.sprite];
             opponentAvatar.gameObject.SetActive(true);
         } else {
             opponentAvatar.sprite = null;
@@ -95,13 +95,13 @@ public class WaitRoomScript : MonoBehaviour
         // Avatars are reloaded every frame so an id that arrives after Init still appears; an id
         // of 0 leaves the current image untouched.
         if (gc.playerAvatar != 0) { 
-            CardInfo cardName = gc.LoadCardID(gc.playerAvatar);
-            playerAvatar.sprite = cardName.sourceSet.cardFgSprites[cardName.sprite];
+            CardInfo playerAvatarCard = gc.LoadCardID(gc.playerAvatar);
+            playerAvatar.sprite = playerAvatarCard.sourceSet.cardFgSprites[playerAvatarCard.sprite];
             playerAvatar.gameObject.SetActive(true);
         }
         if (gc.game.opponentAvatar != 0) { 
-            CardInfo oppName = gc.LoadCardID(gc.game.opponentAvatar);
-            opponentAvatar.sprite = oppName.sourceSet.cardFgSprites[oppName.sprite];
+            CardInfo opponentAvatarCard = gc.LoadCardID(gc.game.opponentAvatar);
+            opponentAvatar.sprite = opponentAvatarCard.sourceSet.cardFgSprites[opponentAvatarCard.sprite];
             opponentAvatar.gameObject.SetActive(true);
         }
     }
