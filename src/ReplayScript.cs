@@ -287,15 +287,15 @@ public class ReplayScript : MonoBehaviour {
 	public void ExecuteStep(int step){
 		if (step < replaySteps.Count) {
 
-			// GAMESTART args carry the IDs and names; once applied, args are cut down to the game
-			// id alone.
+			// GAMESTART args carry the IDs and names; once applied, args are cut down to the first
+			// player's id alone.
 			if (replaySteps [step].command.msgId == MSGID.GAMESTART) {
 				string[] argParts = replaySteps [step].command.args.Split (new char[] {
 					';'
 				});
 
 				if (argParts.Length > 1) {
-					string gameId = argParts [0];
+					string firstPlayerId = argParts [0];
 					game.gameId = uint.Parse (argParts [1]);
 					
 					gc.playerID = uint.Parse (argParts [2]);
@@ -307,7 +307,7 @@ public class ReplayScript : MonoBehaviour {
 					game.opponentName = argParts [5];
 					game.opponentScript.UpdatePlayerName(game.opponentName);
 
-					replaySteps [step].command.args = gameId;
+					replaySteps [step].command.args = firstPlayerId;
 				}
 			}
 			
