@@ -212,8 +212,8 @@ public class ReserveScript : MonoBehaviour{
     public string ConvertReserveToString(){
         string res = "";
         for(int i = 0; i < tmpRessources.Count; i++){
-            int ressourceId = (int)tmpRessources[i];
-            res += ressourceId.ToString() + " " + i.ToString() + " ";
+            int amount = tmpRessources[i];
+            res += amount.ToString() + " " + i.ToString() + " ";
         }
         return res;
     }
