@@ -5126,10 +5126,10 @@ public class GameScript : MonoBehaviour
     public void OrbExplosionFX(Transform trans)
     {
         GameObject myFX = Instantiate(orbExplosionPrefab, null);
-        ExplosionScript zb = myFX.GetComponent<ExplosionScript>();
-        zb.game = this;
-        zb.card = trans.gameObject;
-        zb.cardPosition = trans.position;
+        ExplosionScript explosion = myFX.GetComponent<ExplosionScript>();
+        explosion.game = this;
+        explosion.card = trans.gameObject;
+        explosion.cardPosition = trans.position;
         myFX.transform.position = trans.position + (Vector3.up * 0.2f);
         myFX.transform.rotation = Quaternion.identity * Quaternion.Euler(90f, 0f, 0f);
     }
@@ -5464,13 +5464,13 @@ public class GameScript : MonoBehaviour
     public ArrowScript ArrowFX(Vector3 pos, Vector3 endPos, bool locked, Color color, CardScript start, CardScript end = null)
     {
         GameObject myArrow = Instantiate(arrowPrefab, gc.gameView.transform);
-        ArrowScript zb = myArrow.GetComponent<ArrowScript>();
-        zb.game = this;
-        zb.cam = gameCamera;
-        zb.startCard = start;
-        zb.endCard = end;
-        zb.locked = locked;
-        zb.color = color;
+        ArrowScript arrow = myArrow.GetComponent<ArrowScript>();
+        arrow.game = this;
+        arrow.cam = gameCamera;
+        arrow.startCard = start;
+        arrow.endCard = end;
+        arrow.locked = locked;
+        arrow.color = color;
         Vector3 startPos;
         if (locked == false)
         {
@@ -5482,10 +5482,10 @@ public class GameScript : MonoBehaviour
         startPos = gameCamera.WorldToViewportPoint((pos + gameCamera.transform.position) / 2f);
         startPos.z = 10f;
         myArrow.transform.position = gameCamera.ViewportToWorldPoint(startPos);
-        zb.endPos = endPos;
-        zb.Update();
+        arrow.endPos = endPos;
+        arrow.Update();
         myArrow.SetActive(true);
-        return zb;
+        return arrow;
     }
 
     public string ConverListToString(List<RESSOURCELIST> input)
