@@ -96,9 +96,8 @@ public class ArrowScript : MonoBehaviour
 		line.SetPosition(1, lineEnd.transform.position + offset);
 		arrowHead.transform.position = lineEnd.transform.position + offset;
 		Vector3 direction = lineEnd.transform.position - base.transform.position;
-		// 57.29578 converts radians to degrees; minus 90 turns a sprite drawn pointing up to face
-		// along the x/z direction.
-		float angle = Mathf.Atan2(direction.z, direction.x) * 57.29578f - 90f;
+		// Minus 90 turns a sprite drawn pointing up to face along the x/z direction.
+		float angle = Mathf.Atan2(direction.z, direction.x) * Mathf.Rad2Deg - 90f;
 		arrowHead.transform.rotation = (game != null ? game.uiCamera : cam).transform.rotation * Quaternion.Euler(0f, 0f, angle);
 		if (!locked)
 		{

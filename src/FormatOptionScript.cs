@@ -39,7 +39,7 @@ public class FormatOptionScript : MonoBehaviour
 
 		// Dropdown value 4 is the replay format, which also hides the player-1 toggle until a
 		// server replay is picked.
-		if (val == 4)	// FReplay
+		if (val == (int)GAMEFORMAT.REPLAY)
 		{
 			GetReplays();
 			gc.playScreen.GetComponent<PlayGameScript>().replayPlayer1Toggle.gameObject.SetActive(false);

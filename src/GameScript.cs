@@ -4344,7 +4344,7 @@ public class GameScript : MonoBehaviour
     public bool CompatibleColor(RESSOURCE single, RESSOURCE multi)
     {
         //analyze
-        if (multi == RESSOURCE.ANY && (int)single >= 1 && (int)single <= 5)
+        if (multi == RESSOURCE.ANY && single >= RESSOURCE.ABYSS && single <= RESSOURCE.DREAM)
         {
             return true;
         }
@@ -4818,9 +4818,9 @@ public class GameScript : MonoBehaviour
                 
                 if (child.state.zone == PLAYZONE.BATTLEFIELD && child.info.categoryID == TYPE.Equipment && timeline.playerPriority)
                 {
-                    if (PlayerPrefs.GetInt("tutorial" + (12).ToString()) == 1)
+                    if (PlayerPrefs.GetInt("tutorial" + (int)TUTORIAL.EQUIP) == 1)
                     {
-                        if (PlayerPrefs.GetInt("tutorial" + (13).ToString()) == 1)
+                        if (PlayerPrefs.GetInt("tutorial" + (int)TUTORIAL.EQUIPNONE) == 1)
                         {
                             tutorial.ShowPopUp(TUTORIAL.EQUIPTWICE);
                         }
