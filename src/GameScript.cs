@@ -323,7 +323,7 @@ public class GameScript : MonoBehaviour
         gc.audioControl.ChangeSong(SONG.AMBIENTGAME, true);
 
         UnityEngine.Random.InitState((int)System.DateTime.Now.Ticks);
-        uniqueCardIDCounter = Convert.ToUInt32(UnityEngine.Random.Range((int)0, (int)65000));
+        uniqueCardIDCounter = Convert.ToUInt32(UnityEngine.Random.Range(0, 65000));
         bgFX.SetBool("Reaper", false);
 
         CameraShake(false);

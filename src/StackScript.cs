@@ -46,8 +46,7 @@ public class StackScript : MonoBehaviour
                 {
                     objChild.SetActive(true);
                     // Entry 3, for example, sits at (3 × horizontalOffset, 3 × verticalOffset).
-                    Vector3 localPosition =
-                        objChild.transform.localPosition = new Vector3(horizontalOffset * i, verticalOffset * i, 0);
+                    objChild.transform.localPosition = new Vector3(horizontalOffset * i, verticalOffset * i, 0);
 
                     var abilityScript = objChild.GetComponent<AbilityScript>();
                     if (abilityScript)
