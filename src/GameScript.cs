@@ -2582,21 +2582,21 @@ public class GameScript : MonoBehaviour
     public void UpdateReserve(PlayerAppScript playerScript, List<RESSOURCELIST> playerReserve, string args)
     {
         string[] split = args.Split(' ');
-        int a = 0;
+        int slot = 0;
         for (int i = 0; i < split.Length - 1; i += 2)
         {
-            RESSOURCELIST r = playerReserve[a];
+            RESSOURCELIST r = playerReserve[slot];
             r.multiplier = int.Parse(split[i]);
             r.type = (RESSOURCE)int.Parse(split[i + 1]);
 
-            if (r.type != playerReserve[a].type)
+            if (r.type != playerReserve[slot].type)
             {
-                Debug.Log("Types are different? " + r.type.ToString() + " " + playerReserve[a].type.ToString());
+                Debug.Log("Types are different? " + r.type.ToString() + " " + playerReserve[slot].type.ToString());
             }
 
-            playerReserve[a] = r;
+            playerReserve[slot] = r;
 
-            a++;
+            slot++;
         }
 
         playerScript.UpdatePlayerReserve(playerReserve, playerReserve);
@@ -3481,9 +3481,9 @@ public class GameScript : MonoBehaviour
         string tmp = "";
         for (int i = 0; i < reserve.Count; i++)
         {
-            int a = reserve[i].multiplier;
-            int b = ((int)reserve[i].type);
-            tmp += a.ToString() + " " + b.ToString() + " ";
+            int amount = reserve[i].multiplier;
+            int type = ((int)reserve[i].type);
+            tmp += amount.ToString() + " " + type.ToString() + " ";
         }
 
         return tmp;
@@ -5232,10 +5232,10 @@ public class GameScript : MonoBehaviour
                     Destroy(currentArrows[i].gameObject); //tmpArrow stays alive
                     currentArrows.RemoveAt(i);
 
-                    string countstr = targetCard.state.deckCardID.ToString();
+                    string targetId = targetCard.state.deckCardID.ToString();
                     playerMessage.gameObject.SetActive(false);
                     Debug.Log("REMOVE TARGET " + targetCard.state.deckCardID);
-                    SendServerMessage(MSGID.TARGETDEL, countstr);
+                    SendServerMessage(MSGID.TARGETDEL, targetId);
                     waitForTarget = false;
                     return;
                 }
@@ -5269,15 +5269,15 @@ public class GameScript : MonoBehaviour
 
         if (currentMsg.expected.Contains(MSGID.TARGET))
         {
-            string countstr = targetCard.state.deckCardID.ToString();
+            string targetId = targetCard.state.deckCardID.ToString();
             playerMessage.gameObject.SetActive(false);
-            SendServerMessage(MSGID.TARGET, countstr);
+            SendServerMessage(MSGID.TARGET, targetId);
         }
         else if (currentMsg.expected.Contains(MSGID.TARGETADD))
         {
-            string countstr = targetCard.state.deckCardID.ToString();
+            string targetId = targetCard.state.deckCardID.ToString();
             playerMessage.gameObject.SetActive(false);
-            SendServerMessage(MSGID.TARGETADD, countstr);
+            SendServerMessage(MSGID.TARGETADD, targetId);
         }
 
         waitForTarget = false;
