@@ -3641,8 +3641,8 @@ public class GameScript : MonoBehaviour
 
     public void ChangeCardZone(string args)
     {
-        bool playerJustWantsToSee = false;
-        Transform destroyThisFX = null;
+        bool zoneChanged = false;
+        Transform fxTarget = null;
         string[] split = args.Split(' ');
         for (int i = 0; i < split.Length - 1; i += 7)
         {
@@ -3737,11 +3737,10 @@ public class GameScript : MonoBehaviour
 
 
             PLAYZONE oldZone = card.state.zone;
-            destroyThisFX = card.transform;
-            PLAYZONE newAppScriptZone = card.state.zone;
-            if (newAppScriptZone == PLAYZONE.JUNK || newAppScriptZone == PLAYZONE.BATTLEFIELD || newAppScriptZone == PLAYZONE.HANDOP)
+            fxTarget = card.transform;
+            if (oldZone == PLAYZONE.JUNK || oldZone == PLAYZONE.BATTLEFIELD || oldZone == PLAYZONE.HANDOP)
             {
-                destroyThisFX = null;
+                fxTarget = null;
             }
 
             card.stack = false;
@@ -3803,25 +3802,25 @@ public class GameScript : MonoBehaviour
 
             if (newZone != oldZone)
             {
-                if (!playerJustWantsToSee)
+                if (!zoneChanged)
                 {
-                    playerJustWantsToSee = true;
-                    if (destroyThisFX == null)
+                    zoneChanged = true;
+                    if (fxTarget == null)
                     {
-                        destroyThisFX = card.transform;
+                        fxTarget = card.transform;
                     }
                 }
             }
 
-            if (destroyThisFX == null)
+            if (fxTarget == null)
             {
-                destroyThisFX = card.transform;
+                fxTarget = card.transform;
             }
         }
 
-        if (playerJustWantsToSee)
+        if (zoneChanged)
         {
-            SpawnFX(destroyThisFX);
+            SpawnFX(fxTarget);
         }
 
         waitForPay = false;
