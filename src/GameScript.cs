@@ -323,7 +323,7 @@ public class GameScript : MonoBehaviour
         gc.audioControl.ChangeSong(SONG.AMBIENTGAME, true);
 
         UnityEngine.Random.InitState((int)System.DateTime.Now.Ticks);
-        uniqueCardIDCounter = Convert.ToUInt32(UnityEngine.Random.Range((int)0, (int)65000));
+        uniqueCardIDCounter = Convert.ToUInt32(UnityEngine.Random.Range(0, 65000));
         bgFX.SetBool("Reaper", false);
 
         CameraShake(false);
@@ -2000,10 +2000,10 @@ public class GameScript : MonoBehaviour
         {
             string[] split2;
 
-            uint fromCardId = uint.Parse(split[1]);
-            uint outOfCardId = uint.Parse(split[2]);
-            uint stackId = uint.Parse(split[3]);
-            uint cardWhereAbility = uint.Parse(split[4]);
+            uint stackId = uint.Parse(split[1]);
+            uint ownerId = uint.Parse(split[2]);
+            uint cardId = uint.Parse(split[3]);
+            uint setId = uint.Parse(split[4]);
             string abilityhash = split[5];
 
             split2 = split[6].Split(' ');
@@ -2020,13 +2020,13 @@ public class GameScript : MonoBehaviour
             for (int i = 0; i < split2.Length; i++)
             {
                 if (split2[i] == "") continue;
-                uint aaa = 0;
-                if (!uint.TryParse(split2[i], out aaa))
+                uint targetId = 0;
+                if (!uint.TryParse(split2[i], out targetId))
                 {
                     Debug.Log("Wrong parse value X" + args + "X");
                 }
 
-                CardScript card = FindCard(aaa);
+                CardScript card = FindCard(targetId);
                 if (card != null)
                 {
                     if (!TARGET.Contains(card))
@@ -2037,7 +2037,7 @@ public class GameScript : MonoBehaviour
             }
 
             List<RESSOURCELIST> COST = ConverStringToList(split[8]);
-            stack.AddAbility(fromCardId, outOfCardId, stackId, cardWhereAbility, abilityhash, HASH, TARGET, COST);
+            stack.AddAbility(stackId, ownerId, cardId, setId, abilityhash, HASH, TARGET, COST);
         }
         else if (split[0] == "0") //for targeting
         {
@@ -2582,21 +2582,21 @@ public class GameScript : MonoBehaviour
     public void UpdateReserve(PlayerAppScript playerScript, List<RESSOURCELIST> playerReserve, string args)
     {
         string[] split = args.Split(' ');
-        int a = 0;
+        int slot = 0;
         for (int i = 0; i < split.Length - 1; i += 2)
         {
-            RESSOURCELIST r = playerReserve[a];
+            RESSOURCELIST r = playerReserve[slot];
             r.multiplier = int.Parse(split[i]);
             r.type = (RESSOURCE)int.Parse(split[i + 1]);
 
-            if (r.type != playerReserve[a].type)
+            if (r.type != playerReserve[slot].type)
             {
-                Debug.Log("Types are different? " + r.type.ToString() + " " + playerReserve[a].type.ToString());
+                Debug.Log("Types are different? " + r.type.ToString() + " " + playerReserve[slot].type.ToString());
             }
 
-            playerReserve[a] = r;
+            playerReserve[slot] = r;
 
-            a++;
+            slot++;
         }
 
         playerScript.UpdatePlayerReserve(playerReserve, playerReserve);
@@ -3481,9 +3481,9 @@ public class GameScript : MonoBehaviour
         string tmp = "";
         for (int i = 0; i < reserve.Count; i++)
         {
-            int a = reserve[i].multiplier;
-            int b = ((int)reserve[i].type);
-            tmp += a.ToString() + " " + b.ToString() + " ";
+            int amount = reserve[i].multiplier;
+            int type = ((int)reserve[i].type);
+            tmp += amount.ToString() + " " + type.ToString() + " ";
         }
 
         return tmp;
@@ -3641,8 +3641,8 @@ public class GameScript : MonoBehaviour
 
     public void ChangeCardZone(string args)
     {
-        bool playerJustWantsToSee = false;
-        Transform destroyThisFX = null;
+        bool zoneChanged = false;
+        Transform fxTarget = null;
         string[] split = args.Split(' ');
         for (int i = 0; i < split.Length - 1; i += 7)
         {
@@ -3737,11 +3737,10 @@ public class GameScript : MonoBehaviour
 
 
             PLAYZONE oldZone = card.state.zone;
-            destroyThisFX = card.transform;
-            PLAYZONE newAppScriptZone = card.state.zone;
-            if (newAppScriptZone == PLAYZONE.JUNK || newAppScriptZone == PLAYZONE.BATTLEFIELD || newAppScriptZone == PLAYZONE.HANDOP)
+            fxTarget = card.transform;
+            if (oldZone == PLAYZONE.JUNK || oldZone == PLAYZONE.BATTLEFIELD || oldZone == PLAYZONE.HANDOP)
             {
-                destroyThisFX = null;
+                fxTarget = null;
             }
 
             card.stack = false;
@@ -3803,25 +3802,25 @@ public class GameScript : MonoBehaviour
 
             if (newZone != oldZone)
             {
-                if (!playerJustWantsToSee)
+                if (!zoneChanged)
                 {
-                    playerJustWantsToSee = true;
-                    if (destroyThisFX == null)
+                    zoneChanged = true;
+                    if (fxTarget == null)
                     {
-                        destroyThisFX = card.transform;
+                        fxTarget = card.transform;
                     }
                 }
             }
 
-            if (destroyThisFX == null)
+            if (fxTarget == null)
             {
-                destroyThisFX = card.transform;
+                fxTarget = card.transform;
             }
         }
 
-        if (playerJustWantsToSee)
+        if (zoneChanged)
         {
-            SpawnFX(destroyThisFX);
+            SpawnFX(fxTarget);
         }
 
         waitForPay = false;
@@ -4344,7 +4343,7 @@ public class GameScript : MonoBehaviour
     public bool CompatibleColor(RESSOURCE single, RESSOURCE multi)
     {
         //analyze
-        if (multi == RESSOURCE.ANY && (int)single >= 1 && (int)single <= 5)
+        if (multi == RESSOURCE.ANY && single >= RESSOURCE.ABYSS && single <= RESSOURCE.DREAM)
         {
             return true;
         }
@@ -4818,9 +4817,9 @@ public class GameScript : MonoBehaviour
                 
                 if (child.state.zone == PLAYZONE.BATTLEFIELD && child.info.categoryID == TYPE.Equipment && timeline.playerPriority)
                 {
-                    if (PlayerPrefs.GetInt("tutorial" + (12).ToString()) == 1)
+                    if (PlayerPrefs.GetInt("tutorial" + (int)TUTORIAL.EQUIP) == 1)
                     {
-                        if (PlayerPrefs.GetInt("tutorial" + (13).ToString()) == 1)
+                        if (PlayerPrefs.GetInt("tutorial" + (int)TUTORIAL.EQUIPNONE) == 1)
                         {
                             tutorial.ShowPopUp(TUTORIAL.EQUIPTWICE);
                         }
@@ -5126,10 +5125,10 @@ public class GameScript : MonoBehaviour
     public void OrbExplosionFX(Transform trans)
     {
         GameObject myFX = Instantiate(orbExplosionPrefab, null);
-        ExplosionScript zb = myFX.GetComponent<ExplosionScript>();
-        zb.game = this;
-        zb.card = trans.gameObject;
-        zb.cardPosition = trans.position;
+        ExplosionScript explosion = myFX.GetComponent<ExplosionScript>();
+        explosion.game = this;
+        explosion.card = trans.gameObject;
+        explosion.cardPosition = trans.position;
         myFX.transform.position = trans.position + (Vector3.up * 0.2f);
         myFX.transform.rotation = Quaternion.identity * Quaternion.Euler(90f, 0f, 0f);
     }
@@ -5232,10 +5231,10 @@ public class GameScript : MonoBehaviour
                     Destroy(currentArrows[i].gameObject); //tmpArrow stays alive
                     currentArrows.RemoveAt(i);
 
-                    string countstr = targetCard.state.deckCardID.ToString();
+                    string targetId = targetCard.state.deckCardID.ToString();
                     playerMessage.gameObject.SetActive(false);
                     Debug.Log("REMOVE TARGET " + targetCard.state.deckCardID);
-                    SendServerMessage(MSGID.TARGETDEL, countstr);
+                    SendServerMessage(MSGID.TARGETDEL, targetId);
                     waitForTarget = false;
                     return;
                 }
@@ -5269,15 +5268,15 @@ public class GameScript : MonoBehaviour
 
         if (currentMsg.expected.Contains(MSGID.TARGET))
         {
-            string countstr = targetCard.state.deckCardID.ToString();
+            string targetId = targetCard.state.deckCardID.ToString();
             playerMessage.gameObject.SetActive(false);
-            SendServerMessage(MSGID.TARGET, countstr);
+            SendServerMessage(MSGID.TARGET, targetId);
         }
         else if (currentMsg.expected.Contains(MSGID.TARGETADD))
         {
-            string countstr = targetCard.state.deckCardID.ToString();
+            string targetId = targetCard.state.deckCardID.ToString();
             playerMessage.gameObject.SetActive(false);
-            SendServerMessage(MSGID.TARGETADD, countstr);
+            SendServerMessage(MSGID.TARGETADD, targetId);
         }
 
         waitForTarget = false;
@@ -5464,13 +5463,13 @@ public class GameScript : MonoBehaviour
     public ArrowScript ArrowFX(Vector3 pos, Vector3 endPos, bool locked, Color color, CardScript start, CardScript end = null)
     {
         GameObject myArrow = Instantiate(arrowPrefab, gc.gameView.transform);
-        ArrowScript zb = myArrow.GetComponent<ArrowScript>();
-        zb.game = this;
-        zb.cam = gameCamera;
-        zb.startCard = start;
-        zb.endCard = end;
-        zb.locked = locked;
-        zb.color = color;
+        ArrowScript arrow = myArrow.GetComponent<ArrowScript>();
+        arrow.game = this;
+        arrow.cam = gameCamera;
+        arrow.startCard = start;
+        arrow.endCard = end;
+        arrow.locked = locked;
+        arrow.color = color;
         Vector3 startPos;
         if (locked == false)
         {
@@ -5482,10 +5481,10 @@ public class GameScript : MonoBehaviour
         startPos = gameCamera.WorldToViewportPoint((pos + gameCamera.transform.position) / 2f);
         startPos.z = 10f;
         myArrow.transform.position = gameCamera.ViewportToWorldPoint(startPos);
-        zb.endPos = endPos;
-        zb.Update();
+        arrow.endPos = endPos;
+        arrow.Update();
         myArrow.SetActive(true);
-        return zb;
+        return arrow;
     }
 
     public string ConverListToString(List<RESSOURCELIST> input)
